@@ -1,0 +1,194 @@
+namespace Teldera.Utility {
+    using System;
+    using log4net;
+    using System.IO;
+    using System.Diagnostics;
+    using System.Collections;
+    using System.Collections.Generic;
+    using Microsoft.Win32;
+
+    /// <summary>
+    /// Collects mail item information by launching an external message reader.
+    /// </summary>
+    public class OutlookAccessorHelper
+    {
+        #region private static OutlookAccessorHelper
+
+        private static readonly ILog _logger = LogManager.GetLogger(typeof(OutlookAccessorHelper));
+        /// <summary>
+        /// Single shared instance, created on first access to Instance under _locker.
+        /// </summary>
+        private static OutlookAccessorHelper _instance;
+        private static readonly object _locker = new object();
+
+        #endregion
+
+        #region public OutlookAccessorHelper Instance
+
+        /// <summary>
+        /// Gets the instance.
+        /// </summary>
+        /// <value>The instance - thread safe.</value>
+        public static OutlookAccessorHelper Instance
+        {
+            get
+            {
+                lock (_locker)
+                {
+                    if (_instance == null)
+                    {
+                        // The pipe listener is created and initialised before the helper
+                        // subscribes to its event.
+                        OutlookPipeListener o = new OutlookPipeListener();
+                        o.Init("outlookaccessor");
+                        _instance = new OutlookAccessorHelper(o);
+                    }
+                }
+
+                return _instance;
+            }
+        }
+
+        /// <summary>
+        /// Disposes the pipe and clears the instance. The next access to Instance creates a new
+        /// listener and helper.
+        /// </summary>
+        public static void Dispose()
+        {
+            if (_instance != null)
+            {
+                _instance._pipe.Dispose();
+            }
+            _instance = null;
+        }
+        #endregion
+
+        #region GetMailItemInfos
+
+        /// <summary>
+        /// Gets the MailItemInfos.
+        /// </summary>
+        /// <returns>The mail item infos.</returns>
+        public IList<MailItemInfo> GetMailItems()
+        {
+            return GetMailItems(null);
+        }
+
+        public IList<MailItemInfo> GetMailItems(IEnumerable<string> filenames)
+        {
+            // Reset before the reader is launched, so the wait below ends only after a reply
+            // arrives through the pipe.
+            _flag = false;
+            try
+            {
+                #region Launch APP
+
+                bool blnOutlook = false;
+
+                // The registry value selects the reader executable. "Outlook 2007" chooses one,
+                // and any other value or a missing key chooses the other.
+                RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Teldera Software\Teldera MAPI");
+                if (key != null)
+                {
+                    string value = key.GetValue("Outlook Version") as string;
+                    if ("Outlook 2007" == value)
+                    {
+                        blnOutlook = true;
+                    }
+                }
+
+                Process p = new Process();
+                p.StartInfo.FileName = blnOutlook ? "TelderaMAPIMessageReader" : "MAPIMessageReader";
+                p.StartInfo.UseShellExecute = true;
+                p.StartInfo.CreateNoWindow = true;
+                // The reader is started from the folder that holds the current executable.
+                p.StartInfo.WorkingDirectory = Directory.GetParent(Process.GetCurrentProcess().MainModule.FileName).FullName;
+                if (filenames != null)
+                {
+                    ArgumentValidator.ValidateListStrings(filenames, "filenames");
+
+                    string strFiles = string.Empty;
+                    foreach (string file in filenames)
+                    {
+                        if (strFiles.Length > 0)
+                        {
+                            strFiles = strFiles + ";";
+                        }
+                        // Each name is stripped of embedded quotes, wrapped in quotes and joined
+                        // with semicolons. For example, a.msg and b"c.msg become "a.msg";"bc.msg".
+                        strFiles += string.Format("\"{0}\"", file == null ? null : file.Replace("\"", string.Empty));
+                    }
+
+                    p.StartInfo.Arguments = strFiles;
+                }
+
+                p.Start();
+                // After the reader exits, the call keeps spinning until the pipe handler sets
+                // _flag.
+                p.WaitForExit();
+
+                //wait until _collection has been populated
+                do
+                {
+                } while (!_flag);
+
+                #endregion
+
+
+            }
+            catch (Exception ex)
+            {
+                // Errors are only logged. The caller then receives whatever list was last
+                // received, which is empty before any reply.
+                _logger.Error("Error getting MailItems.", ex);
+            }
+
+            return _collection;
+        }
+        #endregion
+                
+        #region private OutlookAccessorHelper(OutlookPipeListener pipe)
+
+        private OutlookAccessorHelper(OutlookPipeListener pipe)
+        {
+            _pipe = pipe;
+            _pipe.OutlookItemsReceived += new EventHandler<OutlookItemsReceivedEventArgs>(pipe_OutlookItemsReceived);
+        }
+        #endregion
+
+        #region OutlookPipeListener _pipe
+
+        private readonly OutlookPipeListener _pipe;
+
+        #endregion
+
+        #region private volatile bool _flag
+
+        private volatile bool _flag;
+
+        #endregion
+
+        #region private void pipe_OutlookItemsReceived(object sender, OutlookItemsReceivedEventArgs e)
+
+        /// <summary>
+        /// Pipes the outlook items received.
+        /// </summary>
+        /// <param name="sender">The sender.</param>
+        /// <param name="e">The <see cref="Teldera.Utility.OutlookItemsReceivedEventArgs"/> instance containing the event data.</param>
+        private void pipe_OutlookItemsReceived(object sender, OutlookItemsReceivedEventArgs e)
+        {
+            // Runs on the pipe listener's side and replaces the list that GetMailItems returns.
+            _flag = true;
+            _collection = e.ItemInfos;
+        }
+
+        #endregion
+
+        #region IList<MailItemInfo> _collection
+
+        private IList<MailItemInfo> _collection = new List<MailItemInfo>();
+
+        #endregion
+
+    }
+}
