@@ -20,6 +20,11 @@ namespace Teldera.UI.Controllers
     {
         public const string NAME = "AboutTelderaController";
 
+        /// <summary>
+        /// The view settings key of the licensee shown in the about box.
+        /// </summary>
+        public const string KEY_LICENSED_TO = "AboutTelderaController_LicensedTo";
+
         private static readonly string[] DEPENDENCIES = new string[] { };
         private static readonly ILog LOG = LogManager.GetLogger(typeof(AboutTelderaController));
 

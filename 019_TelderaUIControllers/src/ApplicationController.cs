@@ -10,6 +10,7 @@ using Teldera.UI.Controls.Custom;
 using Teldera.UI.Framework;
 using Teldera.UI.Resources;
 using Teldera.Utility;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.UI.Controllers
 {

@@ -11,6 +11,7 @@ using Teldera.UI.Controls.Custom;
 using Teldera.UI.Framework;
 using Teldera.UI.Resources;
 using Teldera.Utility;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.UI.Controllers
 {
@@ -159,7 +160,7 @@ namespace Teldera.UI.Controllers
 
             // Changes made while another page is active are ignored; the list is rebuilt with
             // fresh data when the home page becomes active again.
-            if (_pageController.ActivePageKey == ControllerRegistry.Names.HomePageItemsController)
+            if (_pageController.ActivePageKey == PageController.HOME_PAGE_KEY)
             {
                 // false asks ShowAllItems not to reload home page items, unlike a page switch or
                 // first show, which pass true.
@@ -181,7 +182,7 @@ namespace Teldera.UI.Controllers
                 return;
             }
 
-            if (_pageController.ActivePageKey == ControllerRegistry.Names.HomePageItemsController)
+            if (_pageController.ActivePageKey == PageController.HOME_PAGE_KEY)
             {
                 DisplayPageTabGroup(false);
             }
@@ -200,7 +201,7 @@ namespace Teldera.UI.Controllers
                 return;
             }
 
-            if (_pageController.ActivePageKey == ControllerRegistry.Names.HomePageItemsController)
+            if (_pageController.ActivePageKey == PageController.HOME_PAGE_KEY)
             {
                 DisplayPageTabGroup(false);
             }
@@ -213,7 +214,7 @@ namespace Teldera.UI.Controllers
         {
             // The event fires both when entering and when leaving a tab, so only activation of
             // this page triggers a full reload.
-            if (_pageController.ActivePageKey == ControllerRegistry.Names.HomePageItemsController)
+            if (_pageController.ActivePageKey == PageController.HOME_PAGE_KEY)
             {
                 DisplayPageTabGroup(true);
             }

@@ -15,6 +15,7 @@ using Teldera.UI.Controls.Custom;
 using Teldera.UI.Framework;
 using Teldera.UI.Resources;
 using Teldera.Utility;
+using View = Teldera.UI.Framework.View;
 
 #endregion
 
@@ -29,6 +30,14 @@ namespace Teldera.UI.Controllers
         /// The name of the ItemsTabController.
         /// </summary>
         public const string NAME = "ItemsTabController";
+        /// <summary>
+        /// The key of the item list's tab in the sidebar's tab control.
+        /// </summary>
+        public const string PAGE_KEY = "LibraryTabPageItems";
+        /// <summary>
+        /// The key of the tab that lists the files.
+        /// </summary>
+        public const string FileItemsTabKey = PAGE_KEY;
         /// <summary>
         /// Both the background preload and the asynchronous search sort by the print name column
         /// ascending, so preloaded lists and fresh results arrive in the same order.
@@ -82,7 +91,7 @@ namespace Teldera.UI.Controllers
             viewItemsManager = new GenericViewItemsManager(itemsTabControl);
 
             // Until ShowItems is called, the query only restricts to the collection of the
-            // initially selected item type, which the manager's constructor sets to Undefined.
+            // initially selected item type, which the manager's constructor sets to File.
             queryViewItemsFilterQuery = GetDefaultViewItemsFilterQuery();
         }
 
@@ -285,7 +294,7 @@ namespace Teldera.UI.Controllers
         /// <remarks>If defaultFilterQuery is the same instance as filterQuery it is ignored.</remarks>
         public void ShowItems(ISearchQuery filterQuery, string caption, Image headerImage, ISearchQuery defaultFilterQuery, string defaultFilterCaption, bool resetSearchText)
         {
-            ShowItems(filterQuery, caption, headerImage, defaultFilterQuery, defaultFilterCaption, resetSearchText, ItemType.Undefined);
+            ShowItems(filterQuery, caption, headerImage, defaultFilterQuery, defaultFilterCaption, resetSearchText, ItemType.File);
         }
 
         /// <summary>
@@ -453,7 +462,7 @@ namespace Teldera.UI.Controllers
             // The default tip shows only when all of these hold: a selection filter is active, the
             // list shows files, the list is empty, and the search has not been widened to the
             // whole tab.
-            showDefaultTip = !showsAllItems && viewItemsManager.SelectedItemType == ItemType.Undefined && viewItemsManager.ItemsCount == 0 && searchFilterType != SearchFilterType.FilteredByTab;
+            showDefaultTip = !showsAllItems && viewItemsManager.SelectedItemType == ItemType.File && viewItemsManager.ItemsCount == 0 && searchFilterType != SearchFilterType.FilteredByTab;
             if (showDefaultTip == true)
             {
                 var eventArgs = new RequestDragInTipsEventArgs(itemsTabControl.DragInTips);
@@ -832,7 +841,7 @@ namespace Teldera.UI.Controllers
 
         /// <summary>
         /// This wraps the three list views and their sorted bound lists. Every call acts only on
-        /// the list of the selected item type; Undefined stands for files.
+        /// the list of the selected item type.
         /// </summary>
         private sealed class GenericViewItemsManager
         {
@@ -858,7 +867,7 @@ namespace Teldera.UI.Controllers
                 contactListView.DataSource = sortedContactViewItems;
 
                 // The manager starts in file mode, so only the file list is visible.
-                SelectItemType(ItemType.Undefined);
+                SelectItemType(ItemType.File);
             }
 
             public ItemType SelectedItemType
@@ -877,14 +886,14 @@ namespace Teldera.UI.Controllers
                 this.selectedItemType = selectedItemType;
                 // Exactly one of the three lists is made visible, the one matching the selected
                 // type.
-                fileListView.Visible = this.selectedItemType == ItemType.Undefined;
+                fileListView.Visible = this.selectedItemType == ItemType.File;
                 mailListView.Visible = this.selectedItemType == ItemType.Mail;
                 contactListView.Visible = this.selectedItemType == ItemType.Contact;
             }
 
             public bool IsAnyItemTypeVisible()
             {
-                if (this.selectedItemType == ItemType.Undefined)
+                if (this.selectedItemType == ItemType.File)
                 {
                     return fileListView.Visible;
                 }
@@ -902,7 +911,7 @@ namespace Teldera.UI.Controllers
 
             public void SetVisibilityForSelectedType(bool value)
             {
-                if (selectedItemType == ItemType.Undefined)
+                if (selectedItemType == ItemType.File)
                 {
                     fileListView.Visible = value;
                 }
@@ -943,7 +952,7 @@ namespace Teldera.UI.Controllers
             /// </summary>
             public void AddViewItem(BaseSectionViewItem viewItem)
             {
-                if (this.selectedItemType == ItemType.Undefined)
+                if (this.selectedItemType == ItemType.File)
                 {
                     sortedFileViewItems.Add(viewItem as FileViewItem);
                 }
@@ -961,7 +970,7 @@ namespace Teldera.UI.Controllers
             {
                 get
                 {
-                    if (selectedItemType == ItemType.Undefined)
+                    if (selectedItemType == ItemType.File)
                     {
                         return sortedFileViewItems.Count;
                     }
@@ -980,7 +989,7 @@ namespace Teldera.UI.Controllers
 
             public string GetItemsCountText()
             {
-                if (selectedItemType == ItemType.Undefined)
+                if (selectedItemType == ItemType.File)
                 {
                     // At 1000 or more items, the "more than 1000" text is shown instead of the
                     // exact count.
@@ -1015,7 +1024,7 @@ namespace Teldera.UI.Controllers
 
             public BaseSectionViewItem CreateViewItem(Item dataStoreItem)
             {
-                if (selectedItemType == ItemType.Undefined)
+                if (selectedItemType == ItemType.File)
                 {
                     return new FileViewItem(dataStoreItem);
                 }
@@ -1038,7 +1047,7 @@ namespace Teldera.UI.Controllers
             /// </remarks>
             public void AddDataStoreItems(IList<Item> items)
             {
-                if (selectedItemType == ItemType.Undefined)
+                if (selectedItemType == ItemType.File)
                 {
                     IList<FileViewItem> selectedIndices = new List<FileViewItem>();
                     foreach (FileViewItem viewItem in fileListView.SelectedItems)
@@ -1084,7 +1093,7 @@ namespace Teldera.UI.Controllers
 
             public void SetFilterText(string filterText)
             {
-                if (selectedItemType == ItemType.Undefined)
+                if (selectedItemType == ItemType.File)
                 {
                     // This marks the keyword in every row of the file list.
                     foreach (FileViewRow item in fileListView.RowCollection)
@@ -1110,7 +1119,7 @@ namespace Teldera.UI.Controllers
 
             public void SendMouseWheelEvent(MouseEventArgs e)
             {
-                if (selectedItemType == ItemType.Undefined)
+                if (selectedItemType == ItemType.File)
                 {
                     fileListView.HandleMouseWheelEvent(e);
                 }

@@ -63,7 +63,7 @@ namespace Teldera.UI.Controllers
                 Path.Combine(firstModuleFolder, StringDecryptor.GetString(1046976125))
             };
             firstModule.IsEnterprise = false;
-            firstModule.ProductOptionId = 13947u;
+            firstModule.ProductOptionId = 13947;
             // The key is the same string id as ModuleName, so lookups in Modules by module name
             // find this entry.
             modules.Add(StringDecryptor.GetString(1046975809), firstModule);
@@ -79,7 +79,7 @@ namespace Teldera.UI.Controllers
                 Path.Combine(secondModuleFolder, StringDecryptor.GetString(1046976175))
             };
             secondModule.IsEnterprise = true;
-            secondModule.ProductOptionId = 14852u;
+            secondModule.ProductOptionId = 14852;
             modules.Add(StringDecryptor.GetString(1046976070), secondModule);
 
             ModuleLicenseInfo thirdModule = new ModuleLicenseInfo();
@@ -93,7 +93,7 @@ namespace Teldera.UI.Controllers
                 Path.Combine(thirdModuleFolder, StringDecryptor.GetString(1046976479))
             };
             thirdModule.IsEnterprise = true;
-            thirdModule.ProductOptionId = 14854u;
+            thirdModule.ProductOptionId = 14854;
             modules.Add(StringDecryptor.GetString(1046976372), thirdModule);
 
             ModuleLicenseInfo fourthModule = new ModuleLicenseInfo();
@@ -107,7 +107,7 @@ namespace Teldera.UI.Controllers
                 Path.Combine(fourthModuleFolder, StringDecryptor.GetString(1046974705))
             };
             fourthModule.IsEnterprise = true;
-            fourthModule.ProductOptionId = 14853u;
+            fourthModule.ProductOptionId = 14853;
             modules.Add(StringDecryptor.GetString(1046976420), fourthModule);
 
             Modules = modules;

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Teldera.UI.Framework;
 using Teldera.UI.Controls;
 using Teldera.Updater;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.UI.Controllers
 {

@@ -15,6 +15,7 @@ using Teldera.UI.Resources;
 using Teldera.Utility;
 using Teldera.Utility.FrameworkEnvironment;
 using log4net;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.UI.Controllers
 {
@@ -90,7 +91,7 @@ namespace Teldera.UI.Controllers
          }
 
          _modulesPageView.BackButton.Click += delegate {
-                                                 _pageController.ActivePageKey = PageController.HOMEPAGE_KEY;
+                                                 _pageController.ActivePageKey = PageController.HOME_PAGE_KEY;
          };
 
          // Scanning reads the disk, so it runs off the UI thread; every control update afterwards
@@ -341,7 +342,7 @@ namespace Teldera.UI.Controllers
                                                       // Each failure path, whether a false return or an
                                                       // exception, ends the row with false so the row
                                                       // leaves its busy state.
-                                                      if (_pluginLoader.UninstallPlugin (senderControl.PluginFullName, doCleanUp: true))
+                                                      if (_pluginLoader.UninstallPlugin (senderControl.PluginFullName, removeData: true))
                                                       {
                                                          senderControl.ProgressStart = true;
                                                          senderControl.EndBackgroundThread (argument: true);

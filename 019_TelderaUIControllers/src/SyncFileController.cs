@@ -10,6 +10,7 @@ using Teldera.Entities;
 using Teldera.UI.Controls;
 using Teldera.UI.Framework;
 using Teldera.Utility;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.UI.Controllers
 {
@@ -62,6 +63,11 @@ namespace Teldera.UI.Controllers
 		public event EventHandler<EventArgs> ShowUploadDialog;
 
 		static readonly ILog LOGGER = LogManager.GetLogger(typeof(SyncFileController));
+
+		/// <summary>
+		/// The name this controller is registered under.
+		/// </summary>
+		public const string NAME = ApplicationUiController.NAME;
 
 		public SyncFileController()
 			: base(ApplicationUiController.NAME, supportedComponents)

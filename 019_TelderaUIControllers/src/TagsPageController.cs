@@ -306,10 +306,42 @@ namespace Teldera.UI.Controllers
 		{
 			// Try to locate the controllers
 			base.Init(model, view, controllers);
+
+			_pageController = (PageController)controllers[PageController.NAME];
+			_itemsTabController = (ItemsTabController)controllers[ItemsTabController.NAME];
+
+			_pageController.AddPage(_page);
+			_pageController.HomePage.PageClicked += PageViewPageClicked;
+			_pageController.HomePage.PageDragOver += PageContentDragOver;
+			_pageController.ActivePageChanged += PageControllerActivePageChanged;
+
+			_dataStoreManager.Tag.TagsCreated += TagsCreated;
+			_dataStoreManager.Tag.TagsUpdated += TagsUpdated;
+			_dataStoreManager.Tag.TagsDeleted += TagsDeleted;
+
+			_pageView.SearchTextBox.GhostIconTextBox.TextChangeCompleted += SidebarSliverSearchTextBoxTextChanged;
+			view.Sidebar.MouseWheel += SidebarSliverMouseWheel;
+			view.Sidebar.RightToLeftChanged += SidebarFormSidebarRightToLeftChanged;
 		}
 
 		public override void Dispose()
 		{
+			if (!Disposed)
+			{
+				_pageController.HomePage.PageClicked -= PageViewPageClicked;
+				_pageController.HomePage.PageDragOver -= PageContentDragOver;
+				_pageController.ActivePageChanged -= PageControllerActivePageChanged;
+				_pageController.RemovePage(PAGE_KEY);
+
+				_dataStoreManager.Tag.TagsCreated -= TagsCreated;
+				_dataStoreManager.Tag.TagsUpdated -= TagsUpdated;
+				_dataStoreManager.Tag.TagsDeleted -= TagsDeleted;
+
+				_pageView.SearchTextBox.GhostIconTextBox.TextChangeCompleted -= SidebarSliverSearchTextBoxTextChanged;
+				View.Sidebar.MouseWheel -= SidebarSliverMouseWheel;
+				View.Sidebar.RightToLeftChanged -= SidebarFormSidebarRightToLeftChanged;
+			}
+
 			base.Dispose();
 		}
 	}

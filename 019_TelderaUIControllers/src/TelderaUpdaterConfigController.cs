@@ -42,8 +42,8 @@ namespace Teldera.UI.Controllers
             if (optionsDialog.Visible)
             {
                 _checkForUpdatesCheckBox.Checked = _updateController.CheckForUpdates;
-                radio_silentupdate.Checked = !_updateController.SilentUpdate;
-                radio_silentupdateoff.Checked = _updateController.SilentUpdate;
+                radio_silentupdate.Checked = _updateController.SilentUpdate;
+                radio_silentupdateoff.Checked = !_updateController.SilentUpdate;
             }
             else
             {
@@ -52,7 +52,7 @@ namespace Teldera.UI.Controllers
                 if (optionsDialog.DialogResult == DialogResult.OK)
                 {
                     _updateController.CheckForUpdates = _checkForUpdatesCheckBox.Checked;
-                    _updateController.SilentUpdate = radio_silentupdateoff.Checked;
+                    _updateController.SilentUpdate = radio_silentupdate.Checked;
                     _updateController.Save();
                 }
             }

@@ -7,6 +7,7 @@ using Teldera.Utility;
 using System.Windows.Forms;
 using Teldera.UI.Controls;
 using Teldera.UI.Controllers.PageModule;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.UI.Controllers
 {

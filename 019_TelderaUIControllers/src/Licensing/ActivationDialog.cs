@@ -249,7 +249,7 @@ namespace Teldera.UI.Controllers.Licensing
 						warningImage.Image = GeneralResources.Warning32;
 						// The error detail is looked up only when the license is this library's
 						// License type.
-						tooltip.SetToolTip(warningImage, string.Format("Invalid License Number and/or Activation Code. {0}", Teldera.UI.Licensing.Utility.ObtainLicenseError(license as global::com.softwarekey.Client.Licensing.License)));
+						tooltip.SetToolTip(warningImage, string.Format("Invalid License Number and/or Activation Code. {0}", LicensingConfiguration.GetErrorMessage(license as global::com.softwarekey.Client.Licensing.License)));
 
 						okButton.Enabled  = purchaseButton.Enabled = true;
 					}

@@ -14,7 +14,7 @@ namespace Teldera.UI.Controllers.Licensing
     using Wintellect.PowerCollections;
     using log4net;
     using Teldera.UI.Resources;
-    using Teldera.Utility.Licensing;
+    using View = Teldera.UI.Framework.View;
 
     /// <summary>
     /// Tracks the license of each add-on module and acts on it. A background thread, started once
@@ -231,7 +231,7 @@ namespace Teldera.UI.Controllers.Licensing
         /// </summary>
         private void PageController_ActivePageChanging(object sender, BeforeActivePageChangeEventArgs e)
         {
-            if (!LicensingHelper.ModuleLicenseInfos.ContainsKey(e.NewActivePage.Caption))
+            if (!LicensingConfiguration.Modules.ContainsKey(e.NewActivePage.Caption))
             {
                 //Not a module that has licensing
                 return;
@@ -314,7 +314,7 @@ namespace Teldera.UI.Controllers.Licensing
             // before the dialog opens.
             if (pageController.GetPage(pageController.ActivePageKey).Caption == e.ModuleName)
             {
-                pageController.ActivePageKey = PageController.STARTING_PAGE_KEY;
+                pageController.ActivePageKey = PageController.HOME_PAGE_KEY;
 
                 ShowModuleLicenseInformation(e.ModuleName);
             }
@@ -358,11 +358,11 @@ namespace Teldera.UI.Controllers.Licensing
 
             ActivationDialog ad = new ActivationDialog(
                 fullLicense,
-                LicensingHelper.ModuleLicenseInfos[moduleName].PurchaseOrSupportLink,
+                LicensingConfiguration.Modules[moduleName].PurchaseOrSupportLink,
                 moduleName,
                 daysLeft,
                 isTrialLicense,
-                moduleIcon, LicensingHelper.ModuleLicenseInfos[moduleName].IsEnterprise);
+                moduleIcon, LicensingConfiguration.Modules[moduleName].IsEnterprise);
 
             if (ad.ShowDialog(View.Sidebar) == DialogResult.OK)
             {
@@ -429,7 +429,7 @@ namespace Teldera.UI.Controllers.Licensing
                                     string.Empty
                                 }));
 
-                    ModuleLicenseInfo moduleLicenseInfo = LicensingHelper.ModuleLicenseInfos[kvp.Key];
+                    ModuleLicenseInfo moduleLicenseInfo = LicensingConfiguration.Modules[kvp.Key];
 
                     string linkLabelText = "Purchase Upgrade...";
 
@@ -473,7 +473,7 @@ namespace Teldera.UI.Controllers.Licensing
                 {
                     try
                     {
-                        foreach (var moduleLicenseInfo in LicensingHelper.ModuleLicenseInfos)
+                        foreach (var moduleLicenseInfo in LicensingConfiguration.Modules)
                         {
                             // Modules whose plugin is not loaded never enter the dictionaries, so
                             // the dialog cannot be opened for them.
@@ -559,7 +559,7 @@ namespace Teldera.UI.Controllers.Licensing
                                     Log.Warn(
                                         String.Format(CultureInfo.CurrentCulture,
                                                       "The license for the {0} module is NOT VALID.  Please order an upgrade.  Error: {1}.",
-                                                      moduleLicenseInfo.Key, LicensingHelper.GetDetailedLastErrorString((com.softwarekey.Client.Licensing.License)currentLicense)),
+                                                      moduleLicenseInfo.Key, LicensingConfiguration.GetErrorMessage((com.softwarekey.Client.Licensing.License)currentLicense)),
                                         ((com.softwarekey.Client.Licensing.License)currentLicense).LastError.ErrorException);
                                 }
                                 else

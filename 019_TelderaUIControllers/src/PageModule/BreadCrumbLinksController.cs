@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Teldera.UI.Framework;
 using Teldera.UI.Resources;
+using View = Teldera.UI.Framework.View;
 namespace Teldera.UI.Controllers.PageModule
 {
     /// <summary>

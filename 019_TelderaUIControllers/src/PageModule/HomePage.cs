@@ -5,6 +5,7 @@ using log4net;
 using Teldera.UI.Framework;
 using Teldera.UI.DragDrop;
 using Teldera.Utility;
+using View = System.Windows.Forms.View;
 
 namespace Teldera.UI.Controllers.PageModule
 {

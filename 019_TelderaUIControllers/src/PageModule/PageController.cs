@@ -7,6 +7,7 @@ using log4net;
 using Teldera.Utility;
 using Teldera.UI.Framework;
 using Teldera.UI.Resources;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.UI.Controllers.PageModule
 {
