@@ -15,6 +15,10 @@ namespace Teldera.IPC
     {
         /// <summary>THe default port name TelderaApplication (and components) are using to communicate.</summary>
         public const string TELDERA_APP_IPC_PORT_NAME = "teldera";
+        /// <summary>
+        /// Name of the channel, by which Dispose finds it again.
+        /// </summary>
+        private const string CHANNEL_NAME = "ipc://89c14d00-ca72-4d42-b7da-8e187783623c";
 
         #region Registration operations
 
@@ -71,6 +75,7 @@ namespace Teldera.IPC
         {
             IDictionary ipcProperties = new Hashtable();
             ipcProperties["portName"] = portName;
+            ipcProperties["name"] = CHANNEL_NAME;
             // Client channel parameters
             BinaryClientFormatterSinkProvider ipcClientChannelProvider =
                 new BinaryClientFormatterSinkProvider();
@@ -91,8 +96,7 @@ namespace Teldera.IPC
         /// </summary>
         public static void Dispose()
         {
-            const string myURI = "ipc://89c14d00-ca72-4d42-b7da-8e187783623c";
-            IChannel ipcChannel = ChannelServices.GetChannel(myURI);
+            IChannel ipcChannel = ChannelServices.GetChannel(CHANNEL_NAME);
 
             if (ipcChannel != null) {
                 ChannelServices.UnregisterChannel(ipcChannel);

@@ -360,9 +360,9 @@ namespace Teldera.UI.Controllers
                                                 }
 
                                                 //Else the module is not installed, install
-                                                if (senderControl.FrameworkVersion == FrameworkVersion.FW_35.ToString())
+                                                if (senderControl.FrameworkVersion == FrameworkVersion.Fx35.ToString())
                                                 {
-                                                   if (!FrameworkVersionDetection.IsInstalled (FrameworkVersion.FW_35))
+                                                   if (!FrameworkVersionDetection.IsInstalled (FrameworkVersion.Fx35))
                                                    {
                                                       var fx35RequiredErrorDialog = new Fx35RequiredErrorDialog ();
                                                       fx35RequiredErrorDialog.ShowDialog (senderControl.PluginName);

@@ -29,5 +29,10 @@ namespace Teldera.Utility.FrameworkEnvironment {
         ///     Framework version 3.5(including sp1).
         /// </summary>
         Fx35,
+
+        /// <summary>
+        ///     .NET Framework 4.0.
+        /// </summary>
+        Fx40,
     }
 }

@@ -52,7 +52,7 @@ namespace Teldera.UI.Controls
                     switch (e.CollectionChangeType)
                     {
                         // Everything added to the collection is supposed to now be considered part of us.
-                        case CollectionChangeType.Add:
+                        case CollectionChangeType.ItemsAdded:
 
                             foreach (ILightweightControl control in e.ChangeItems)
                             {
@@ -65,7 +65,7 @@ namespace Teldera.UI.Controls
 
 
                         // If a control is removed from the collection, it can't be part of us anymore.
-                        case CollectionChangeType.Remove:
+                        case CollectionChangeType.ItemsRemoved:
 
                             foreach (ILightweightControl control in e.ChangeItems)
                             {
@@ -77,7 +77,7 @@ namespace Teldera.UI.Controls
                             break;
 
 
-                        case CollectionChangeType.Clear:
+                        case CollectionChangeType.CollectionCleared:
 
                             // Clear detaches every child listed in the mirror, not the items
                             // carried by the event.
