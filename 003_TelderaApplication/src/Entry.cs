@@ -51,7 +51,15 @@ namespace Teldera.Application
 			if (args.Length >= 1 && OPEN_LOG_FOLDER_SWITCH == args[0])
 			{
 				//Open Explorer for log folder
-				Process.Start("explorer.exe", ApplicationPaths.UserLogsFolder);
+				try
+				{
+					Process.Start("explorer.exe", ApplicationPaths.UserLogsFolder);
+				}
+				catch (System.ComponentModel.Win32Exception)
+				{
+					// No explorer.exe (not Windows): the system's file manager opens the folder.
+					Process.Start(ApplicationPaths.UserLogsFolder);
+				}
 				return;
 			}
 
@@ -83,7 +91,7 @@ namespace Teldera.Application
 							File.Copy(initialDataFileName, destFileName, true);
 						}
 
-						foreach (string logFileName in Directory.GetFiles(ApplicationPaths.BaseFolder + "\\" + LOG_FOLDER))
+						foreach (string logFileName in Directory.GetFiles(ApplicationPaths.UserLogsFolder))
 						{
 							if (!logFileName.EndsWith(INSTALL_LOG))
 							{
@@ -197,7 +205,16 @@ namespace Teldera.Application
 
 		public static void SendMessage(ApplicationMessage applicationMessage)
 		{
-			IntPtr handle = NativeFunctions.CreateFile(PIPE_NAME, NativeFunctions.GENERIC_WRITE, 0, IntPtr.Zero, NativeFunctions.OPEN_EXISTING, 0, IntPtr.Zero);
+			IntPtr handle;
+			try
+			{
+				handle = NativeFunctions.CreateFile(PIPE_NAME, NativeFunctions.GENERIC_WRITE, 0, IntPtr.Zero, NativeFunctions.OPEN_EXISTING, 0, IntPtr.Zero);
+			}
+			catch (DllNotFoundException)
+			{
+				// No Windows pipes here (Mono): the message is dropped as if no pipe were open.
+				return;
+			}
 			// If no pipe is open to connect to, CreateFile returns INVALID_HANDLE_VALUE (-1) and
 			// the message is dropped quietly.
 			if (-1 != handle.ToInt32())
@@ -305,7 +322,7 @@ namespace Teldera.Application
 						switch (applicationMessage)
 						{
 							case ApplicationMessage.Activate:
-								// Activate is received but no action is taken here.
+								applicationController.Activate();
 								break;
 							case ApplicationMessage.Quit:
 								applicationController.Quit();

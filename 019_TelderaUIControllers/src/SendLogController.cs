@@ -86,7 +86,14 @@ namespace Teldera.UI.Controllers
                 MessageBox.Show(this.View.Sidebar,
                     string.Format("The log files have been collected in{0}{1}{0}Please send this file to support.", Environment.NewLine, zipPath),
                     "Send log", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                FileUtility.ShowInExplorer(zipPath);
+                try
+                {
+                    FileUtility.ShowInExplorer(zipPath);
+                }
+                catch (System.ComponentModel.Win32Exception exception)
+                {
+                    LOG.Warn("No file manager to show the collected logs in.", exception);
+                }
             }
             catch (Exception exception)
             {
