@@ -64,18 +64,11 @@ namespace Teldera.Entities
 		}
 
 		/// <summary>
-		/// Doubling when renamable gives "Work" with and without the flag different hashes, while
-		/// Equals still treats them as equal.
+		/// Hashes the name without regard to case, as Equals compares it.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			int hashCode = CaseInsensitiveStringComparer.Instance.GetHashCode(Name);
-			
-			if (canUserRename)
-			{
-				hashCode *= 2;
-			}
-			return hashCode;
+			return CaseInsensitiveStringComparer.Instance.GetHashCode(Name);
 		}
 
 		#region IComparable<Tag> Members

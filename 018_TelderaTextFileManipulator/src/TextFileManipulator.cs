@@ -26,21 +26,22 @@ namespace Teldera.TextFileManipulator
 				string tempFilePath = args[0] + ".temp";
 				Stream target = new BufferedStream(new FileStream(tempFilePath, FileMode.Create, FileAccess.Write));
 
-				// An unknown switch matches none of these branches, so the source is copied to
-				// nothing and the file ends up empty.
+				// An unknown switch throws, so the file is left unchanged.
 				if (args[1] == REPLACE_PATTERN_SWITCH)
 				{
 					ReplacePattern(source, target, args[2], args[3]);
 				}
-
-				if (args[1] == INCLUDE_SCRIPT_SWITCH)
+				else if (args[1] == INCLUDE_SCRIPT_SWITCH)
 				{
 					IncludeScript(source, target, args[2]);
 				}
-
-				if (args[1] == REMOVE_SCRIPT_SWITCH)
+				else if (args[1] == REMOVE_SCRIPT_SWITCH)
 				{
 					RemoveScript(source, target, args[2]);
+				}
+				else
+				{
+					throw new ArgumentException("Unknown switch " + args[1]);
 				}
 
 				source.Close();
