@@ -210,7 +210,7 @@ namespace Teldera.Application
 			{
 				handle = NativeFunctions.CreateFile(PIPE_NAME, NativeFunctions.GENERIC_WRITE, 0, IntPtr.Zero, NativeFunctions.OPEN_EXISTING, 0, IntPtr.Zero);
 			}
-			catch (DllNotFoundException)
+			catch (Exception exception) when (exception is DllNotFoundException || exception is EntryPointNotFoundException)
 			{
 				// No Windows pipes here (Mono): the message is dropped as if no pipe were open.
 				return;

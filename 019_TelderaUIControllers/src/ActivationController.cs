@@ -34,7 +34,15 @@ namespace Teldera.UI.Controllers
         {
             // The desktop list view handle is captured once, at construction. The timer compares
             // against this value later.
-            this.desktopListViewHandle = WindowHandleUtility.GetDesktopListViewHandle();
+            try
+            {
+                this.desktopListViewHandle = WindowHandleUtility.GetDesktopListViewHandle();
+            }
+            catch (Exception exception) when (exception is DllNotFoundException || exception is EntryPointNotFoundException)
+            {
+                // No Windows desktop window here (Mono): no desktop to recognise.
+                this.desktopListViewHandle = IntPtr.Zero;
+            }
         }
 
         public override void Init(Model model, View view, IDictionary<string, IController> controllers)
@@ -120,11 +128,21 @@ namespace Teldera.UI.Controllers
         /// </summary>
         private bool IsAnotherProgramFocused()
         {
-            IntPtr foregroundWindowHandle = NativeFunctions.GetForegroundWindow();
+            uint foregroundWindowProcessId;
+            uint windowProcessId;
+            try
+            {
+                IntPtr foregroundWindowHandle = NativeFunctions.GetForegroundWindow();
 
-            // Checked the process-based thread
-            uint foregroundWindowProcessId = NativeFunctions.GetWindowThreadProcessId(foregroundWindowHandle, IntPtr.Zero);
-            uint windowProcessId = NativeFunctions.GetWindowThreadProcessId(this.View.Sidebar.Handle, IntPtr.Zero);
+                // Checked the process-based thread
+                foregroundWindowProcessId = NativeFunctions.GetWindowThreadProcessId(foregroundWindowHandle, IntPtr.Zero);
+                windowProcessId = NativeFunctions.GetWindowThreadProcessId(this.View.Sidebar.Handle, IntPtr.Zero);
+            }
+            catch (Exception exception) when (exception is DllNotFoundException || exception is EntryPointNotFoundException)
+            {
+                // No Windows window functions here (Mono): the sidebar counts as focused when active.
+                return Form.ActiveForm != this.View.Sidebar;
+            }
 
             return (foregroundWindowProcessId != windowProcessId);
         }
@@ -150,9 +168,18 @@ namespace Teldera.UI.Controllers
         {
             // The current foreground window must be captured before focusing the sidebar, or
             // DeactivateTeldera would get the sidebar's own handle back.
-            this.telderaInstanceToActivate = NativeFunctions.GetForegroundWindow();
+            try
+            {
+                this.telderaInstanceToActivate = NativeFunctions.GetForegroundWindow();
 
-            WindowHandleUtility.Focus(this.View.Sidebar.Handle);
+                WindowHandleUtility.Focus(this.View.Sidebar.Handle);
+            }
+            catch (Exception exception) when (exception is DllNotFoundException || exception is EntryPointNotFoundException)
+            {
+                // No Windows window functions here (Mono): the form activates itself.
+                this.telderaInstanceToActivate = IntPtr.Zero;
+                this.View.Sidebar.Activate();
+            }
 
             this.View.Sidebar.WindowState = FormWindowState.Normal;
             this.Model.Sidebar.IsExpanded = true;
@@ -198,6 +225,8 @@ namespace Teldera.UI.Controllers
 
             if (this.Model.Sidebar.IsExpanded)
             {
+              try
+              {
                 // Probes the top corner on the docked side. On the right edge it uses Right - 1,
                 // because Right is one pixel past the form.
                 IntPtr hoverWindowHandle = NativeFunctions.WindowFromPoint(
@@ -237,6 +266,12 @@ namespace Teldera.UI.Controllers
                         }
                     }
                 }
+              }
+              catch (Exception exception) when (exception is DllNotFoundException || exception is EntryPointNotFoundException)
+              {
+                  // No Windows window functions here (Mono): the desktop can't be probed.
+                  this.activationChecker.Stop();
+              }
             }
         }
 
