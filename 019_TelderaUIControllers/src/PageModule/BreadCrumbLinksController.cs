@@ -157,7 +157,18 @@ namespace Teldera.UI.Controllers.PageModule
         {
             // Region width and height follow the current caption size, with 10 pixel corner
             // ellipses.
-            IntPtr ptrRgn = CreateRoundRectRgn(0, 0, _homePageLink.CaptionLinkLabel.Width, _homePageLink.CaptionLinkLabel.Height, 10, 10);
+            IntPtr ptrRgn;
+            try
+            {
+                ptrRgn = CreateRoundRectRgn(0, 0, _homePageLink.CaptionLinkLabel.Width, _homePageLink.CaptionLinkLabel.Height, 10, 10);
+            }
+            catch (Exception exception) when (exception is DllNotFoundException || exception is EntryPointNotFoundException)
+            {
+                // No Windows GDI here (Mono): the box gets square corners.
+                ptrRgn = IntPtr.Zero;
+                e.Graphics.FillRectangle(_subPageLinkBrush, 0, 0, _homePageLink.CaptionLinkLabel.Width, _homePageLink.CaptionLinkLabel.Height);
+            }
+            if (ptrRgn != IntPtr.Zero)
             try
             {
                 Region r = Region.FromHrgn(ptrRgn);
