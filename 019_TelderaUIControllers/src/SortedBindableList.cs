@@ -7,10 +7,10 @@ namespace Teldera.UI.Controllers
 {
     /// <summary>
     /// A list kept in sort order (the comparer's, or the items' own), that tells the list view it
-    /// is bound to about its changes. While events are suspended, changes are collected and one
-    /// reset is raised when they resume.
+    /// is bound to about its changes (as an <see cref="IBindingList"/>). While events are
+    /// suspended, changes are collected and one reset is raised when they resume.
     /// </summary>
-    public class SortedBindableList<T> : IList<T>
+    public class SortedBindableList<T> : IList<T>, IBindingList
     {
         private readonly List<T> items = new List<T>();
         private readonly IComparer<T> comparer;
@@ -147,6 +147,42 @@ namespace Teldera.UI.Controllers
                 OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
             }
         }
+
+        #region IBindingList: change notification only; the list sorts itself
+
+        bool IBindingList.AllowEdit { get { return false; } }
+        bool IBindingList.AllowNew { get { return false; } }
+        bool IBindingList.AllowRemove { get { return true; } }
+        bool IBindingList.SupportsChangeNotification { get { return true; } }
+        bool IBindingList.SupportsSearching { get { return false; } }
+        bool IBindingList.SupportsSorting { get { return false; } }
+        bool IBindingList.IsSorted { get { return false; } }
+        ListSortDirection IBindingList.SortDirection { get { return ListSortDirection.Ascending; } }
+        PropertyDescriptor IBindingList.SortProperty { get { return null; } }
+        object IBindingList.AddNew() { throw new NotSupportedException(); }
+        void IBindingList.AddIndex(PropertyDescriptor property) { }
+        void IBindingList.ApplySort(PropertyDescriptor property, ListSortDirection direction) { throw new NotSupportedException(); }
+        int IBindingList.Find(PropertyDescriptor property, object key) { throw new NotSupportedException(); }
+        void IBindingList.RemoveIndex(PropertyDescriptor property) { }
+        void IBindingList.RemoveSort() { throw new NotSupportedException(); }
+
+        bool IList.IsFixedSize { get { return false; } }
+        bool IList.IsReadOnly { get { return false; } }
+        object IList.this[int index]
+        {
+            get { return items[index]; }
+            set { throw new NotSupportedException("The list keeps its own order: use Add and Remove."); }
+        }
+        int IList.Add(object value) { Add((T)value); return IndexOf((T)value); }
+        bool IList.Contains(object value) { return value is T && Contains((T)value); }
+        int IList.IndexOf(object value) { return value is T ? IndexOf((T)value) : -1; }
+        void IList.Insert(int index, object value) { Insert(index, (T)value); }
+        void IList.Remove(object value) { if (value is T) { Remove((T)value); } }
+        bool ICollection.IsSynchronized { get { return false; } }
+        object ICollection.SyncRoot { get { return ((ICollection)items).SyncRoot; } }
+        void ICollection.CopyTo(Array array, int index) { ((ICollection)items).CopyTo(array, index); }
+
+        #endregion
 
         protected virtual void OnListChanged(ListChangedEventArgs e)
         {
