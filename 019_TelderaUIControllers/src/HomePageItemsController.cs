@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using log4net;
 
-using Teldera.Data;
 using Teldera.DataStore;
 using Teldera.UI.Controllers.PageModule;
 using Teldera.UI.Controls.Custom;

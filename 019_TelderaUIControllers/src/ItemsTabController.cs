@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 using log4net;
-using Teldera.Data;
 using Teldera.DataStore;
 using Teldera.Entities;
 using Teldera.Search;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Teldera.Entities;
+using Teldera.UI.Controls.Custom;
 using Teldera.Utility;
 
 namespace Teldera.UI.Controllers

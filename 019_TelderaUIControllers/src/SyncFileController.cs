@@ -64,11 +64,6 @@ namespace Teldera.UI.Controllers
 
 		static readonly ILog LOGGER = LogManager.GetLogger(typeof(SyncFileController));
 
-		/// <summary>
-		/// The name this controller is registered under.
-		/// </summary>
-		public const string NAME = ApplicationUiController.NAME;
-
 		public SyncFileController()
 			: base(ApplicationUiController.NAME, supportedComponents)
 		{

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using log4net;
 
-using Teldera.Data;
 using Teldera.Utility;
 
 using Teldera.Entities;
