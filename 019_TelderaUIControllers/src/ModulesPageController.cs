@@ -345,16 +345,16 @@ namespace Teldera.UI.Controllers
                                                       if (_pluginLoader.UninstallPlugin (senderControl.PluginFullName, removeData: true))
                                                       {
                                                          senderControl.ProgressStart = true;
-                                                         senderControl.EndBackgroundThread (argument: true);
+                                                         senderControl.EndBackgroundThread (succeeded: true);
                                                       }
                                                       else
                                                       {
-                                                         senderControl.EndBackgroundThread (argument: false);
+                                                         senderControl.EndBackgroundThread (succeeded: false);
                                                       }
                                                    }
                                                    catch (Exception)
                                                    {
-                                                      senderControl.EndBackgroundThread (argument: false);
+                                                      senderControl.EndBackgroundThread (succeeded: false);
                                                    }
 
                                                    return;
@@ -367,7 +367,7 @@ namespace Teldera.UI.Controllers
                                                    {
                                                       var fx35RequiredErrorDialog = new Fx35RequiredErrorDialog ();
                                                       fx35RequiredErrorDialog.ShowDialog (senderControl.PluginName);
-                                                      senderControl.EndBackgroundThread (argument: false);
+                                                      senderControl.EndBackgroundThread (succeeded: false);
                                                       return;
                                                    }
                                                 }
@@ -401,11 +401,11 @@ namespace Teldera.UI.Controllers
 
                                                    if (pluginInstallProc.ExitCode == 1)
                                                    {
-                                                      senderControl.EndBackgroundThread (argument: false);
+                                                      senderControl.EndBackgroundThread (succeeded: false);
                                                    }
                                                    else
                                                    {
-                                                      senderControl.EndBackgroundThread (argument: true);
+                                                      senderControl.EndBackgroundThread (succeeded: true);
                                                       // The plugin rescan is run synchronously on the UI
                                                       // thread.
                                                       View.Sidebar.Invoke (new EventHandler (delegate {
@@ -416,7 +416,7 @@ namespace Teldera.UI.Controllers
                                                 catch (Exception ex)
                                                 {
                                                    _log.Error ("Plugin installation failed", ex);
-                                                   senderControl.EndBackgroundThread (argument: false);
+                                                   senderControl.EndBackgroundThread (succeeded: false);
                                                 }
                                              };
             }

@@ -137,18 +137,18 @@ namespace Teldera.UI.Controllers
 			{
 				syncFile.IsReadonly = isReadonly;
 
-				if (syncFile.Status == SyncFileStatus.NEW)
+				if (syncFile.Status == SyncFileStatus.None)
 				{
 					LOGGER.DebugFormat("Downloading and opening [Item: {0} - {1}].", fileItem.Path, fileItem.Description);
 					downloadAndOpen(syncFile, downloadHandler);
 				}
-				else if (syncFile.Status == SyncFileStatus.DOWNLOADING)
+				else if (syncFile.Status == SyncFileStatus.Downloading)
 				{
 					LOGGER.DebugFormat("Still downloading [Item: {0} - {1}].", fileItem.Path, fileItem.Description);
 					showProgressFor(fileItem);
 				}
-				else if (syncFile.Status == SyncFileStatus.DOWNLOADED
-								&& refreshStatus(syncFile).Status == SyncFileStatus.DOWNLOADED
+				else if (syncFile.Status == SyncFileStatus.Synchronized
+								&& refreshStatus(syncFile).Status == SyncFileStatus.Synchronized
 								&& !isFileBusy(syncFile.LocalFilePath))
 				{
 					LOGGER.DebugFormat("Re-downloading and opening [Item: {0} - {1}].", fileItem.Path, fileItem.Description);
@@ -218,7 +218,7 @@ namespace Teldera.UI.Controllers
 			SyncFileStatus status = syncFile.Status;
 			// Set before the handler runs, so a second OpenFile for the same item brings the
 			// progress form forward instead of starting another download.
-			syncFile.Status = SyncFileStatus.DOWNLOADING;
+			syncFile.Status = SyncFileStatus.Downloading;
 
 			if (syncFile.LocalFilePath == null)
 			{
@@ -264,7 +264,7 @@ namespace Teldera.UI.Controllers
 					}
 					else
 					{
-						syncFile.Status = SyncFileStatus.DOWNLOADED;
+						syncFile.Status = SyncFileStatus.Synchronized;
 						syncFile.DownloadTime = DateTime.Now;
 
 						FileInfo fileInfo = new FileInfo(syncFile.LocalFilePath);
@@ -455,13 +455,13 @@ namespace Teldera.UI.Controllers
 			{
 				lock (syncFiles)
 				{
-					if (syncFile.Status == SyncFileStatus.UPLOADING)
+					if (syncFile.Status == SyncFileStatus.Uploading)
 					{
 						involvedCount++;
 					}
-					else if (syncFile.Status == SyncFileStatus.DOWNLOADED || syncFile.Status == SyncFileStatus.CHANGED)
+					else if (syncFile.Status == SyncFileStatus.Synchronized || syncFile.Status == SyncFileStatus.Dirty)
 					{
-						if (refreshStatus(syncFile).Status == SyncFileStatus.CHANGED)
+						if (refreshStatus(syncFile).Status == SyncFileStatus.Dirty)
 						{
 							involvedCount++;
 							// A true result from isReadyToUploadOnListenerObservation holds the
@@ -495,11 +495,11 @@ namespace Teldera.UI.Controllers
 			{
 				lock (syncFile)
 				{
-					if (syncFile.Status == SyncFileStatus.CHANGED || syncFile.Status == SyncFileStatus.UPLOADING)
+					if (syncFile.Status == SyncFileStatus.Dirty || syncFile.Status == SyncFileStatus.Uploading)
 					{
 						return true;
 					}
-					if (syncFile.Status == SyncFileStatus.DOWNLOADED && refreshStatus(syncFile).Status == SyncFileStatus.CHANGED)
+					if (syncFile.Status == SyncFileStatus.Synchronized && refreshStatus(syncFile).Status == SyncFileStatus.Dirty)
 					{
 						return true;
 					}
@@ -522,12 +522,12 @@ namespace Teldera.UI.Controllers
 				{
 					// Reverting the file to its downloaded time and size makes it count as
 					// unchanged again.
-					syncFile.Status = SyncFileStatus.DOWNLOADED;
+					syncFile.Status = SyncFileStatus.Synchronized;
 					snapshots.Clear();
 				}
 				else
 				{
-					syncFile.Status = SyncFileStatus.CHANGED;
+					syncFile.Status = SyncFileStatus.Dirty;
 					// A snapshot is appended only when it differs from the last one, so repeated
 					// scans of an idle file add nothing. The list is never empty while the status
 					// is CHANGED from a scan.
@@ -715,7 +715,7 @@ namespace Teldera.UI.Controllers
 		{
 			lock (syncFile)
 			{
-				syncFile.Status = SyncFileStatus.UPLOADING;
+				syncFile.Status = SyncFileStatus.Uploading;
 			}
 
 			lock (uploadingQueue)
@@ -746,7 +746,7 @@ namespace Teldera.UI.Controllers
 					// until it is edited again.
 					syncFile.BaseSnapshot = syncFile.Snapshots[syncFile.Snapshots.Count - 1];
 					syncFile.Snapshots.Clear();
-					syncFile.Status = SyncFileStatus.DOWNLOADED;
+					syncFile.Status = SyncFileStatus.Synchronized;
 				}
 			}
 			else
@@ -797,7 +797,7 @@ namespace Teldera.UI.Controllers
 					 // Fall-through...
 					 lock (syncFile)
 					 {
-						 syncFile.Status = SyncFileStatus.CHANGED;
+						 syncFile.Status = SyncFileStatus.Dirty;
 					 }
 				 });
 			}

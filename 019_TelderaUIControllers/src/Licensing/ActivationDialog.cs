@@ -223,7 +223,7 @@ namespace Teldera.UI.Controllers.Licensing
 			// concurrent activation.
 			okButton.Enabled      = purchaseButton.Enabled = false;
 
-			new Thread(delegate
+			new Thread((ThreadStart)delegate
 			{
 				// Runs off the UI thread; the activation code text is read from this worker
 				// thread.
