@@ -287,7 +287,16 @@ namespace Teldera.Application
         {
             // Plugins load only after the sliver is first shown, so the window appears before the
             // plugins are ready.
-            this.pluginLoader.Init(this.dataStoreManager, ApplicationPaths.PluginsFolder);
+            try
+            {
+                this.pluginLoader.Init(this.dataStoreManager, ApplicationPaths.PluginsFolder);
+            }
+            catch (Exception exception)
+            {
+                // Windows hands an exception of a Shown handler to Application.ThreadException and
+                // the program goes on; Mono lets it end the message loop. Handed on the same way.
+                System.Windows.Forms.Application.OnThreadException(exception);
+            }
         }
 
         private void SidebarSliverBeforeClose(object sender, EventArgs e)
