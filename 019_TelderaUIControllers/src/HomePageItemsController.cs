@@ -137,9 +137,8 @@ namespace Teldera.UI.Controllers
         /// <param name="loadHomePageItems">if set to <c>true</c> [load home page items].</param>
         private void DisplayPageTabGroup(bool loadHomePageItems)
         {
-            // The controller's registry name is passed as the page key, the same value compared
-            // against ActivePageKey in the handlers.
-            _itemsTabController.ShowAllItems(ControllerRegistry.Names.HomePageItemsController, _pageImage, loadHomePageItems);
+            // The whole library is listed under the same caption the modules page gives it.
+            _itemsTabController.ShowAllItems(LocalizedText.LIST_ALL_ITEMS_CAPTION, _pageImage, loadHomePageItems);
         }
 
         /// <summary>

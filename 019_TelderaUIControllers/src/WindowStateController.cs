@@ -77,24 +77,30 @@ namespace Teldera.UI.Controllers
 
             LOG.DebugFormat("Window state: expanded={0}, docked={1}, edge={2}", sidebarModel.IsExpanded, sidebarModel.IsDocked, sidebarModel.DockEdge);
 
+            SidebarSliverForm sliver = this.View.SidebarSliver;
             if (sidebarModel.IsDocked && sidebarModel.DockEdge != null)
             {
+                // The sliver is an application bar on the edge: narrow while the sidebar shows
+                // beside it, wider while the sidebar is collapsed into it.
                 ApplicationBarEdge edge = sidebarModel.DockEdge.Value;
                 int sliverWidth = sidebarModel.IsExpanded ? SidebarSliverForm.EXPANDED_WIDTH : SidebarSliverForm.MINIMIZED_WIDTH;
-                this.View.SidebarSliver.ScreenEdge = edge;
-                this.View.SidebarSliver.ApplicationBarBounds = new Rectangle(0, 0, sliverWidth, 0);
+                sliver.IsRegistered = true;
+                sliver.ScreenEdge = edge;
+                sliver.ApplicationBarBounds = new Rectangle(0, 0, sliverWidth, 0);
+                Rectangle sliverBounds = sliver.ApplicationBarBounds;
+                if (sliverBounds.Height > 0)
+                {
+                    sliver.Bounds = sliverBounds;
+                }
 
-                Rectangle workingArea = Screen.FromControl(this.View.SidebarSliver).WorkingArea;
                 Form sidebar = this.View.Sidebar;
-                int left = edge == ApplicationBarEdge.Left
-                    ? workingArea.Left + SidebarSliverForm.EXPANDED_WIDTH
-                    : workingArea.Right - SidebarSliverForm.EXPANDED_WIDTH - sidebar.Width;
+                int left = edge == ApplicationBarEdge.Left ? sliver.Bounds.Right : sliver.Bounds.Left - sidebar.Width;
                 sidebar.WindowState = FormWindowState.Normal;
-                sidebar.Bounds = new Rectangle(left, workingArea.Top, sidebar.Width, workingArea.Height);
+                sidebar.Bounds = new Rectangle(left, sliver.Bounds.Top, sidebar.Width, sliver.Bounds.Height);
             }
             else
             {
-                this.View.SidebarSliver.ApplicationBarBounds = new Rectangle(0, 0, SidebarSliverForm.MINIMIZED_WIDTH, 0);
+                sliver.IsRegistered = false;
             }
 
             if (sidebarModel.IsExpanded || !sidebarModel.IsDocked)
