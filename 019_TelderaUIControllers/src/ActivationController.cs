@@ -140,8 +140,9 @@ namespace Teldera.UI.Controllers
             }
             catch (Exception exception) when (exception is DllNotFoundException || exception is EntryPointNotFoundException)
             {
-                // No Windows window functions here (Mono): the sidebar counts as focused when active.
-                return Form.ActiveForm != this.View.Sidebar;
+                // No Windows window functions here (Mono): other programs' windows can't be told
+                // apart, so the pointer never switches focus by itself.
+                return false;
             }
 
             return (foregroundWindowProcessId != windowProcessId);
