@@ -103,7 +103,8 @@ namespace Teldera.Updater
                 InstallProgressForm installProgressForm = new InstallProgressForm();
                 Process process = new Process();
                 installProgressForm.BackgroundThread += new EventHandler((sender, e) => {
-                    process.StartInfo.FileName = "\"" + destFile + "\"";
+                    // Unquoted: Mono does not find a quoted file name; ShellExecute needs no quotes.
+                    process.StartInfo.FileName = destFile;
                     process.StartInfo.Arguments = TELDERA_INSTALLER_ARGUMENTS + (File.Exists(SHORT_CUT_PATH) ? string.Empty : TELDERA_INSTALLER_NO_AUTOSTART_ARGUMENT);
                     process.Start();
                     process.WaitForExit();
@@ -246,7 +247,8 @@ namespace Teldera.Updater
         {
             try
             {
-                string configFile = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), CONFIG_FILE_NAME);
+                // The program's folder: under Mono the main module is the mono binary.
+                string configFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CONFIG_FILE_NAME);
                 if (File.Exists(configFile))
                 {
                     using (StreamReader reader = new StreamReader(configFile))
