@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Net;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace Teldera.Updater
@@ -32,16 +33,31 @@ namespace Teldera.Updater
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new MethodInvoker(Close));
+                SendToForm(new MethodInvoker(Close));
                 return;
             }
             base.Close();
         }
 
+        private void SendToForm(Delegate method, params object[] args)
+        {
+            try
+            {
+                BeginInvoke(method, args);
+            }
+            catch (InvalidOperationException)
+            {
+                // The form is already closed.
+            }
+        }
+
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
-            webClient.DownloadFileAsync(new Uri(url), destinationFile);
+            // Started off the UI thread, so that the WebClient events do not go through a
+            // synchronization context captured here (under Mono only the first UI thread's works);
+            // they are sent to this form below.
+            ThreadPool.QueueUserWorkItem(delegate { webClient.DownloadFileAsync(new Uri(url), destinationFile); });
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)
@@ -54,7 +70,7 @@ namespace Teldera.Updater
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new DownloadProgressChangedEventHandler(WebClientDownloadProgressChanged), sender, e);
+                SendToForm(new DownloadProgressChangedEventHandler(WebClientDownloadProgressChanged), sender, e);
                 return;
             }
             _progressBar.Value = Math.Max(0, Math.Min(100, e.ProgressPercentage));

@@ -239,7 +239,7 @@ namespace Teldera.Updater
             {
                 return;
             }
-            ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, INSTALL_PROCESS_FILE_NAME), "\"" + installerFile + "\"");
+            ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(ApplicationPaths.BinFolder, INSTALL_PROCESS_FILE_NAME), "\"" + installerFile + "\"");
             startInfo.UseShellExecute = false;
             Process.Start(startInfo);
         }
