@@ -192,17 +192,17 @@ namespace Teldera.DataStore
 
             if (source != null)
             {
-                queries.Add(new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Is, source));
+                queries.Add(new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equal, source));
             }
 
             if (type != null)
             {
-                queries.Add(new SimpleSearchQuery(ItemProperty.ItemType, ComparisonType.Is, type.Value.ToString()));
+                queries.Add(new SimpleSearchQuery(ItemProperty.ItemType, ComparisonType.Equal, type.Value.ToString()));
             }
 
             if (id != null)
             {
-                queries.Add(new SimpleSearchQuery(ItemProperty.Id, ComparisonType.Is, id));
+                queries.Add(new SimpleSearchQuery(ItemProperty.Id, ComparisonType.Equal, id));
             }
 
             if (queries.Count == 1)

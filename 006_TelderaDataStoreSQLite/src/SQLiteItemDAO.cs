@@ -15,6 +15,7 @@ using Teldera.SQLite;
 using Teldera.Utility;
 using Teldera.Utility.Entities;
 using Wintellect.PowerCollections;
+using SearchOption = Teldera.Search.SearchOption;
 
 namespace Teldera.DataStore.SQLite
 {
@@ -393,7 +394,8 @@ namespace Teldera.DataStore.SQLite
 
         public IList<Item> GetItems(ISearchQuery query, SearchOption option)            
         {
-            // A null query selects every item. The clause text is appended to the statement as is.
+            // A null query selects every item. The clause is appended to the statement and its
+            // values are bound as parameters.
             string clause = query == null ? null : query.ToSqlClause();
             IDbConnection connection = null;
             try
@@ -419,6 +421,8 @@ namespace Teldera.DataStore.SQLite
                         }
 
                         command.CommandText = sb.ToString();
+                        if (query != null) query.AddParameters(command);
+                        if (option != null) option.AddParameters(command);
                         using (IDataReader reader = command.ExecuteReader())
                         {
                             while (reader.Read())
@@ -469,6 +473,7 @@ namespace Teldera.DataStore.SQLite
                         }
 
                         command.CommandText = sb.ToString();
+                        if (query != null) query.AddParameters(command);
                         // The cast expects the scalar to be a boxed 64-bit integer. Any other type
                         // throws and is wrapped below.
                         return (long)command.ExecuteScalar();

@@ -344,7 +344,7 @@ namespace Teldera.DataStore.SQLite
 
                         using (IDataReader reader = command.ExecuteReader())
                         {
-                            return reader.Read();
+                            return reader.Read() && reader.GetInt64(0) > 0;
                         }
                     }
                 }
@@ -414,7 +414,7 @@ namespace Teldera.DataStore.SQLite
                                 }
                             }
 
-                            queryString.Append(");");
+                            queryString.Append(") GROUP BY tag.Id HAVING COUNT(DISTINCT TelderaItemTags.ItemId) >= @param_compositionOrdering;");
 
                             // Execute query.
                             command.CommandText = queryString.ToString();
@@ -573,7 +573,7 @@ namespace Teldera.DataStore.SQLite
                                 new StringBuilder(string.Format("SELECT DISTINCT {0} FROM TelderaItems {1}", resultColumn, "item"));
 
                             queryString.AppendFormat(" INNER JOIN {0} ON {2}.{3} = {0}.{1} WHERE {0}.{4} IN (",
-                                                     "TelderaItemTags", "ItemId", "item", "Id", "TagId");
+                                                     "TelderaItemTags", "ItemId", "item", "[Key]", "TagId");
 
                             for (int i = startPos; i < endPos; i++)
                             {
@@ -585,7 +585,7 @@ namespace Teldera.DataStore.SQLite
                                 }
                             }
 
-                            queryString.Append(");");
+                            queryString.Append(") GROUP BY item.[Key] HAVING COUNT(DISTINCT TelderaItemTags.TagId) >= @param_compositionOrdering;");
 
                             // Execute query.
                             command.CommandText = queryString.ToString();

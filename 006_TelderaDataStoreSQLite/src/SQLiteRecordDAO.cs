@@ -50,7 +50,9 @@ namespace Teldera.DataStore.SQLite {
             if (c > 0) {
             //Table exists
               if (!dropExisting) {
-                // Returns without committing, and nothing has been written at this point.
+                // Nothing has been written; committing keeps an enclosing transaction from being
+                // rolled back.
+                Commit(lck);
                 return false;
               } else {
                 // Table names cannot be bound as parameters, so they are formatted into the SQL
@@ -96,6 +98,7 @@ namespace Teldera.DataStore.SQLite {
             long c = (long) cmd.ExecuteScalar();
             if (c <= 0) {
             //Table does not exist.
+              Commit(lck);
               return false;
             }
 
@@ -479,10 +482,10 @@ namespace Teldera.DataStore.SQLite {
             if (sf == null)
                 continue;
 
-            // The placeholder index follows the field's position in the array, not the number of
-            // conditions added, so skipped null entries leave gaps. Parameters are added in the
+            // The column follows the field's position in the array (fields[i] is stored in
+            // searchableField{i}), so skipped null entries leave gaps. Parameters are added in the
             // same order as the conditions.
-            string condition = string.Format(DataSource.CommandTerm.CHAR_ESCAPING_CONDITION, i + 1);
+            string condition = string.Format(DataSource.CommandTerm.CHAR_ESCAPING_CONDITION, i);
             conditions.Add(condition);
 
             SQLUtility.AddParameter(cmd, null, sf, DbType.String);

@@ -184,6 +184,8 @@ namespace Teldera.SQLite {
 		/// </summary>
 		/// <param name="backupFilePath">le fichier de backup.</param>
 		private void RestoreDB(string backupFilePath) {
+			// The connection is closed before the file is replaced; the next GetConnection reopens it.
+			connectionManager.Dispose();
 			File.Copy(backupFilePath, dbFilePath, true);
 		}
 

@@ -23,6 +23,11 @@ namespace Teldera.SQLite {
         /// Tableaux des méthodes de mise à jour.
         /// </summary>
         private readonly UpgradeStep[] dbSchemaUpgrades;
+
+        /// <summary>
+        /// Set by the vacuum step, run once the upgrade transaction is committed.
+        /// </summary>
+        private bool vacuumRequired;
         
         public SQLiteDBSchemaUpgrader(LockingManager lockingManager,
             SQLiteConnectionManager connectionManager) {
@@ -55,9 +60,9 @@ namespace Teldera.SQLite {
                 new UpgradeStep(CreateIndexes),
                 
                 delegate(IDbCommand command) {
-                    // Je ré-organise la base de données.
-                    command.CommandText = "vacuum";
-                    command.ExecuteNonQuery();
+                    // Je ré-organise la base de données, après la transaction
+                    // (SQLite refuse VACUUM dans une transaction).
+                    vacuumRequired = true;
                 }
             };
         }
@@ -77,6 +82,8 @@ namespace Teldera.SQLite {
                         // The command is enlisted in the transaction before any statement runs on
                         // it.
                         transLock.ApplyTransaction(command);
+                        // Step 0 creates the version table that is read next.
+                        dbSchemaUpgrades[0](command);
                         int nextVersionToApply = GetNextVersionToApply(command);
                         
                         for (int i = 0; i < dbSchemaUpgrades.Length; i++) {
@@ -90,6 +97,13 @@ namespace Teldera.SQLite {
                         }
                     }                    
                     transLock.Commit();
+                }
+                if (vacuumRequired) {
+                    vacuumRequired = false;
+                    using (IDbCommand command = connectionManager.GetConnection().CreateCommand()) {
+                        command.CommandText = "vacuum";
+                        command.ExecuteNonQuery();
+                    }
                 }
             } catch (Exception e) {
                 logger.Error("Failed to upgrade db.", e);
