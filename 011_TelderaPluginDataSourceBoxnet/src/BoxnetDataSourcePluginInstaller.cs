@@ -33,7 +33,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
 				{
 					// Selects every item whose provider equals the plugin name, i.e. everything
 					// this plugin created.
-					var query = new SimpleSearchQuery(ItemProperty.Provider, ComparisonType.Equals, BoxnetDataSourcePlugin.NAME);
+					var query = new SimpleSearchQuery(ItemProperty.Provider, ComparisonType.Equal, BoxnetDataSourcePlugin.NAME);
 					var items = dataStoreManager.Item.GetItems(query);
 					dataStoreManager.Item.DeleteItems(items);
 				}

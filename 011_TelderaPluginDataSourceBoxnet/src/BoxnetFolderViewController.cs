@@ -39,7 +39,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
         /// clause of every per-folder query.
         /// </summary>
         private static readonly ISearchQuery s_allFilesSearchQuery =
-            new SimpleSearchQuery(ItemProperty.Source, ComparisonType.StringEqual, Constant.Boxnet.SOURCE);
+            new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equal, Constant.Boxnet.SOURCE);
 
         private static readonly Size s_smallIconSize = new Size(32, 32);
 
@@ -805,9 +805,9 @@ namespace Teldera.Plugin.DataSource.Boxnet
                     new CompositeSearchQuery(CompositionType.And, new ISearchQuery[]
                         {
                             s_allFilesSearchQuery,
-                            new SimpleSearchQuery(ItemProperty.Permalink, ComparisonType.StringEqual,
+                            new SimpleSearchQuery(ItemProperty.Permalink, ComparisonType.Equal,
                                                   folder.GetFullPath() + Constant.Boxnet.FILE_PATH_SEPARATOR),
-                            new SimpleSearchQuery(ItemProperty.WebLink, ComparisonType.StringLike,
+                            new SimpleSearchQuery(ItemProperty.WebLink, ComparisonType.Like,
                                                   string.Concat(
                                                       SimpleSearchQuery.EscapeLikeValue(
                                                           Helper.GetInfo(folder.Id, string.Empty)), '%'))

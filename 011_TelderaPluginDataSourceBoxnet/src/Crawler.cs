@@ -1547,8 +1547,8 @@ namespace Teldera.Plugin.DataSource.Boxnet
         {
             string folderPath = folder.GetFullPath();
 
-            ISearchQuery pathSearchQuery = new SimpleSearchQuery(ItemProperty.Path, ComparisonType.LikeCaseInsenitive, SimpleSearchQuery.EscapeLikeValue(folderPath) + '%');
-            ISearchQuery sourceSearchQuery = new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equality, "Boxnet");
+            ISearchQuery pathSearchQuery = new SimpleSearchQuery(ItemProperty.Path, ComparisonType.Like, SimpleSearchQuery.EscapeLikeValue(folderPath) + '%');
+            ISearchQuery sourceSearchQuery = new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equal, "Boxnet");
             ISearchQuery searchQuery = new CompositeSearchQuery(CompositionType.And, sourceSearchQuery, pathSearchQuery);
             IList<Item> items = dataStoreManager.Item.GetItems(searchQuery);
 
@@ -1588,9 +1588,9 @@ namespace Teldera.Plugin.DataSource.Boxnet
         {
             // Only direct children are returned. The match needs the exact path with a trailing
             // slash and an Info value that begins with this folder's info.
-            ISearchQuery pathSearchQuery = new SimpleSearchQuery(ItemProperty.Path, ComparisonType.Equality, folder.GetFullPath() + "/");
-            ISearchQuery infoSearchQuery = new SimpleSearchQuery(ItemProperty.Info, ComparisonType.LikeCaseInsenitive, SimpleSearchQuery.EscapeLikeValue(Helper.GetInfo(folder.Id, String.Empty)) + '%');
-            ISearchQuery sourceSearchQuery = new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equality, "Boxnet");
+            ISearchQuery pathSearchQuery = new SimpleSearchQuery(ItemProperty.Path, ComparisonType.Equal, folder.GetFullPath() + "/");
+            ISearchQuery infoSearchQuery = new SimpleSearchQuery(ItemProperty.Info, ComparisonType.Like, SimpleSearchQuery.EscapeLikeValue(Helper.GetInfo(folder.Id, String.Empty)) + '%');
+            ISearchQuery sourceSearchQuery = new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equal, "Boxnet");
             ISearchQuery searchQuery = new CompositeSearchQuery(CompositionType.And, sourceSearchQuery, pathSearchQuery, infoSearchQuery);
             return dataStoreManager.Item.GetItems(searchQuery);
         }

@@ -1057,7 +1057,7 @@ namespace Teldera.Plugin.DataSource.Roughneck
             else
             {
                 ISearchQuery query = new CompositeSearchQuery(
-                    CompositionType.AND,
+                    CompositionType.And,
                     new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equal, CRAWL_SOURCE),
                     Helper.BuildAccountSearchQuery(accountName));
 

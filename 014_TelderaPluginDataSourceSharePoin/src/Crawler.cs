@@ -862,10 +862,10 @@ namespace Teldera.Plugin.DataSource.SharePoint
 
         private IList<Item> GetItemsByParent(string parent)
         {
-            ISearchQuery sourceQuery = new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equals, Crawler.ITEM_SOURCE);
+            ISearchQuery sourceQuery = new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equal, Crawler.ITEM_SOURCE);
             // Matches ids starting with parent plus "/"; the parent is escaped so wildcard
             // characters in a path are taken literally.
-            ISearchQuery parentQuery = new SimpleSearchQuery(ItemProperty.Id, ComparisonType.Matches, SimpleSearchQuery.EscapeLikeValue(parent + "/"));
+            ISearchQuery parentQuery = new SimpleSearchQuery(ItemProperty.Id, ComparisonType.Like, SimpleSearchQuery.EscapeLikeValue(parent + "/"));
             ISearchQuery compositeQuery = new CompositeSearchQuery(CompositionType.And, sourceQuery, parentQuery);
 
             IList<Item> compositeItems = _datastoreManager.Item.GetItems(compositeQuery);
@@ -882,8 +882,8 @@ namespace Teldera.Plugin.DataSource.SharePoint
         /// </summary>
         private IList<Item> GetItemBySource(string parent)
         {
-            ISearchQuery sourceQuery = new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equals, Crawler.ITEM_SOURCE);
-            ISearchQuery parentQuery = new SimpleSearchQuery(ItemProperty.Path, ComparisonType.Equals, parent);
+            ISearchQuery sourceQuery = new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equal, Crawler.ITEM_SOURCE);
+            ISearchQuery parentQuery = new SimpleSearchQuery(ItemProperty.Path, ComparisonType.Equal, parent);
             ISearchQuery compositeQuery = new CompositeSearchQuery(CompositionType.And, sourceQuery, parentQuery);
 
             IList<Item> compositeItems = _datastoreManager.Item.GetItems(compositeQuery);

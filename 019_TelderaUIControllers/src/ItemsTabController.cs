@@ -445,7 +445,7 @@ namespace Teldera.UI.Controllers
 
         private ISearchQuery GetDefaultViewItemsFilterQuery()
         {
-            return new SimpleSearchQuery(ItemProperty.Collection, ComparisonType.IsEqual, viewItemsManager.SelectedItemType.ToString());
+            return new SimpleSearchQuery(ItemProperty.Collection, ComparisonType.Equal, viewItemsManager.SelectedItemType.ToString());
         }
 
         private void UpdateDragInTips()
