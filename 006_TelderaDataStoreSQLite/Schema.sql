@@ -1,6 +1,8 @@
 -- Tables of the Teldera data store (SQLiteDataStoreManager runs this on every start).
+-- Keys are never reused (autoincrement), so an attachment left by a deleted item or tag never
+-- points at a new one.
 create table if not exists TelderaItems (
-    [Key]         integer primary key,
+    [Key]         integer primary key autoincrement,
     [ID]          text,
     [Path]        text,
     [Source]      text,
@@ -14,7 +16,7 @@ create table if not exists TelderaItems (
 );
 
 create table if not exists TelderaTags (
-    [Id]          integer primary key,
+    [Id]          integer primary key autoincrement,
     [Name]        text,
     [Description] text
 );
