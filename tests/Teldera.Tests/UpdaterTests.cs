@@ -14,9 +14,18 @@ using Xunit;
 namespace Teldera.Tests
 {
     /// <summary>
-    /// The updater against the update-server stand-in (stubs/update-server/serve.sh) and the
+    /// Run alone: the updater logs through log4net, which other tests read.
+    /// </summary>
+    [CollectionDefinition("Updater", DisableParallelization = true)]
+    public class UpdaterCollection
+    {
+    }
+
+    /// <summary>
+    /// The updater against the update-server stand-in (stubs/UpdateServer) and the
     /// stand-in installer. Runs under Mono: message boxes are answered through Application.OpenForms.
     /// </summary>
+    [Collection("Updater")]
     public class UpdaterTests : IDisposable
     {
         private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
@@ -79,15 +88,8 @@ namespace Teldera.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            string root = Bin;
-            while (!File.Exists(Path.Combine(root, "stubs", "update-server", "serve.sh")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
-            ProcessStartInfo startInfo = new ProcessStartInfo("/bin/sh",
-                string.Format("\"{0}\" {1} {2} {3}", Path.Combine(root, "stubs", "update-server", "serve.sh"), port, version, checksum));
+            ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(Bin, "UpdateServer.exe"), port + " " + version + " " + checksum);
             startInfo.UseShellExecute = false;
-            startInfo.EnvironmentVariables["INSTALLER"] = StandInInstaller;
             server = Process.Start(startInfo);
             serverFolder = Path.Combine(Path.GetTempPath(), "teldera-update-server-" + port);
 
