@@ -62,6 +62,7 @@ namespace Teldera.Tests
 
         private static void CleanUpdateFolder()
         {
+            Directory.CreateDirectory(UpdateController.UPDATE_DOWNLOAD_ROOT_FOLDER);
             if (Directory.Exists(UpdateController.UPDATE_DOWNLOADED_FILE_FOLDER))
             {
                 Directory.Delete(UpdateController.UPDATE_DOWNLOADED_FILE_FOLDER, true);
