@@ -72,7 +72,21 @@ namespace Teldera.UI.Controls {
 		/// <param name="pData">Pointer to an <see cref="ApplicationBarData"/> structure, the content of which depends on the value of <em>dwMessage</em>.</param>
 		/// <returns>Depends on the appbar message specified by the <i>dwMessage</i> parameter.</returns>
 		[DllImport("Shell32.dll", EntryPoint = "SHAppBarMessage")]
-		private static extern UIntPtr SHAppBarMessage(ApplicationBarMessage dwMessage, ref ApplicationBarData pData);
+		private static extern UIntPtr SHAppBarMessageNative(ApplicationBarMessage dwMessage, ref ApplicationBarData pData);
+
+		/// <summary>
+		/// Calls SHAppBarMessage; where the shell has no appbar support (Mono), the message is
+		/// dropped and zero returned, so the form still works as a plain window.
+		/// </summary>
+		private static UIntPtr SHAppBarMessage(ApplicationBarMessage dwMessage, ref ApplicationBarData pData) {
+			try {
+				return SHAppBarMessageNative(dwMessage, ref pData);
+			} catch(DllNotFoundException) {
+				return UIntPtr.Zero;
+			} catch(EntryPointNotFoundException) {
+				return UIntPtr.Zero;
+			}
+		}
 		#endregion
 
 		#region Constructors
@@ -336,6 +350,10 @@ namespace Teldera.UI.Controls {
 
 			switch(m.Msg) {
 				case WM_ACTIVATE:
+					// Only a registered bar tells the shell about its activation.
+					if(!isRegistered) {
+						break;
+					}
 					ApplicationBarData msgData = new ApplicationBarData(this.Handle);
 					// A WParam of 0 means the window became inactive. Any other activation state
 					// is passed to the shell as 1.
@@ -365,6 +383,7 @@ namespace Teldera.UI.Controls {
 				// Unregisters while the handle still exists, before base disposal. If the bar is
 				// not registered, the setter does nothing.
 				this.IsRegistered = false;
+				this.disposed = true;
 			}
 
 			base.Dispose(disposing);

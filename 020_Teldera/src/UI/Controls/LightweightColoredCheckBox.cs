@@ -131,7 +131,7 @@ namespace Teldera.UI.Controls
 
             // The third argument is false here and on mouse leave and true on mouse enter, so the
             // box looks hot only while the pointer is over it.
-            ControlPaint.DrawCheckBox(e.Graphics, GetCheckBoxRectangle(), false, CheckState, _checkMarkColor);
+            CheckBoxPainter.PaintCheckBox(e.Graphics, GetCheckBoxRectangle(), false, CheckState, _checkMarkColor);
         }
 
 
@@ -147,7 +147,7 @@ namespace Teldera.UI.Controls
                 // lasts until the parent next repaints.
                 using(Graphics g = Parent.CreateGraphics())
                 {
-                    ControlPaint.DrawCheckBox(g, GetCheckBoxRectangle(), false, CheckState, _checkMarkColor);
+                    CheckBoxPainter.PaintCheckBox(g, GetCheckBoxRectangle(), false, CheckState, _checkMarkColor);
                 }
             }
         }
@@ -163,7 +163,7 @@ namespace Teldera.UI.Controls
             {
                 using(Graphics g = Parent.CreateGraphics())
                 {
-                    ControlPaint.DrawCheckBox(g, GetCheckBoxRectangle(), true, CheckState, _checkMarkColor);
+                    CheckBoxPainter.PaintCheckBox(g, GetCheckBoxRectangle(), true, CheckState, _checkMarkColor);
                 }
             }
         }
