@@ -160,7 +160,9 @@ namespace Teldera.UI.Controls {
             base.OnResize( e );
             // The minimum width is eight widths of PAGE_ELLIPSIS, rounded up before multiplying:
             // 12.3 pixels becomes 13 * 8 = 104.
-            Int32 minWidth = (Int32) Math.Ceiling( this.CreateGraphics().MeasureString( Teldera.UI.Resources.Strings.PAGE_ELLIPSIS, this.Font ).Width ) * 8;
+            Int32 minWidth;
+            using( Graphics g = this.CreateGraphics() )
+                minWidth = (Int32) Math.Ceiling( g.MeasureString( Teldera.UI.Resources.Strings.PAGE_ELLIPSIS, this.Font ).Width ) * 8;
             // Setting Width re-enters OnResize, which then finds Width equal to minWidth and
             // stops.
             if( Width < minWidth )

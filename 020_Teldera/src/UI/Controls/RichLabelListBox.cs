@@ -11,7 +11,7 @@ namespace Teldera.UI.Controls {
     /// <summary>Presents a control that displays a list of rich lables that the user can select.</summary>
     public class RichLabelListBox : ListBox {
         /// <summary>The width in pixel of vertical scroll bar</summary>
-        public static readonly Int32 VERTICAL_SCROLL_BAR_WIDTH = NativeFunctions.GetSystemMetrics( NativeFunctions.SystemMetric.SM_CXVSCROLL );
+        public static readonly Int32 VERTICAL_SCROLL_BAR_WIDTH = SystemInformation.VerticalScrollBarWidth;
 
         private Boolean caseSensitive = false;
         private string keyWord = string.Empty;
@@ -34,6 +34,9 @@ namespace Teldera.UI.Controls {
         /// <summary>Initializes a new instance of the RichLabelListBox class.</summary>
         public RichLabelListBox() {
             InitializeComponents();
+            // Owner drawing as the LBS_OWNERDRAWFIXED style below asks, also where window styles
+            // are not honoured (Mono).
+            this.DrawMode = DrawMode.OwnerDrawFixed;
             // Redraws on resize, since the first cell's width depends on the control width.
             this.SetStyle( ControlStyles.ResizeRedraw, true );
         }
@@ -111,10 +114,11 @@ namespace Teldera.UI.Controls {
         }
 
         /// <summary>
-        /// Answers for the selected row, from the flags recorded while drawing.
+        /// Answers for the given row, from the flags recorded while drawing; rows not drawn yet
+        /// were not cut.
         /// </summary>
         public Boolean ShouldShowToolTip( Int32 index ) {
-            return SelectedIndex >= 0 && SelectedIndex < Items.Count && rows[SelectedIndex];
+            return index >= 0 && index < Items.Count && rows.ContainsKey( index ) && rows[index];
         }
 
         protected override CreateParams CreateParams {
@@ -216,7 +220,7 @@ namespace Teldera.UI.Controls {
             base.OnSelectedIndexChanged( e );
             // Shows the selected item's text in a tooltip only when its row was cut; otherwise any
             // shown tooltip is hidden.
-            if( SelectedIndex >= 0 && SelectedIndex < Items.Count && rows[SelectedIndex] )
+            if( ShouldShowToolTip( SelectedIndex ) )
                 this.toolTip.Show( SelectedItem.ToString(), this );
             else
                 this.toolTip.Hide( this );
@@ -225,7 +229,7 @@ namespace Teldera.UI.Controls {
         protected override void OnGotFocus( EventArgs e ) {
             base.OnGotFocus( e );
             // The same check runs on focus, so coming back to the list shows the tooltip again.
-            if( SelectedIndex >= 0 && SelectedIndex < Items.Count && rows[SelectedIndex] )
+            if( ShouldShowToolTip( SelectedIndex ) )
                 this.toolTip.Show( SelectedItem.ToString(), this );
             else
                 this.toolTip.Hide( this );
@@ -241,7 +245,9 @@ namespace Teldera.UI.Controls {
         protected override void OnResize( EventArgs e ) {
             base.OnResize( e );
             // Uses the same minimum width as RichLabel, eight PAGE_ELLIPSIS widths.
-            Int32 minWidth = (Int32) Math.Ceiling( this.CreateGraphics().MeasureString( Strings.PAGE_ELLIPSIS, this.Font ).Width ) * 8;
+            Int32 minWidth;
+            using( Graphics g = this.CreateGraphics() )
+                minWidth = (Int32) Math.Ceiling( g.MeasureString( Strings.PAGE_ELLIPSIS, this.Font ).Width ) * 8;
             if( Width < minWidth )
                 Width = minWidth;
         }

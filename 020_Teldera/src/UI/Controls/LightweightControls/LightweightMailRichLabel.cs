@@ -456,7 +456,7 @@ namespace Teldera.UI.Controls.LightweightControls
                 RenderText(e, Text, Left, Top + (Height - (3 * Font.Height)) / 3 + (2 * (Font.Height+1)), ForeColor, Width);
 
                 using (Pen pen = new Pen(Color.LightGray))
-                    e.Graphics.DrawLine(pen, Left + 1, Height -1, Left + Width - 2, Height - 1);
+                    e.Graphics.DrawLine(pen, Left + 1, Top + Height - 1, Left + Width - 2, Top + Height - 1);
             }
         }
     }
