@@ -316,7 +316,12 @@ namespace Teldera.UI.Controls {
 						// The registered message id becomes the callback the shell uses to notify
 						// this window; WndProc compares incoming messages against it. Reading
 						// Handle creates the window handle if none exists yet.
-						this.taskbarPositionChangedMessage = NativeFunctions.RegisterWindowMessage(Guid.Empty.ToString());
+						try {
+							this.taskbarPositionChangedMessage = NativeFunctions.RegisterWindowMessage(Guid.Empty.ToString());
+						} catch(DllNotFoundException) {
+							// no user32 (Mono): the shell sends no notifications anyway
+						} catch(EntryPointNotFoundException) {
+						}
 
 						// Register the form
 						var appBarData = new ApplicationBarData(this.Handle) {
