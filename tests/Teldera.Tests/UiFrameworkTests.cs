@@ -317,6 +317,37 @@ namespace Teldera.Tests
             rows.Count = 0;
         }
 
+        private class TagListView : BaseGenericListView<TagViewItem, TagViewRow>
+        {
+            public TagListView() : base(new TagViewRowCollection())
+            {
+            }
+        }
+
+        [Fact]
+        public void GenericListViewShowsItsDataSourceAndSelectsClickedRows()
+        {
+            using (var view = new TagListView { Size = new Size(200, 45) })
+            {
+                var tags = new System.ComponentModel.BindingList<TagViewItem> { new TagViewItem(new Tag("a")), new TagViewItem(new Tag("b")), new TagViewItem(new Tag("c")) };
+                view.DataSource = tags;
+                Assert.Equal(2, view.RowCollection.Count);
+                Assert.Equal("b", view.RowCollection[1].NameLabel.Text);
+
+                view.HandleMouseWheelEvent(new MouseEventArgs(MouseButtons.None, 0, 0, 0, -120));
+                Assert.Equal("c", view.RowCollection[1].NameLabel.Text);
+
+                Raise(view.RowCollection[1].RowControl, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 50, 5, 0));
+                Assert.Equal(new[] { tags[2] }, view.SelectedItems);
+                Assert.True(view.RowCollection[1].IsSelected);
+
+                tags.RemoveAt(0);
+                tags.RemoveAt(0);
+                Assert.Equal(1, view.RowCollection.Count);
+                Assert.Equal("c", view.RowCollection[0].NameLabel.Text);
+            }
+        }
+
         [Fact]
         public void LightweightControlContainerFollowsItsCollection()
         {
