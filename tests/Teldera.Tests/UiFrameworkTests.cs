@@ -317,6 +317,32 @@ namespace Teldera.Tests
             rows.Count = 0;
         }
 
+        [Fact]
+        public void WaitDialogRunsItsOperationOnAWorkerThreadUntilTheOperationClosesIt()
+        {
+            using (var dialog = new WaitDialog("Rename", "Renaming..."))
+            {
+                int uiThread = Thread.CurrentThread.ManagedThreadId, workerThread = uiThread;
+                dialog.BackgroundThread += delegate
+                {
+                    workerThread = Thread.CurrentThread.ManagedThreadId;
+                    dialog.OperationFailed = true;
+                    dialog.Close();
+                };
+                var guard = new System.Windows.Forms.Timer { Interval = 5000 };
+                guard.Tick += delegate { guard.Stop(); dialog.Hide(); };
+                guard.Start();
+
+                var watch = Stopwatch.StartNew();
+                dialog.ShowDialog();
+                guard.Dispose();
+
+                Assert.True(watch.ElapsedMilliseconds < 4000);
+                Assert.NotEqual(uiThread, workerThread);
+                Assert.True(dialog.OperationFailed);
+            }
+        }
+
         private class TagListView : BaseGenericListView<TagViewItem, TagViewRow>
         {
             public TagListView() : base(new TagViewRowCollection())
