@@ -120,7 +120,7 @@ namespace Teldera.Tests
                 RemotingCommunication.RegisterService(sink, "log");
                 RemotingLoggingSink client = RemotingCommunication.GetClient<RemotingLoggingSink>("log", port);
                 client.LogEvents(new[] { new LoggingEvent(new LoggingEventData { LoggerName = "remote", Level = Level.Info, Message = "over ipc", TimeStampUtc = DateTime.UtcNow }) });
-                for (int i = 0; i < 50 && memory.GetEvents().Length == 0; i++)
+                for (int i = 0; i < 50 && !Array.Exists(memory.GetEvents(), e => e.RenderedMessage == "over ipc"); i++)
                 {
                     Thread.Sleep(100);
                 }
