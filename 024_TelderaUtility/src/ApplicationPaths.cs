@@ -44,6 +44,11 @@ namespace Teldera.Utility {
         /// <summary>
         ///     The shortcut that starts the program when the user logs on.
         /// </summary>
-        public static readonly string SHORT_CUT_PATH = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Startup), "Teldera.lnk");
+        public static readonly string SHORT_CUT_PATH = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.Startup).Length > 0
+                ? Environment.GetFolderPath(Environment.SpecialFolder.Startup)
+                // No Windows start-up folder (Mono): the user's autostart folder.
+                : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "autostart"),
+            "Teldera.lnk");
     }
 }
