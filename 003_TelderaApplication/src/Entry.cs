@@ -57,8 +57,8 @@ namespace Teldera.Application
 				}
 				catch (System.ComponentModel.Win32Exception)
 				{
-					// No explorer.exe (not Windows): the system's file manager opens the folder.
-					Process.Start(ApplicationPaths.UserLogsFolder);
+					// No explorer.exe (not Windows): the desktop's opener shows the folder.
+					Process.Start("xdg-open", ApplicationPaths.UserLogsFolder);
 				}
 				return;
 			}
