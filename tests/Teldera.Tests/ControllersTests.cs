@@ -1,16 +1,22 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using com.softwarekey.Client.Licensing;
+using Teldera.Application;
 using Teldera.DataStore;
 using Teldera.DataStore.SQLite;
+using Teldera.Entities;
 using Teldera.UI.Controllers;
 using Teldera.UI.Controllers.Licensing;
+using Teldera.UI.Controllers.PageModule;
 using Teldera.UI.Controls;
+using Teldera.UI.Controls.Custom;
 using Teldera.UI.Framework;
 using Teldera.Updater;
 using Xunit;
@@ -22,7 +28,6 @@ namespace Teldera.Tests
     /// The jobs of the controllers that Teldera.Application's ApplicationController creates, run
     /// through the controllers as it joins them (windows under Xvfb).
     /// </summary>
-    [Collection("WinForms")]
     public class ControllersTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "TelderaControllersTests_" + Guid.NewGuid().ToString("N"));
@@ -37,6 +42,16 @@ namespace Teldera.Tests
             try { Directory.Delete(folder, true); } catch (IOException) { }
         }
 
+        private static void Pump(Func<bool> done, int timeoutMs = 5000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < timeoutMs)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
+
         private static IDictionary<string, IController> InitController(IController controller, Model model, View view, IDictionary<string, IController> controllers = null)
         {
             controllers = controllers ?? new Dictionary<string, IController>();
@@ -48,8 +63,8 @@ namespace Teldera.Tests
         [Fact]
         public void ApplicationControllerCreatesAndOrdersTheStartUpControllers()
         {
-            Type type = Type.GetType("Teldera.Application.ApplicationController, Teldera.Application", true);
-            object applicationController = Activator.CreateInstance(type, new UpdateController());
+            var applicationController = new ApplicationController(new UpdateController());
+            Type type = typeof(ApplicationController);
             DataStoreManager dataStoreManager = SQLiteDataStoreManager.CreateDataStoreManager(folder);
             IList<IController> controllers = null;
             try
@@ -59,7 +74,7 @@ namespace Teldera.Tests
 
                 controllers = (IList<IController>)type.GetField("controllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(applicationController);
                 List<string> names = controllers.Select(c => c.Name).ToList();
-                foreach (string name in new[] { WindowStateController.NAME, RefreshController.NAME, SidebarSettingsController.NAME, SendLogController.NAME, ClosureController.NAME, ApplicationUiController.NAME })
+                foreach (string name in new[] { WindowStateController.NAME, RefreshController.NAME, SidebarSettingsController.NAME, SendLogController.NAME, ClosureController.NAME, SyncFileController.NAME })
                 {
                     Assert.Contains(name, names);
                 }
@@ -69,7 +84,7 @@ namespace Teldera.Tests
                 {
                     foreach (string dependency in controller.DependencyControllers)
                     {
-                        Assert.True(names.IndexOf(dependency) < names.IndexOf(controller.Name), controller.Name + " before " + dependency);
+                        Assert.True(names.IndexOf(dependency) < names.IndexOf(controller.Name), controller.Name + " after " + dependency);
                     }
                 }
 
@@ -99,7 +114,7 @@ namespace Teldera.Tests
             model.Sidebar.initialize(true, true, ApplicationBarEdge.Right);
 
             view.SidebarSliver.Show();
-            Application.DoEvents();
+            Pump(() => view.Sidebar.Visible);
             try
             {
                 Assert.True(view.Sidebar.Visible);
@@ -174,7 +189,7 @@ namespace Teldera.Tests
 
             string zipPath = SendLogController.CollectLogs(logs, Path.Combine(folder, "out"));
 
-            using (ZipArchive archive = ZipFile.OpenRead(zipPath))
+            using (var archive = new ZipArchive(File.OpenRead(zipPath)))
             {
                 Assert.Equal(new[] { "Teldera.log", "Teldera.log.1" }, archive.Entries.Select(e => e.Name).OrderBy(n => n));
                 using (var reader = new StreamReader(archive.GetEntry("Teldera.log").Open()))
@@ -201,6 +216,113 @@ namespace Teldera.Tests
             Assert.False(trial.IsValid());
             Assert.False(File.Exists(Path.Combine(folder, "trial.lic")));
             Assert.NotNull(((License)trial).LastError);
+        }
+
+        [Fact]
+        public void LibraryListsAndSearchesTheStoresFiles()
+        {
+            DataStoreManager dataStoreManager = SQLiteDataStoreManager.CreateDataStoreManager(folder);
+            var view = new View();
+            var controller = new ItemsTabController(dataStoreManager);
+            try
+            {
+                dataStoreManager.Item.CreateItems(new[]
+                {
+                    Item.CreateItem("1", "Test", ItemType.File, "/a", "report.doc", "ann", DateTime.Now, null),
+                    Item.CreateItem("2", "Test", ItemType.File, "/b", "budget.xls", "bob", DateTime.Now, null),
+                    Item.CreateItem("3", "Test", ItemType.File, "/c", "old report.txt", "ann", DateTime.Now, null),
+                    Item.CreateItem("4", "Test", ItemType.Mail, "/d", "report mail", "ann", DateTime.Now, null)
+                });
+                IntPtr handle = view.Sidebar.Handle;
+                InitController(controller, new Model(null), view);
+
+                controller.ShowAllItems("All items", null, true);
+                Pump(() => controller.FileItemsView.DataSource.Count == 3);
+                Assert.Equal(3, controller.FileItemsView.DataSource.Count);
+
+                var searchBox = ((ItemsTabControl)controller.FileItemsView.Parent.Parent).SearchTextBox;
+                searchBox.GhostIconTextBox.RealText = "report";
+                Pump(() => controller.FileItemsView.DataSource.Count == 2);
+                Assert.Equal(new[] { "old report.txt", "report.doc" }, controller.FileItemsView.DataSource.Select(i => i.DataStoreItem.Description).OrderBy(n => n));
+
+                // A filter restricts the list to the items it matches.
+                searchBox.GhostIconTextBox.RealText = string.Empty;
+                controller.ShowItems(new Teldera.Search.SimpleSearchQuery(Teldera.Search.ItemProperty.Name, Teldera.Search.ComparisonType.Equal, "budget.xls"), "Budget", null, null, null, true);
+                Pump(() => controller.FileItemsView.DataSource.Count == 1);
+                Assert.Equal("budget.xls", controller.FileItemsView.DataSource.Single().DataStoreItem.Description);
+            }
+            finally
+            {
+                controller.Dispose();
+                view.Sidebar.Dispose();
+                dataStoreManager.Dispose();
+            }
+        }
+
+        [Fact]
+        public void TagsPageListsAndFiltersTheTags()
+        {
+            DataStoreManager dataStoreManager = SQLiteDataStoreManager.CreateDataStoreManager(folder);
+            var view = new View();
+            var model = new Model(null);
+            try
+            {
+                dataStoreManager.Tag.CreateTags(new[] { new Tag("alpha"), new Tag("beta"), new Tag("alphabet") });
+                var pageController = new PageController();
+                IDictionary<string, IController> controllers = InitController(pageController, model, view);
+                InitController(new ItemsTabController(dataStoreManager), model, view, controllers);
+                var tagsPageController = new TagsPageController(dataStoreManager);
+                InitController(tagsPageController, model, view, controllers);
+
+                Page page = pageController.GetPage(TagsPageController.NAME);
+                Assert.NotNull(page);
+                var pageView = (TagsPageView)page.ContentControl;
+                Assert.Equal(3, pageView.TagListView.DataSource.Count);
+
+                pageView.SearchTextBox.GhostIconTextBox.RealText = "alpha";
+                Pump(() => pageView.TagListView.DataSource.Count == 2);
+                Assert.Equal(new[] { "alpha", "alphabet" }, pageView.TagListView.DataSource.Select(t => t.Tag.Name).OrderBy(n => n));
+
+                // A tag created in the store appears when it matches the filter.
+                dataStoreManager.Tag.CreateTag(new Tag("alpha2"));
+                Pump(() => pageView.TagListView.DataSource.Count == 3);
+                Assert.Equal(3, pageView.TagListView.DataSource.Count);
+
+                pageController.ActivePageKey = TagsPageController.NAME;
+                Assert.True(page.ContentControl.Visible);
+            }
+            finally
+            {
+                view.Sidebar.Dispose();
+                dataStoreManager.Dispose();
+            }
+        }
+
+        [Fact]
+        public void UpdatingTabShowsAndSavesTheSilentUpdateSetting()
+        {
+            var updateController = new UpdateController { SilentUpdate = false };
+            var view = new View();
+            InitController(new TelderaUpdaterConfigController(updateController), new Model(null), view);
+            List<RadioButton> radios = view.OptionsDialog.TabControl.TabPages.Cast<TabPage>().Single(p => p.Text == "Updating")
+                .Controls.OfType<GroupBox>().Single().Controls.OfType<RadioButton>().ToList();
+            RadioButton silent = radios.Single(r => r.Text.StartsWith("Silent"));
+            RadioButton prompt = radios.Single(r => r.Text.StartsWith("Prompt"));
+            try
+            {
+                view.OptionsDialog.Show();
+                Assert.True(prompt.Checked);
+                Assert.False(silent.Checked);
+
+                silent.Checked = true;
+                view.OptionsDialog.DialogResult = DialogResult.OK;
+                view.OptionsDialog.Hide();
+                Assert.True(updateController.SilentUpdate);
+            }
+            finally
+            {
+                view.OptionsDialog.Dispose();
+            }
         }
     }
 }
