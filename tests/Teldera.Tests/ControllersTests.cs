@@ -1,3 +1,5 @@
+extern alias application;
+
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -8,7 +10,6 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using com.softwarekey.Client.Licensing;
-using Teldera.Application;
 using Teldera.DataStore;
 using Teldera.DataStore.SQLite;
 using Teldera.Entities;
@@ -21,6 +22,7 @@ using Teldera.UI.Framework;
 using Teldera.Updater;
 using Xunit;
 using View = Teldera.UI.Framework.View;
+using ApplicationController = application::Teldera.Application.ApplicationController;
 
 namespace Teldera.Tests
 {
