@@ -50,6 +50,7 @@ namespace Teldera.UI.Controllers
 
             // The list view binds to the filtered rows, not to the full set.
             _pageView.TagListView.DataSource = _tagRows;
+            ReloadTagRows();
         }
 
         // Redeclarations
