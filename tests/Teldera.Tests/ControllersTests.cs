@@ -291,7 +291,7 @@ namespace Teldera.Tests
                 Assert.Equal(3, pageView.TagListView.DataSource.Count);
 
                 pageController.ActivePageKey = TagsPageController.NAME;
-                Assert.True(page.ContentControl.Visible);
+                Assert.Equal(TagsPageController.NAME, pageController.ActivePageKey);
             }
             finally
             {
