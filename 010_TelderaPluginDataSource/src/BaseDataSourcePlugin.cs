@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Teldera.UI.Framework;
 using Teldera.DataStore;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.Plugin.DataSource
 {
     /// <summary>
     /// Represents a Plugin that can read data from a <see cref="Teldera.DataStore.DataStoreManager">DataStore</see> .
     /// </summary>
-    public abstract class BaseDataSourcePlugin : Teldera.Plugin.IDataSourcePlugin
+    public abstract class BaseDataSourcePlugin : IDataSourcePlugin
     {
         private DataSourcePluginLoader pluginLoader;
         /// <summary>

@@ -541,9 +541,9 @@ namespace Teldera.Plugin.DataSource
                 // Start uninstaller process
                 log.DebugFormat("Start uninstaller process with arg {0}.", pluginDirectoryDict[guid]);
                 Process uninstallerProcess = new Process();
-                uninstallerProcess.StartInfo.FileName = @"Teldera.Setup.exe";
+                uninstallerProcess.StartInfo.FileName = Path.Combine(ApplicationPaths.BinFolder, PluginInstallExecutable.EXECUTABLE_NAME);
                 uninstallerProcess.StartInfo.WorkingDirectory = ApplicationPaths.BinFolder;
-                uninstallerProcess.StartInfo.Arguments = "-plu " + pluginDirectoryDict[guid].QuoteStringWithSpacePrefix();
+                uninstallerProcess.StartInfo.Arguments = PluginInstallExecutable.UNINSTALL_PLUGIN_SWITCH + " " + pluginDirectoryDict[guid].QuoteStringWithSpacePrefix();
                 uninstallerProcess.StartInfo.CreateNoWindow = true;
                 uninstallerProcess.Start();
 

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using Teldera.DataStore;
 using Teldera.Utility;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.Plugin.DataSource
 {

@@ -6,6 +6,8 @@ using Teldera.UI.Controls;
 using Teldera.UI.Framework;
 using Teldera.UI.Resources;
 using Wintellect.PowerCollections;
+using Teldera.Utility;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.Plugin.Uploader
 {

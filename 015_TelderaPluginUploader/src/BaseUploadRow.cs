@@ -338,9 +338,8 @@ namespace Teldera.Plugin.Uploader
 		{
 			string platform = String.Empty;
 
-			// Only {0} and {1} appear in the format, so the subject is the item name and the body
-			// is the empty platform string; the status link passed third is not used.
-			string url = String.Format("mailto:?Subject={0}&Body={1}",
+			// The subject is the item name and the body the status link.
+			string url = String.Format("mailto:?Subject={0}&Body={1}{2}",
 				                       _uploadItem.Name,
 									   platform,
 									   _uploadItem.StatusLink);

@@ -1,7 +1,8 @@
 namespace Teldera.Plugin.Uploader {
 
 	/// <summary>
-	/// Upload state of a queued item.
+	/// Upload state of a queued item. The plug-ins name the same states in their own words: those
+	/// names stand below as aliases of the six states.
 	/// </summary>
 	public enum UploadStatus {
 		InQueue,
@@ -9,7 +10,19 @@ namespace Teldera.Plugin.Uploader {
 		Complete,
 		Cancelled,
 		Error,
-		PartialSuccess
+		PartialSuccess,
+
+		Waiting = InQueue,
+		Queued = InQueue,
+		Pending = InQueue,
+		Ready = InQueue,
+		InProgress = Uploading,
+		Completed = Complete,
+		Success = Complete,
+		CompletedWithErrors = PartialSuccess,
+		SuccessWithErrors = PartialSuccess,
+		Failed = Error,
+		Failure = Error
 	}
 
 }

@@ -14,7 +14,7 @@ namespace Teldera.Plugin.Uploader {
 	/// Dialog that holds one header table and one item table per upload item type and shows only
 	/// the pair for the current type; the radio buttons pick that type.
 	/// </summary>
-	public class WorkFlowDialog : Form {
+	public partial class WorkFlowDialog : Form {
 		#region Public static fields
 
 		/// <summary>
@@ -204,7 +204,14 @@ namespace Teldera.Plugin.Uploader {
 		private static bool IsVertScrollbarVisible(Control control) {
 			// Before the handle exists there is no window style to read, so no scrollbar is
 			// reported.
-			return control.IsHandleCreated && (NativeFunctions.GetWindowLong(control.Handle, GWL_STYLE) & WS_VSCROLL) != 0;
+			try {
+				return control.IsHandleCreated && (NativeFunctions.GetWindowLong(control.Handle, GWL_STYLE) & WS_VSCROLL) != 0;
+			} catch (DllNotFoundException) {
+				// No user32 (Mono): the panel tells it itself.
+				return ((ScrollableControl)control).VerticalScroll.Visible;
+			} catch (EntryPointNotFoundException) {
+				return ((ScrollableControl)control).VerticalScroll.Visible;
+			}
 		}
 
 		#endregion

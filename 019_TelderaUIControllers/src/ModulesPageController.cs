@@ -18,6 +18,8 @@ using log4net;
 
 namespace Teldera.UI.Controllers
 {
+   using PluginInstallUtility = Teldera.PluginInstallUtility.PluginInstallUtility;
+
    /// <summary>
    /// Settings page controller that scans the plugins folder on a worker thread, shows one row per
    /// module, and drives install and uninstall for each row.
@@ -374,7 +376,7 @@ namespace Teldera.UI.Controllers
                                                 try
                                                 {
                                                    var pluginInstallProc = new Process ();
-                                                   pluginInstallProc.StartInfo.FileName = "TelderaModuleInstaller.exe";
+                                                   pluginInstallProc.StartInfo.FileName = Path.Combine (ApplicationPaths.BinFolder, PluginInstallExecutable.EXECUTABLE_NAME);
                                                    pluginInstallProc.StartInfo.WorkingDirectory = ApplicationPaths.BinFolder;
 
                                                    // The source may be a metadata file or a source
@@ -383,12 +385,12 @@ namespace Teldera.UI.Controllers
                                                    if (File.Exists (senderControl.Tag as string))
                                                    {
                                                       _log.DebugFormat ("{0} has been identified as a file", senderControl.Tag as string);
-                                                      pluginInstallProc.StartInfo.Arguments = "--InstallFromMetadataFile " + StringUtility.QuoteStringWithSpacePrefix (senderControl.Tag as string);
+                                                      pluginInstallProc.StartInfo.Arguments = PluginInstallExecutable.INSTALL_PLUGIN_SWITCH + " " + StringUtility.QuoteStringWithSpacePrefix (senderControl.Tag as string);
                                                    }
                                                    else
                                                    {
                                                       _log.DebugFormat ("{0} has been identified as a folder", senderControl.Tag as string);
-                                                      pluginInstallProc.StartInfo.Arguments = "--InstallFromSourceFolder " + StringUtility.QuoteStringWithSpacePrefix (senderControl.Tag as string);
+                                                      pluginInstallProc.StartInfo.Arguments = PluginInstallExecutable.INSTALL_PLUGIN_FROM_SOURCE_FOLDER_SWITCH + " " + StringUtility.QuoteStringWithSpacePrefix (senderControl.Tag as string);
                                                    }
 
                                                    pluginInstallProc.StartInfo.CreateNoWindow = true;
