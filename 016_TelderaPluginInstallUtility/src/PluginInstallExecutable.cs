@@ -145,7 +145,12 @@ namespace Teldera.PluginInstallUtility {
             InstallerUtility.RecordDataFolder(ApplicationPaths.UpdateDataFolder);
 
             FileInfo file = new FileInfo(ApplicationPaths.DataFolderIndexFile);
-            FileSecurity f = file.GetAccessControl();
+            FileSecurity f;
+            try {
+                f = file.GetAccessControl();
+            } catch (PlatformNotSupportedException) {
+                return; // no Windows ACLs (Mono)
+            }
             var s = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
             var ass = s.Translate(typeof(NTAccount)) as NTAccount;
             string everyone = ass.ToString();
