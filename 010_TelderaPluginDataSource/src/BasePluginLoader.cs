@@ -900,7 +900,7 @@ namespace Teldera.Plugin.DataSource
                 }
                 else if (dependency.Type == "native") {
                     var handle = NativeFunctions.LoadLibrary(pluginDirectoryDict[pluginAttributeDict[pluginInfo.Plugin].Guid] + Path.DirectorySeparatorChar + dependency.Assembly);
-                    var handleList = new List<IntPtr>();
+                    IList<IntPtr> handleList = new List<IntPtr>();
 
                     if (nativeLibraryHandleDict.ContainsKey(pluginAttributeDict[pluginInfo.Plugin].Guid)) {
                         handleList = nativeLibraryHandleDict[pluginAttributeDict[pluginInfo.Plugin].Guid];
