@@ -98,11 +98,12 @@ namespace Teldera.Utility {
                 }
 
                 Process p = new Process();
-                p.StartInfo.FileName = blnOutlook ? "TelderaMAPIMessageReader" : "MAPIMessageReader";
+                p.StartInfo.FileName = (blnOutlook ? "TelderaMAPIMessageReader" : "MAPIMessageReader") + ".exe";
                 p.StartInfo.UseShellExecute = true;
                 p.StartInfo.CreateNoWindow = true;
-                // The reader is started from the folder that holds the current executable.
-                p.StartInfo.WorkingDirectory = Directory.GetParent(Process.GetCurrentProcess().MainModule.FileName).FullName;
+                // The reader is started from the folder that holds the program's binaries (under Mono the
+                // process's main module is the runtime, not the program).
+                p.StartInfo.WorkingDirectory = ApplicationPaths.BinFolder;
                 if (filenames != null)
                 {
                     ArgumentValidator.ValidateListStrings(filenames, "filenames");
