@@ -1,0 +1,69 @@
+namespace Teldera.Utility {
+    using System;
+    using System.Collections.Generic;
+    using System.Threading;
+    using log4net;
+
+    /// <summary>
+    ///     Runs queued tasks one after another on a background thread: each task added raises
+    ///     <see cref="TaskStart"/> on that thread, in the order they were added.
+    /// </summary>
+    public class TaskScheduler<T> : IDisposable {
+
+        private static readonly ILog log = LogManager.GetLogger(typeof(TaskScheduler<T>));
+
+        private readonly Queue<T> tasks = new Queue<T>();
+        private Thread worker;
+        private bool disposed;
+
+        public event EventHandler<TaskStartEventArgs<T>> TaskStart;
+
+        public void AddTask(T task) {
+            lock (tasks) {
+                if (disposed) {
+                    throw new ObjectDisposedException(GetType().Name);
+                }
+                tasks.Enqueue(task);
+                if (worker == null) {
+                    worker = new Thread(Run) { IsBackground = true, Name = "TaskScheduler" };
+                    worker.Start();
+                }
+                Monitor.Pulse(tasks);
+            }
+        }
+
+        private void Run() {
+            while (true) {
+                T task;
+                lock (tasks) {
+                    while (tasks.Count == 0 && !disposed) {
+                        Monitor.Wait(tasks);
+                    }
+                    if (disposed) {
+                        return;
+                    }
+                    task = tasks.Dequeue();
+                }
+                try {
+                    EventHandler<TaskStartEventArgs<T>> handler = TaskStart;
+                    if (handler != null) {
+                        handler(this, new TaskStartEventArgs<T>(task));
+                    }
+                } catch (Exception e) {
+                    log.Error("A scheduled task failed.", e);
+                }
+            }
+        }
+
+        /// <summary>
+        ///     Drops the tasks not started yet; the running one ends on its own.
+        /// </summary>
+        public void Dispose() {
+            lock (tasks) {
+                disposed = true;
+                tasks.Clear();
+                Monitor.PulseAll(tasks);
+            }
+        }
+    }
+}
