@@ -20,10 +20,17 @@ namespace Teldera.Tests
     using InstallUtility = Teldera.PluginInstallUtility.PluginInstallUtility;
     using View = Teldera.UI.Framework.View;
 
+    [CollectionDefinition("Plugins", DisableParallelization = true)]
+    public class PluginsCollection
+    {
+    }
+
     /// <summary>
     /// The plug-in install utility, the loader and the uploader's dialogs, on the plug-ins folder beside
-    /// the test assembly (one class, so that nothing else runs on that folder meanwhile).
+    /// the test assembly (one class, so that nothing else runs on that folder meanwhile), with no other
+    /// test's windows open beside its own.
     /// </summary>
+    [Collection("Plugins")]
     public class PluginLoadingTests : IDisposable
     {
         private const string MANIFEST =
