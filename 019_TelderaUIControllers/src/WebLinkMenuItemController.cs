@@ -57,11 +57,24 @@ namespace Teldera.UI.Controllers
 			{
 				// Process.Start with a URL opens it in the system's default handler for that
 				// scheme.
-				System.Diagnostics.Process.Start(INVITE_PEOPLE_URL);
+				OpenLink(INVITE_PEOPLE_URL);
 			}
 			else if (sender == View.Sidebar.MenuItems.ForumsToolStripMenuItem)
 			{
-				System.Diagnostics.Process.Start(FORUMS_URL);
+				OpenLink(FORUMS_URL);
+			}
+		}
+
+		private static void OpenLink(string url)
+		{
+			try
+			{
+				System.Diagnostics.Process.Start(url);
+			}
+			catch (System.ComponentModel.Win32Exception)
+			{
+				// No shell to open URLs with (Mono): the desktop's opener opens it.
+				System.Diagnostics.Process.Start("xdg-open", url);
 			}
 		}
 	}
