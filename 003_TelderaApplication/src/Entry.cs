@@ -91,7 +91,8 @@ namespace Teldera.Application
 							File.Copy(initialDataFileName, destFileName, true);
 						}
 
-						foreach (string logFileName in Directory.GetFiles(ApplicationPaths.UserLogsFolder))
+						// The user's log folder exists only after a first start.
+						foreach (string logFileName in Directory.Exists(ApplicationPaths.UserLogsFolder) ? Directory.GetFiles(ApplicationPaths.UserLogsFolder) : new string[0])
 						{
 							if (!logFileName.EndsWith(INSTALL_LOG))
 							{
