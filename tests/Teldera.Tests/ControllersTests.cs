@@ -252,6 +252,11 @@ namespace Teldera.Tests
                 controller.ShowItems(new Teldera.Search.SimpleSearchQuery(Teldera.Search.ItemProperty.Name, Teldera.Search.ComparisonType.Equal, "budget.xls"), "Budget", null, null, null, true);
                 Pump(() => controller.FileItemsView.DataSource.Count == 1);
                 Assert.Equal("budget.xls", controller.FileItemsView.DataSource.Single().DataStoreItem.Description);
+
+                // The mail list shows the store's mails.
+                controller.ShowItems(null, "Mails", null, null, null, true, ItemType.Mail);
+                Pump(() => controller.MailItemsView.DataSource.Count == 1);
+                Assert.Equal("report mail", controller.MailItemsView.DataSource.Single().DataStoreItem.Description);
             }
             finally
             {
