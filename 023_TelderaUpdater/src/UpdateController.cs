@@ -146,7 +146,7 @@ namespace Teldera.Updater
                     return;
                 }
                 if (!manual && !SilentUpdate &&
-                    MessageBox.Show(NEW_VERSION_PROMPT, TELDERA_UPDATE_MESSAGE_TITLE, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+                    ShowMessage(NEW_VERSION_PROMPT, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
                 {
                     return;
                 }
@@ -197,7 +197,21 @@ namespace Teldera.Updater
 
         private static void ShowMessage(string message, MessageBoxIcon icon)
         {
-            MessageBox.Show(message, TELDERA_UPDATE_MESSAGE_TITLE, MessageBoxButtons.OK, icon);
+            ShowMessage(message, MessageBoxButtons.OK, icon);
+        }
+
+        /// <summary>
+        /// The checks run on worker threads: the box is shown on the thread of the program's first
+        /// open window, where there is one.
+        /// </summary>
+        private static DialogResult ShowMessage(string message, MessageBoxButtons buttons, MessageBoxIcon icon)
+        {
+            Form owner = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
+            if (owner != null && owner.InvokeRequired)
+            {
+                return (DialogResult) owner.Invoke(new Func<DialogResult>(() => MessageBox.Show(owner, message, TELDERA_UPDATE_MESSAGE_TITLE, buttons, icon)));
+            }
+            return MessageBox.Show(message, TELDERA_UPDATE_MESSAGE_TITLE, buttons, icon);
         }
 
         /// <summary>

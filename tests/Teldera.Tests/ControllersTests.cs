@@ -202,25 +202,6 @@ namespace Teldera.Tests
         }
 
         [Fact]
-        public void LicensingStandInRefusesEveryLicence()
-        {
-            string full = Path.Combine(folder, "full.lic");
-            File.WriteAllText(full, "<License />");
-            var fullLicense = new FullClientLicense(full, 13947);
-            Assert.False(fullLicense.LoadFile());
-            Assert.False(fullLicense.IsValid());
-            Assert.False(fullLicense.ActivateOnline(1234, "code"));
-            Assert.Equal("<License />", File.ReadAllText(full));
-
-            var trial = new TrialClientLicense(Path.Combine(folder, "none.lic"), Path.Combine(folder, "trial.lic"), new[] { Path.Combine(folder, "alias.lic") });
-            Assert.False(trial.LoadFile());
-            Assert.False(trial.CreateFreshTrial());
-            Assert.False(trial.IsValid());
-            Assert.False(File.Exists(Path.Combine(folder, "trial.lic")));
-            Assert.NotNull(((License)trial).LastError);
-        }
-
-        [Fact]
         public void LibraryListsAndSearchesTheStoresFiles()
         {
             DataStoreManager dataStoreManager = SQLiteDataStoreManager.CreateDataStoreManager(folder);

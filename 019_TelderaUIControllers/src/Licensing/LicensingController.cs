@@ -231,7 +231,21 @@ namespace Teldera.UI.Controllers.Licensing
         /// </summary>
         private void PageController_ActivePageChanging(object sender, BeforeActivePageChangeEventArgs e)
         {
-            if (!LicensingConfiguration.Modules.ContainsKey(e.NewActivePage.Caption))
+            bool licensedModule;
+            try
+            {
+                licensedModule = LicensingConfiguration.Modules.ContainsKey(e.NewActivePage.Caption);
+            }
+            catch (TypeInitializationException exception)
+            {
+                // The licence table is built from the hidden string table. Where that can't be
+                // read, a plug-in's page (a licensed module) is refused and the other pages open.
+                Log.Error("The licence table can't be read.", exception);
+                e.CancelActivePageChange = dataSourcePluginLoader.AllPlugins.ContainsKey(e.NewActivePage.Caption);
+                return;
+            }
+
+            if (!licensedModule)
             {
                 //Not a module that has licensing
                 return;
@@ -605,6 +619,17 @@ namespace Teldera.UI.Controllers.Licensing
                     {
                         // Every exception is caught so the thread keeps checking on later passes.
                         Log.Error("Error checking license dates.  Will continue to run but you should not go into production with this error.", e);
+                        if (e is TypeInitializationException)
+                        {
+                            // Without the licence table no loaded module counts as licensed.
+                            lock (locker)
+                            {
+                                foreach (string pluginName in dataSourcePluginLoader.AllPlugins.Keys)
+                                {
+                                    modulesWithInvalidLicense.Add(pluginName);
+                                }
+                            }
+                        }
                     }
                     if (!Disposed)
                     {
