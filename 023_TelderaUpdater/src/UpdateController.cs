@@ -201,12 +201,12 @@ namespace Teldera.Updater
         }
 
         /// <summary>
-        /// The checks run on worker threads: the box is shown on the thread of the program's first
-        /// open window, where there is one.
+        /// The checks run on worker threads: where one of the program's windows is active, the box
+        /// is shown on that window's thread, since the box takes the active window as its owner.
         /// </summary>
         private static DialogResult ShowMessage(string message, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
-            Form owner = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
+            Form owner = Form.ActiveForm;
             if (owner != null && owner.InvokeRequired)
             {
                 return (DialogResult) owner.Invoke(new Func<DialogResult>(() => MessageBox.Show(owner, message, TELDERA_UPDATE_MESSAGE_TITLE, buttons, icon)));
