@@ -172,7 +172,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
 
                     // This specific server error gets its own dialog; all other API errors end the
                     // sign-in silently.
-                    if (exInner.Message == "application_restricted_error")
+                    if (exInner.Message == BoxnetApi.APPLICATION_RESTRICTED)
                     {
                         ApplicationRestrictedMessageDialog dialog = new ApplicationRestrictedMessageDialog();
                         dialog.ShowDialog(owner);
@@ -210,7 +210,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
 
                 try
                 {
-                    string result = BoxnetApi.GetAccountInfo(_authToken.Token);
+                    User result = BoxnetApi.GetAccountInfo(_authToken.Token);
                 }
                 catch (BoxnetApiException exInner)
                 {
@@ -251,7 +251,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
 
                 // Throws NullReferenceException inside the try, and so returns false, when
                 // authenticationToken is null.
-                string result = BoxnetApi.GetAccountInfo(authenticationToken.Token);
+                User result = BoxnetApi.GetAccountInfo(authenticationToken.Token);
             }
             catch (Exception exInner)
             {

@@ -134,7 +134,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
 
 		public override void ShowConfigurationDialog(IWin32Window owner)
 		{
-			this.authenticationController.ShowAuthenticationDialog(owner);
+			new BoxnetConfigurationController(this.authenticationController).Configure(owner);
 		}
 
 		private void SaveConfiguration()

@@ -1168,7 +1168,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
             // serverTimeoutErrorOccurred counts timeouts and is only ever incremented, so from the
             // first timeout on every crawl takes the folders-only path plus one call per
             // subfolder, for the life of the crawler.
-            if (serverTimeoutErrorOccurred > -1)
+            if (serverTimeoutErrorOccurred > 0)
             {
                 // The timeout path builds the tree level by level. It fetches folders with
                 // permissions at this level and then recurses into each subfolder with force, so
@@ -1231,7 +1231,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
                 {
                     // After any timeout, items are read from a shallow root call and each
                     // subfolder is fetched separately, with force set to true.
-                    if (serverTimeoutErrorOccurred > -1)
+                    if (serverTimeoutErrorOccurred > 0)
                     {
                         items = GetItemsFromFolder(BoxnetApi.GetAccountTree(authenticationController.AuthToken.Token, 0,
                             GetAccountTreeOptions.SimpleCall, callAbortSignal), true);
@@ -1345,7 +1345,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
                         // option. A timeout, or an internal error, during the full call retries
                         // with SimpleCall. Any other transport error propagates and ends the
                         // crawl.
-                        if (serverTimeoutErrorOccurred > -1)
+                        if (serverTimeoutErrorOccurred > 0)
                         {
                             crawledSubFolder = BoxnetApi.GetAccountTree(authenticationController.AuthToken.Token, subFolder.Id,
                                 GetAccountTreeOptions.SimpleCall, callAbortSignal);
@@ -1363,7 +1363,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
                             log.WarnFormat("Server timeout error ({0} times), trying again.", serverTimeoutErrorOccurred);
                         }
 
-                        if (ex.IsInternalServerError() || serverTimeoutErrorOccurred > -1)
+                        if (ex.IsInternalServerError() || serverTimeoutErrorOccurred > 0)
                         {
                             crawledSubFolder = BoxnetApi.GetAccountTree(authenticationController.AuthToken.Token,
                                 subFolder.Id, GetAccountTreeOptions.SimpleCall, callAbortSignal);

@@ -299,7 +299,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
 			var uploadUri =
 				new Uri(
 					string.Format(
-						$"{BoxnetApi.UploadUrlFormat}?action=upload&auth_token={mAuthController.AuthToken.Token}&folder_id={folderId}"));
+						$"{BoxnetApi.UploadUrlFormat}?action=upload&auth_token={mAuthController.AuthToken.Token}&folder_id={folderId}&share={mSharedLink[true]}"));
 
 			var client = new EnhancedWebClient
 			{
@@ -408,7 +408,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
 
 					item = new Teldera.Entities.Item
 					{
-						Info = Helper.GetInfo(folderId, sizeAttr.Value),
+						Info = Helper.GetInfo(folderId, onefile.Attributes["public_name"]?.Value),
 						Date = DateTime.UtcNow,
 						Description = name,
 						Id = nameAttr.Value,

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
+using System.Xml;
 using Teldera.Entities;
 using Teldera.Plugin.DataSource.Boxnet.Api;
 using Teldera.UI.Controllers;
@@ -13,8 +14,16 @@ namespace Teldera.Plugin.DataSource.Boxnet
     /// <summary>
     /// Provide some tool functions or smallest reusable code.
     /// </summary>
-    public static class Helper
+    public static partial class Helper
     {
+        /// <summary>
+        /// The status text of a response element, as BoxnetApiHelper reads it.
+        /// </summary>
+        public static string GetXmlStringValue(XmlNode element)
+        {
+            return BoxnetApiHelper.GetResponseStatus(element);
+        }
+
         /// <summary>
         /// Defines the static width of comment item.
         /// </summary>
@@ -88,8 +97,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
                 }
                 else
                 {
-                    // The +1 skips only the leading slash, so the result keeps the "s/" prefix.
-                    return link.Substring(link.LastIndexOf(@"/s/") + 1);
+                    return link.Substring(link.LastIndexOf(@"/s/") + 3);
                 }
             }
         }

@@ -9,7 +9,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
     /// <summary>
     /// Static helper with general purpose functions for this namespace.
     /// </summary>
-    internal static class Helper
+    public static partial class Helper
     {
         /// <summary>
         /// Returns the inner text value of the value node contained inside the given node.

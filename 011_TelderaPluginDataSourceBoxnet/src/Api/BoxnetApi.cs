@@ -15,14 +15,35 @@ namespace Teldera.Plugin.DataSource.Boxnet.Api
     public static class BoxnetApi
     {
         /// <summary>
+        /// Address of the Box.net service; the TELDERA_BOXNET_URL environment variable points it elsewhere
+        /// (e.g. at the stand-in, http://127.0.0.1:8810).
+        /// </summary>
+        public static string BaseUrl = (Environment.GetEnvironmentVariable("TELDERA_BOXNET_URL") ?? "https://www.box.net").TrimEnd('/');
+
+        /// <summary>
         /// The format slot {0} takes the ticket from GetTicket.
         /// </summary>
-        public const string AUTH_URL_FORMAT = "https://www.box.net/api/1.0/auth/{0}";
+        public static string AUTH_URL_FORMAT { get { return BaseUrl + "/api/1.0/auth/{0}"; } }
 
         /// <summary>
         /// The slots are filled with the auth token, then the file id, in that order.
         /// </summary>
-        public const string DOWNLOAD_FILE_URL_FORMAT = "https://www.box.net/api/1.0/download/{0}/{1}";
+        public static string DOWNLOAD_FILE_URL_FORMAT { get { return BaseUrl + "/api/1.0/download/{0}/{1}"; } }
+
+        public static string FilesDownloadUri { get { return DOWNLOAD_FILE_URL_FORMAT; } }
+
+        public static string UploadUrlFormat { get { return BaseUrl + "/api/1.0/upload"; } }
+
+        public const string UploadInEachResponseSuccessfulStatus = "upload_ok";
+
+        /// <summary>
+        /// The source name of Box.net items in the item store.
+        /// </summary>
+        public const string NetType = "Boxnet";
+
+        public const string SharedTagMessage = " - Tags: ";
+
+        public const string SharedTagSeperator = ", ";
 
         public const string APPLICATION_RESTRICTED = "application_restricted";
 
@@ -82,7 +103,7 @@ namespace Teldera.Plugin.DataSource.Boxnet.Api
                 throw new BoxnetApiException(status);
             }
 
-            return AuthToken.FromXml(xmlResponse);
+            return AuthToken.ParseFromXml(xmlResponse);
         }
 
         public static User GetAccountInfo(string authToken)
@@ -105,7 +126,7 @@ namespace Teldera.Plugin.DataSource.Boxnet.Api
             {
                 throw new BoxnetFormatException("Missing response user node");
             }
-            return User.FromXmlNode(userNode);
+            return User.Deserialize(userNode);
         }
 
         #endregion
@@ -196,7 +217,7 @@ namespace Teldera.Plugin.DataSource.Boxnet.Api
 
             // A fresh, empty dictionary is passed, so no names from ExportTags are supplied to
             // this parse.
-            return BoxnetFolder.FromXml(folderNode, new Dictionary<long, string>());
+            return BoxnetFolder.DeserializeRecursively(folderNode, new Dictionary<long, string>());
         }
 
         /// <summary>
@@ -894,22 +915,22 @@ namespace Teldera.Plugin.DataSource.Boxnet.Api
         /// </summary>
         public static string GetFolderDirectLink(long folderId)
         {
-            return(string.Format("http://www.box.net/files/0/f/{0}", folderId));
+            return(string.Format(BaseUrl + "/files/0/f/{0}", folderId));
         }
 
         public static string GetFileDirectLink(long folderId, long fileId)
         {
-            return string.Format("http://www.box.net/files/0/f/{0}/1/f_{1}", folderId, fileId);
+            return string.Format(BaseUrl + "/files/0/f/{0}/1/f_{1}", folderId, fileId);
         }                        
 
         public static string GetSharedLink(string shareHash)
         {
-            return(string.Format("http://www.box.net/shared/{0}", shareHash));
+            return(string.Format(BaseUrl + "/shared/{0}", shareHash));
         }
 
         public static string GetDirectSharedLink(string shareHash, string extension)
         {
-            return(string.Format("https://www.box.net/public/static/{0}.{1}", shareHash, extension));
+            return(string.Format(BaseUrl + "/public/static/{0}.{1}", shareHash, extension));
         }
 
         #endregion
@@ -939,7 +960,7 @@ namespace Teldera.Plugin.DataSource.Boxnet.Api
                 query += string.Format("{0}={1}", HttpUtility.UrlEncode(pair.Key), HttpUtility.UrlEncode(pair.Value));
             }
 
-            string url = "https://www.box.net/api/1.0/rest?" + query;
+            string url = BaseUrl + "/api/1.0/rest?" + query;
 
             var request = (HttpWebRequest)WebRequest.Create(url);
             // 180000 ms is a three-minute timeout.
@@ -951,7 +972,7 @@ namespace Teldera.Plugin.DataSource.Boxnet.Api
             // GetResponse fails as a transport error.
             if (callAbortSignal != null)
             {
-                if (callAbortSignal.SendAbort(request))
+                if (callAbortSignal.AddCallToSignal(request))
                 {
                     request.Abort();
                 }
@@ -987,7 +1008,7 @@ namespace Teldera.Plugin.DataSource.Boxnet.Api
                 // can drop its reference.
                 if (callAbortSignal != null)
                 {
-                    callAbortSignal.ReceivedRequest(request);
+                    callAbortSignal.RemoveCallFromSignal(request);
                 }
             }
         }
@@ -1000,7 +1021,7 @@ namespace Teldera.Plugin.DataSource.Boxnet.Api
         {
             byte[] data = Convert.FromBase64String(buffer);
 
-            ZipFile zipFile = ZipFile.Read(data);
+            ZipFile zipFile = ZipFile.Read(new MemoryStream(data));
             if (zipFile.Count != 1)
             {
                 throw new BoxnetFormatException("Invalid number of files in zip");

@@ -21,5 +21,15 @@ namespace Teldera.Plugin.DataSource.Boxnet.Api
         Has_Collaborators = 1 << 4
         ,
         Checksum = 1 << 5
+        ,
+        ShowPermissions = 1 << 6
+        ,
+        // The names the callers use for the flags above: one level, folders only, and the
+        // tree sent as plain XML rather than zipped.
+        SimpleCall = OneLevel
+        ,
+        OnlyFolders = NoFiles
+        ,
+        Zip = NoZip
     }
 }
