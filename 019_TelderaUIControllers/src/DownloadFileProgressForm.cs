@@ -7,67 +7,89 @@ using Teldera.Utility;
 namespace Teldera.UI.Controllers
 {
     /// <summary>
-    /// Runs one download when shown, with its progress and a Cancel button; closes when the
-    /// download ends, telling the user when it failed.
+    /// Starts a download when shown and follows its progress; Cancel stops it. A failed download is
+    /// reported to the owner, a cancelled one leaves no partial file.
     /// </summary>
     public class DownloadFileProgressForm : Form
     {
-        private readonly IDownloadable _downloadable;
-        private readonly DownloadInfo _info;
-        private readonly ProgressBar _progressBar = new ProgressBar { Left = 12, Top = 36, Width = 336, Height = 20 };
+        private readonly IDownloadable downloadable;
+        private readonly DownloadInfo downloadInfo;
+        private readonly ProgressBar progressBar = new ProgressBar { Location = new Point(12, 36), Size = new Size(300, 18) };
+        private readonly Button cancelButton = new Button { Location = new Point(237, 62), Size = new Size(75, 23), Text = "Cancel" };
 
-        public DownloadFileProgressForm(IDownloadable downloadable, DownloadInfo info)
+        public DownloadFileProgressForm(IDownloadable downloadable, DownloadInfo downloadInfo)
         {
             ArgumentValidator.ValidateNotNull(downloadable, "downloadable");
-            ArgumentValidator.ValidateNotNull(info, "info");
-            _downloadable = downloadable;
-            _info = info;
+            ArgumentValidator.ValidateNotNull(downloadInfo, "downloadInfo");
 
-            Text = "Downloading";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(360, 100);
-            var label = new Label { Left = 12, Top = 12, Width = 336, AutoEllipsis = true, Text = Path.GetFileName(info.FileName) };
-            var cancel = new Button { Text = "Cancel", Left = 273, Top = 66, DialogResult = DialogResult.Cancel };
-            cancel.Click += (sender, e) => _downloadable.Cancel();
-            Controls.AddRange(new Control[] { label, _progressBar, cancel });
-            CancelButton = cancel;
+            this.downloadable = downloadable;
+            this.downloadInfo = downloadInfo;
 
-            _downloadable.DownloadProgressChanged += OnProgressChanged;
-            _downloadable.DownloadCompleted += OnCompleted;
+            Controls.Add(new Label { AutoEllipsis = true, Location = new Point(12, 12), Size = new Size(300, 18),
+                Text = string.Format("Downloading {0}...", Path.GetFileName(downloadInfo.FileName)) });
+            Controls.Add(progressBar);
+            Controls.Add(cancelButton);
+            cancelButton.Click += delegate { cancelButton.Enabled = false; this.downloadable.Cancel(); };
+            ClientSize = new Size(324, 95);
+            FormBorderStyle = FormBorderStyle.FixedToolWindow;
+            ShowInTaskbar = false;
+            StartPosition = FormStartPosition.CenterScreen;
+            Text = "Downloading file";
+
+            downloadable.DownloadProgressChanged += OnDownloadProgressChanged;
+            downloadable.DownloadCompleted += OnDownloadCompleted;
         }
 
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
-            _downloadable.Start();
-        }
-
-        private void OnProgressChanged(object sender, DownloadProgressChangedEventArgs e)
-        {
-            BeginInvoke((MethodInvoker)(() => _progressBar.Value = Math.Max(0, Math.Min(100, e.ProgressPercentage))));
-        }
-
-        private void OnCompleted(object sender, DownloadCompletedEventArgs e)
-        {
-            BeginInvoke((MethodInvoker)delegate
-            {
-                if (e.Error != null && !e.Cancelled)
-                {
-                    MessageBox.Show(_info.Owner, string.Format("The file {0} could not be downloaded: {1}", _info.FileName, e.Error.Message),
-                                    Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
-                Close();
-            });
+            downloadable.Start();
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
-            _downloadable.DownloadProgressChanged -= OnProgressChanged;
-            _downloadable.DownloadCompleted -= OnCompleted;
-            _downloadable.Dispose();
+            downloadable.DownloadProgressChanged -= OnDownloadProgressChanged;
+            downloadable.DownloadCompleted -= OnDownloadCompleted;
+            downloadable.Dispose();
             base.OnFormClosed(e);
+        }
+
+        private void OnDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new EventHandler<DownloadProgressChangedEventArgs>(OnDownloadProgressChanged), sender, e);
+                return;
+            }
+
+            progressBar.Value = Math.Max(0, Math.Min(100, e.ProgressPercentage));
+        }
+
+        private void OnDownloadCompleted(object sender, DownloadCompletedEventArgs e)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new EventHandler<DownloadCompletedEventArgs>(OnDownloadCompleted), sender, e);
+                return;
+            }
+
+            Close();
+            if (e.Error != null || e.Cancelled)
+            {
+                try
+                {
+                    File.Delete(downloadInfo.FileName);
+                }
+                catch (Exception)
+                {
+                }
+            }
+            if (e.Error != null)
+            {
+                MessageBox.Show(downloadInfo.Owner, string.Format("The file '{0}' could not be downloaded.{1}{2}",
+                    Path.GetFileName(downloadInfo.FileName), Environment.NewLine, e.Error.Message),
+                    "Download Failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
     }
 }

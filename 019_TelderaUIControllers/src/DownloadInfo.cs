@@ -4,8 +4,8 @@ using Teldera.Entities;
 namespace Teldera.UI.Controllers
 {
     /// <summary>
-    /// What a DownloadFileProgressForm downloads: the item, the local file it is saved to, and
-    /// the window that owns the messages.
+    /// What a DownloadFileProgressForm downloads: the item, the file it is saved to, and the window
+    /// that owns the messages.
     /// </summary>
     public class DownloadInfo
     {

@@ -2,7 +2,7 @@ namespace Teldera.Utility {
     using System;
 
     /// <summary>
-    ///     Raised on a TaskScheduler worker thread when a queued task starts.
+    ///     Carries the task a TaskScheduler is starting.
     /// </summary>
     public class TaskStartEventArgs<T> : EventArgs {
         public TaskStartEventArgs(T parameter) {
