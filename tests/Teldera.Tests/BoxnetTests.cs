@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Teldera.DataStore;
+using Teldera.DataStore.SQLite;
+using Teldera.Entities;
+using Teldera.Plugin.DataSource.Boxnet;
+using Teldera.Plugin.DataSource.Boxnet.Api;
+using Teldera.Plugin.DataSource.Boxnet.Entities;
+using Teldera.Plugin.Uploader;
+using Teldera.Stubs.Boxnet;
+using Teldera.Utility;
+using Xunit;
+
+namespace Teldera.Tests
+{
+    /// <summary>
+    /// The Box.net plug-in's jobs against the Box.net stand-in (stubs/BoxnetServer) on a free
+    /// 127.0.0.1 port. Each starts with a signed-in token, as the plug-in keeps it, and runs
+    /// past the licence check, which the refusing licensing stand-in fails.
+    /// </summary>
+    public class BoxnetTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "TelderaBoxnetTests-" + Guid.NewGuid().ToString("N"));
+        private readonly BoxnetServer server;
+        private readonly string token;
+        private readonly AuthenticationController auth;
+        private DataStoreManager store;
+        private Crawler crawler;
+
+        public BoxnetTests()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            server = new BoxnetServer(port);
+            BoxnetApi.BaseUrl = server.BaseUrl;
+            token = server.IssueToken();
+            auth = new AuthenticationController(new AuthToken(token, new User { Login = BoxnetServer.Login, Email = BoxnetServer.Login }));
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            crawler?.Dispose();
+            store?.Dispose();
+            server.Dispose();
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
+
+        /// <summary>
+        /// Starts the crawler as the plug-in does (tables first) and waits for its first pass.
+        /// </summary>
+        private Crawler Crawl()
+        {
+            store = SQLiteDataStoreManager.CreateDataStoreManager(Path.Combine(folder, "Data"));
+            store.Record.CreateTable<CommentsRecord>(false);
+            store.Record.CreateTable<BoxnetFolderRecord>(false);
+            crawler = new Crawler(auth, store);
+            var done = new ManualResetEvent(false);
+            crawler.CrawlCompleted += (s, e) => done.Set();
+            crawler.Init();
+            Assert.True(done.WaitOne(30000), "crawl did not complete");
+            Assert.False(crawler.LastCrawlError);
+            return crawler;
+        }
+
+        [Fact]
+        public void SignInTokenIsCheckedAgainstTheAccountAndAnUnknownOneIsCleared()
+        {
+            Assert.True(auth.IsAuthTokenValid());
+
+            var stale = new AuthenticationController(new AuthToken("unknown", new User()));
+            bool expired = false;
+            stale.AuthTokenExpired += (s, e) => expired = true;
+            Assert.False(stale.IsAuthTokenValid());
+            Assert.True(expired);
+            Assert.Null(stale.AuthToken);
+        }
+
+        [Fact]
+        public void CrawlReadsTheFolderTreeAndTheFilesIntoTheStore()
+        {
+            long docs = server.AddFolder(0, "Docs");
+            long sub = server.AddFolder(docs, "Sub");
+            long file = server.AddFile(sub, "a.txt", Encoding.UTF8.GetBytes("hello"));
+
+            BoxnetFolder root = Crawl().LastCrawledFolder;
+
+            Assert.Equal("Sub", root.FindFolderByID(docs).SubFolders.Single().Name);
+            Item item = store.Item.GetItems("Boxnet", null, null).Single();
+            Assert.Equal(file.ToString(), item.Id);
+            Assert.Equal("a.txt", item.Description);
+            Assert.Equal(sub, Helper.GetParentFolderId(item));
+        }
+
+        [Fact]
+        public void UploadSendsTheFileIntoTheFolderAndSharesIt()
+        {
+            long docs = server.AddFolder(0, "Docs");
+            Crawl();
+            string path = Path.Combine(folder, "report.txt");
+            File.WriteAllText(path, "quarterly");
+            var uploadItem = new UploadItem { Path = path, Name = "report.txt", FolderId = docs, Destination = "\\Docs\\" };
+            var uploader = new FileUploader(uploadItem, auth, crawler, new TagsUploader(auth));
+
+            // The program runs uploads on a scheduler thread.
+            var thread = new Thread(uploader.Upload);
+            thread.Start();
+            Assert.True(thread.Join(30000));
+
+            Assert.Equal(UploadStatus.Completed, uploadItem.Status);
+            Node node = server.Nodes.Values.Single(n => n.Name == "report.txt");
+            Assert.Equal(docs, node.ParentId);
+            Assert.Equal("quarterly", Encoding.UTF8.GetString(node.Data));
+            Assert.Equal(BoxnetApi.GetSharedLink(node.SharedToken), uploadItem.StatusLink);
+        }
+
+        [Fact]
+        public void DownloadSavesTheFileContent()
+        {
+            long file = server.AddFile(0, "d.bin", new byte[] { 1, 2, 3, 250 });
+            string path = Path.Combine(folder, "d.bin");
+            var done = new ManualResetEvent(false);
+            DownloadCompletedEventArgs result = null;
+            using (var download = new WebClientDownloadable(string.Format(BoxnetApi.FilesDownloadUri, token, file), path))
+            {
+                download.DownloadCompleted += (s, e) => { result = e; done.Set(); };
+                download.Start();
+                Assert.True(done.WaitOne(30000));
+            }
+
+            Assert.Null(result.Error);
+            Assert.Equal(new byte[] { 1, 2, 3, 250 }, File.ReadAllBytes(path));
+        }
+
+        [Fact]
+        public void TagsAndDescriptionAreSentForAnUploadedFile()
+        {
+            long file = server.AddFile(0, "t.txt", new byte[0]);
+            var tagsUploader = new TagsUploader(auth);
+            tagsUploader.Add(Target.File, file, new List<string> { "alpha", "beta" }, "notes");
+
+            // The uploader sends on its window timer, so the test pumps messages.
+            var watch = Stopwatch.StartNew();
+            while (server.Nodes[file].Tags.Count == 0 && watch.ElapsedMilliseconds < 20000)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+            tagsUploader.Dispose();
+
+            Assert.Equal(new[] { "alpha", "beta" }, server.Nodes[file].Tags);
+            Assert.Equal("notes", server.Nodes[file].Description);
+        }
+    }
+}
