@@ -72,7 +72,21 @@ namespace Teldera.UI.Controls {
 		/// <param name="pData">Pointer to an <see cref="ApplicationBarData"/> structure, the content of which depends on the value of <em>dwMessage</em>.</param>
 		/// <returns>Depends on the appbar message specified by the <i>dwMessage</i> parameter.</returns>
 		[DllImport("Shell32.dll", EntryPoint = "SHAppBarMessage")]
-		private static extern UIntPtr SHAppBarMessage(ApplicationBarMessage dwMessage, ref ApplicationBarData pData);
+		private static extern UIntPtr SHAppBarMessageNative(ApplicationBarMessage dwMessage, ref ApplicationBarData pData);
+
+		/// <summary>
+		/// Calls SHAppBarMessage; where the shell has no appbar support (Mono), the message is
+		/// dropped and zero returned, so the form still works as a plain window.
+		/// </summary>
+		private static UIntPtr SHAppBarMessage(ApplicationBarMessage dwMessage, ref ApplicationBarData pData) {
+			try {
+				return SHAppBarMessageNative(dwMessage, ref pData);
+			} catch(DllNotFoundException) {
+				return UIntPtr.Zero;
+			} catch(EntryPointNotFoundException) {
+				return UIntPtr.Zero;
+			}
+		}
 		#endregion
 
 		#region Constructors
@@ -302,7 +316,12 @@ namespace Teldera.UI.Controls {
 						// The registered message id becomes the callback the shell uses to notify
 						// this window; WndProc compares incoming messages against it. Reading
 						// Handle creates the window handle if none exists yet.
-						this.taskbarPositionChangedMessage = NativeFunctions.RegisterWindowMessage(Guid.Empty.ToString());
+						try {
+							this.taskbarPositionChangedMessage = NativeFunctions.RegisterWindowMessage(Guid.Empty.ToString());
+						} catch(DllNotFoundException) {
+							// no user32 (Mono): the shell sends no notifications anyway
+						} catch(EntryPointNotFoundException) {
+						}
 
 						// Register the form
 						var appBarData = new ApplicationBarData(this.Handle) {
@@ -336,6 +355,10 @@ namespace Teldera.UI.Controls {
 
 			switch(m.Msg) {
 				case WM_ACTIVATE:
+					// Only a registered bar tells the shell about its activation.
+					if(!isRegistered) {
+						break;
+					}
 					ApplicationBarData msgData = new ApplicationBarData(this.Handle);
 					// A WParam of 0 means the window became inactive. Any other activation state
 					// is passed to the shell as 1.
@@ -365,6 +388,7 @@ namespace Teldera.UI.Controls {
 				// Unregisters while the handle still exists, before base disposal. If the bar is
 				// not registered, the setter does nothing.
 				this.IsRegistered = false;
+				this.disposed = true;
 			}
 
 			base.Dispose(disposing);
