@@ -6,6 +6,7 @@ using Teldera.DataStore;
 using Teldera.Plugin.DataSource.Boxnet.Api;
 using Teldera.Plugin.DataSource.Boxnet.Entities;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.Plugin.DataSource.Boxnet
 {

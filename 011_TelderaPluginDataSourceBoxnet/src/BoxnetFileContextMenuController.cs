@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using log4net;
 using Teldera.DataStore;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 using Teldera.UI.Controls;
 using Teldera.UI.Controllers;
 using Teldera.Utility;

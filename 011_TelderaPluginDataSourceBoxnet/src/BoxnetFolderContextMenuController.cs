@@ -5,6 +5,7 @@ using Teldera.Entities;
 using Teldera.Plugin.DataSource.Boxnet.Api;
 using Teldera.UI.Controls;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 using log4net;
 
 namespace Teldera.Plugin.DataSource.Boxnet
@@ -12,6 +13,11 @@ namespace Teldera.Plugin.DataSource.Boxnet
 	public class BoxnetFolderContextMenuController
 	{
 		private static readonly ILog log = LogManager.GetLogger(typeof(BoxnetFolderContextMenuController));
+
+		// Drag images of a folder: plain, with its own collaborators, shared through a parent (blank: the art is absent).
+		internal static readonly System.Drawing.Image folderIcon = BlankIcon.Create().ToBitmap();
+		internal static readonly System.Drawing.Image sharedFolderIcon = BlankIcon.Create().ToBitmap();
+		internal static readonly System.Drawing.Image folderSharedThroughParentIcon = BlankIcon.Create().ToBitmap();
 		
 		private readonly MenuItem openInBoxnetMenuItem;
 		private readonly MenuItem createSubfolderMenuItem;
@@ -200,7 +206,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
             }
           }
           
-          this.ccpController.SetCutFiles(new List<Entities.Item>());
+          this.ccpController.SetCutFiles(new List<Teldera.Entities.Item>());
         }
       });
 

@@ -14,6 +14,7 @@ using Teldera.UI.Controls;
 using Teldera.UI.Controls.Custom;
 using Teldera.UI.DragDrop;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 using Teldera.UI.Resources;
 using Teldera.Utility;
 using Wintellect.PowerCollections;

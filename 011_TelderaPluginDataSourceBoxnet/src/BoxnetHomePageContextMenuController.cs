@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using Teldera.UI.Controllers.Licensing;
 using Teldera.UI.Controllers.PageModule;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.Plugin.DataSource.Boxnet {
     public class BoxnetHomePageContextMenuController {

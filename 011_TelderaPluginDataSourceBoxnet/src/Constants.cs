@@ -141,3 +141,65 @@ namespace Teldera.Plugin.CustomResources.Boxnet
         public static Icon newSubFolderCollaborated { get { return BlankIcon.Create(); } }
     }
 }
+
+namespace Teldera.Plugin.DataSource.Boxnet
+{
+    /// <summary>
+    /// The source of the files the Box.net page handles (its items in the store).
+    /// </summary>
+    public static class FilePluginController
+    {
+        public const string FILESOURCE_NAME = BoxnetApi.NetType;
+    }
+
+    /// <summary>
+    /// Image keys of the file types the Box.net page has a tab icon for.
+    /// </summary>
+    public static class FileTypeImageList
+    {
+        public static class IconKeys
+        {
+            public const string Folder = "folder";
+            public const string Excel = "xls";
+            public const string ExcelX = "xlsx";
+            public const string Powerpoint = "ppt";
+            public const string PowerpointX = "pptx";
+            public const string Word = "doc";
+            public const string WordX = "docx";
+        }
+    }
+
+    /// <summary>
+    /// Texts and images of the Box.net dialogs; the images are blank placeholders (the art is absent).
+    /// </summary>
+    public static class Resources
+    {
+        public const string PhraseSendFileToBoxNet = "Send to Box.net";
+        public const string PhraseAndFileName = "File name";
+        public const string TableHeaderTags = "Tags";
+        public const string TableHeaderFolder = "Box.net folder";
+        public const string TableHeaderDescription = "Description";
+        public const string PhraseEnterTagsHere = "Enter tags here";
+        public const string PhraseEnterDescriptionHere = "Enter a description here";
+        public const string PhraseEnterDestinationPathHere = "Enter the destination folder here";
+        public const string PhraseConflictFolder = "A folder with this name already exists in the destination folder.";
+        public const string PhraseConflictFile = "A file with this name already exists in the destination folder.";
+        public const string MessageInvalidFileName = "The name is not valid for a Box.net file.";
+        public const string TitleInvalidFileName = "Invalid name";
+        public const string CopyingFolderWaitMessage = "Copying the folder, please wait...";
+        public const string ReplyBoxLabel = "Reply";
+        public const string new_comment = "Write a comment";
+        public const string control_reply = "Post";
+
+        public static Image close_image { get { return BlankIcon.Create().ToBitmap(); } }
+
+        public static Image refresh { get { return BlankIcon.Create().ToBitmap(); } }
+
+        public static Image no_comments { get { return BlankIcon.Create().ToBitmap(); } }
+    }
+
+    public static class ButtonResources
+    {
+        public static Image folder_16x16 { get { return BlankIcon.Create().ToBitmap(); } }
+    }
+}

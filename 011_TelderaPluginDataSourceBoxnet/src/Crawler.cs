@@ -381,7 +381,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
         public void AddItem(Item item)
         {
             Item storedItem = dataStoreManager.Item.GetItem(item.Source,
-                ItemType.BaseItem, item.Id);
+                ItemType.File, item.Id);
             if (storedItem == null)
             {
                 dataStoreManager.Item.CreateItem(item);
@@ -544,7 +544,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
             // destination folder.
             file.Parent = destinationFolder;
             Item storedItem = dataStoreManager.Item.GetItem("Boxnet",
-                                                    ItemType.BaseItem, file.Id.ToString());
+                                                    ItemType.File, file.Id.ToString());
             if (storedItem != null)
             {
                 Item deepcopy = storedItem.GetDeepCopy();

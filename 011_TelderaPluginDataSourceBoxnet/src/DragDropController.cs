@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Teldera.Plugin.DataSource.Boxnet.Api;
 using Teldera.UI.Controls;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 using Teldera.Utility;
 
 namespace Teldera.Plugin.DataSource.Boxnet

@@ -71,7 +71,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
             {
                 _msgLabel.Text = "Please wait while the file(s) is (are) being copied...";
             }
-            else if (operationType == CutCopyType.CutPaste)
+            else if (operationType == CutCopyType.Cut)
             {
                 _msgLabel.Text = "Please wait while the file(s) is (are) being moved...";
             }
@@ -155,7 +155,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
                                     // operation throws is not added.
                                     _unsentIds.Add(file.Id);
                                 }
-                                else if (_operationType == CutCopyType.CutPaste)
+                                else if (_operationType == CutCopyType.Cut)
                                 {
                                     _crawler.MoveFile(new BoxnetFile { Id = long.Parse(file.Id) }, _destinationFolder);
                                     _unsentIds.Add(file.Id);

@@ -179,7 +179,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
 
                 // Folders are checked against the last crawl result; files are checked against the
                 // local item index.
-                if (itemRow.UploadItem.Path.IsFolder())
+                if (FileUtility.IsFolder(itemRow.UploadItem.Path))
                 {
                     // Assumes a crawl has already run; LastCrawledFolder is dereferenced without a
                     // null check.

@@ -41,7 +41,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
             _rowControls.TagsTextBox.AllChoices = allTags;
 
             toolTip.SetToolTip(_rowControls.NameConflictLabel,
-                               filePath.IsFolder()
+                               FileUtility.IsFolder(filePath)
                                     ? Resources.PhraseConflictFolder
                                     : Resources.PhraseConflictFile);
 

@@ -92,7 +92,7 @@ namespace Teldera.Plugin.DataSource.Boxnet.Api
             XmlNode user = node.SelectSingleNode(Strings.Get(977128433));
             if (user == null)
                 throw new BoxnetFormatException(Strings.Get(977128444));
-            token.User = User.ParseFromXml(user);
+            token.User = User.Deserialize(user);
 
             return token;
         }

@@ -60,7 +60,7 @@ namespace Teldera.Plugin.DataSource.Boxnet.UI
                         this.Size = new Size(403, this.replyCommentEditor.Size.Height + this.comment.Size.Height + this.delete.Size.Height + 40);
                         this.delete.Visible = false;
                         this.reply.Text = string.Empty;
-                        this.reply.Image = UI.Helper.resizeImage(Teldera.Plugin.DataSource.Boxnet.Resources.close_image, new Size(18, 18));
+                        this.reply.Image = Helper.resizeImage(Teldera.Plugin.DataSource.Boxnet.Resources.close_image, new Size(18, 18));
                         this.reply.AutoSize = false;
                         this.reply.Size = new Size(18, 18);
                         // The close icon goes 13 px above the editor's top edge, close to where

@@ -13,8 +13,10 @@ namespace Teldera.Plugin.DataSource.Boxnet.UI
     using Teldera.Plugin.DataSource.Boxnet.Api;
     using Teldera.Plugin.DataSource.Boxnet.Entities;
     using Teldera.UI.Framework;
+    using View = Teldera.UI.Framework.View;
     using Teldera.UI.Resources;
     using Teldera.Utility;
+    using Strings = global::Strings;
 
     internal sealed class CommentsController
     {
