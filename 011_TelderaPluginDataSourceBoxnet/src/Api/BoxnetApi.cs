@@ -990,7 +990,12 @@ namespace Teldera.Plugin.DataSource.Boxnet.Api
                     throw new BoxnetTransportException("Request failed", e);
                 }
 
-                string xml = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                // The response is closed once read, so its connection is free for the next call.
+                string xml;
+                using (response)
+                {
+                    xml = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                }
                 var xmlDocument = new XmlDocument();
                 try
                 {
