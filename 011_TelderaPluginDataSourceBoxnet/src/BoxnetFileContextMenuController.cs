@@ -172,7 +172,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
             base.Init(model, view, controllers);
             ItemsTabController = (ItemsTabController)controllers["ItemsTabController"];
             pageController = (PageController)controllers["PageController"];
-            _syncFileController = (SyncFileController)controllers["LocalSyncFileController"];
+            _syncFileController = (SyncFileController)controllers[SyncFileController.NAME];
             // The handlers are attached only after the controllers are resolved, because
             // DoubleClick and ContextMenuPopup dereference ItemsTabController and pageController.
             ItemsTabController.FileItemsView.RowDoubleClick += new EventHandler(DoubleClick);
