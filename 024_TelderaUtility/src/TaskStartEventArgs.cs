@@ -2,9 +2,10 @@ namespace Teldera.Utility {
     using System;
 
     /// <summary>
-    ///     Carries the task a TaskScheduler is starting.
+    ///     Data of <see cref="TaskScheduler{T}.TaskStart"/>: the task to run.
     /// </summary>
     public class TaskStartEventArgs<T> : EventArgs {
+
         public TaskStartEventArgs(T parameter) {
             Parameter = parameter;
         }
