@@ -26,6 +26,7 @@ namespace Teldera.Tests
     /// 127.0.0.1 port. Each starts with a signed-in token, as the plug-in keeps it, and runs
     /// past the licence check, which the refusing licensing stand-in fails.
     /// </summary>
+    [Collection("Plugins")]
     public class BoxnetTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "TelderaBoxnetTests-" + Guid.NewGuid().ToString("N"));
@@ -100,6 +101,25 @@ namespace Teldera.Tests
             Assert.Equal(file.ToString(), item.Id);
             Assert.Equal("a.txt", item.Description);
             Assert.Equal(sub, Helper.GetParentFolderId(item));
+        }
+
+        [Fact]
+        public void FoldersAreCreatedRenamedMovedSharedAndDeleted()
+        {
+            long docs = server.AddFolder(0, "Docs");
+            BoxnetFolder root = Crawl().LastCrawledFolder;
+
+            BoxnetFolder created = crawler.CreateFolder(root, "New");
+            Assert.Equal("New", server.Nodes[created.Id].Name);
+            Assert.True(crawler.RenameFolder(created, "Renamed"));
+            Assert.Equal("Renamed", server.Nodes[created.Id].Name);
+            crawler.MoveFolder(crawler.LastCrawledFolder.FindFolderByID(created.Id), crawler.LastCrawledFolder.FindFolderByID(docs));
+            Assert.Equal(docs, server.Nodes[created.Id].ParentId);
+            Assert.Equal(server.Nodes[created.Id].SharedToken, BoxnetApi.Share(token, Target.Folder, created.Id));
+            BoxnetApi.Unshare(token, Target.Folder, created.Id);
+            Assert.Null(server.Nodes[created.Id].SharedToken);
+            Assert.True(crawler.DeleteFolder(created.Id));
+            Assert.False(server.Nodes.ContainsKey(created.Id));
         }
 
         [Fact]
