@@ -31,9 +31,9 @@ namespace Teldera.Plugin.DataSource.Boxnet
 
 				if (removeData)
 				{
-					// Selects every item whose provider equals the plugin name, i.e. everything
+					// Selects every item whose provider is the Box.net source, i.e. everything
 					// this plugin created.
-					var query = new SimpleSearchQuery(ItemProperty.Provider, ComparisonType.Equal, BoxnetDataSourcePlugin.NAME);
+					var query = new SimpleSearchQuery(ItemProperty.Provider, ComparisonType.Equal, Constant.Boxnet.SOURCE);
 					var items = dataStoreManager.Item.GetItems(query);
 					dataStoreManager.Item.DeleteItems(items);
 				}
