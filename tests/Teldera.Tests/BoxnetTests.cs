@@ -123,6 +123,24 @@ namespace Teldera.Tests
         }
 
         [Fact]
+        public void FilesAreMovedCopiedRenamedAndDeleted()
+        {
+            long docs = server.AddFolder(0, "Docs");
+            long file = server.AddFile(0, "a.txt", Encoding.UTF8.GetBytes("x"));
+            BoxnetFolder root = Crawl().LastCrawledFolder;
+
+            crawler.MoveFile(new BoxnetFile { Id = file, Name = "a.txt" }, root.FindFolderByID(docs));
+            Assert.Equal(docs, server.Nodes[file].ParentId);
+            Assert.Equal(docs, Helper.GetParentFolderId(store.Item.GetItem("Boxnet", ItemType.File, file.ToString())));
+            crawler.CopyFile(new BoxnetFile { Id = file }, root);
+            Assert.Equal(2, server.Nodes.Values.Count(n => n.Name == "a.txt"));
+            BoxnetApi.Rename(token, Target.File, file, "b.txt");
+            Assert.Equal("b.txt", server.Nodes[file].Name);
+            Assert.True(crawler.DeleteFile(file));
+            Assert.False(server.Nodes.ContainsKey(file));
+        }
+
+        [Fact]
         public void UploadSendsTheFileIntoTheFolderAndSharesIt()
         {
             long docs = server.AddFolder(0, "Docs");
