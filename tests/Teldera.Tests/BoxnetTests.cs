@@ -163,6 +163,23 @@ namespace Teldera.Tests
         }
 
         [Fact]
+        public void LogoutClearsTheAccountFromTheStore()
+        {
+            server.AddFile(0, "a.txt", new byte[1]);
+            Crawl();
+            Assert.Single(store.Item.GetItems("Boxnet", null, null));
+
+            auth.AuthToken = null;
+
+            var watch = Stopwatch.StartNew();
+            while (store.Item.GetItems("Boxnet", null, null).Count > 0 && watch.ElapsedMilliseconds < 10000)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.Empty(store.Item.GetItems("Boxnet", null, null));
+        }
+
+        [Fact]
         public void DownloadSavesTheFileContent()
         {
             long file = server.AddFile(0, "d.bin", new byte[] { 1, 2, 3, 250 });
