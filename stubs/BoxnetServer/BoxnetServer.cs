@@ -1,6 +1,7 @@
 // Stand-in for the Box.net REST server (api/1.0) that the Box.net plug-in (011) calls. It is a small working HTTP
 // server on 127.0.0.1 that holds one account's folders, files, tags and comments in memory. It approves every
-// ticket at once, so the plug-in's one-second token poll succeeds without a browser.
+// ticket at once, so the plug-in's one-second token poll succeeds without a browser. It also serves the pages the
+// plug-in opens in the browser (folders, files, shared links, direct shared-file links).
 // Start it with `mono bin/Debug/BoxnetServer.exe [port]` (the default port is 8810). It prints a signed-in token.
 // Then set TELDERA_BOXNET_URL=http://127.0.0.1:8810 for the program.
 using System;
@@ -155,7 +156,7 @@ namespace Teldera.Stubs.Boxnet
                         type = "text/html";
                     }
                     else
-                        body = null;
+                        body = Browse(path, ref type);
                 }
                 if (body == null)
                 {
@@ -457,6 +458,31 @@ namespace Teldera.Stubs.Boxnet
                 sb.Append(depth > 1 ? FolderXml(sub, depth - 1, noFiles)
                     : "<folder name=\"" + E(sub.Name) + "\"" + Attributes(sub) + ">" + TagsXml(sub) + "</folder>");
             return sb.Append("</sub_folders></folder>").ToString();
+        }
+
+        /// <summary>
+        /// The pages the plug-in opens in the browser: a folder or file (/files/0/f/ID[/1/f_ID]), a shared item
+        /// (/shared/TOKEN) and a shared file's content (/public/static/TOKEN.EXT).
+        /// </summary>
+        byte[] Browse(string path, ref string type)
+        {
+            string[] parts = path.Trim('/').Split('/');
+            Node node = null;
+            long id;
+            if (parts[0] == "files" && parts.Length >= 4 && long.TryParse(parts[parts.Length - 1].Replace("f_", ""), out id))
+                Nodes.TryGetValue(id, out node);
+            else if ((parts[0] == "shared" && parts.Length == 2) || (path.StartsWith("/public/static/") && parts.Length == 3))
+                node = Nodes.Values.FirstOrDefault(n => n.SharedToken != null && n.SharedToken == parts[parts.Length - 1].Split('.')[0]);
+            if (node == null)
+                return null;
+            if (parts[0] == "public")
+            {
+                type = "application/octet-stream";
+                return node.IsFolder ? null : node.Data;
+            }
+            type = "text/html";
+            return Encoding.UTF8.GetBytes("<html><body><h1>" + E(node.Name) + "</h1><ul>"
+                + string.Concat(Children(node).Select(n => "<li>" + E(n.Name) + "</li>")) + "</ul></body></html>");
         }
 
         byte[] Download(string[] parts)
