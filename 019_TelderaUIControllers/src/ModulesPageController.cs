@@ -15,6 +15,7 @@ using Teldera.UI.Resources;
 using Teldera.Utility;
 using Teldera.Utility.FrameworkEnvironment;
 using log4net;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.UI.Controllers
 {
@@ -92,7 +93,7 @@ namespace Teldera.UI.Controllers
          }
 
          _modulesPageView.BackButton.Click += delegate {
-                                                 _pageController.ActivePageKey = PageController.HOMEPAGE_KEY;
+                                                 _pageController.ActivePageKey = PageController.HOME_PAGE_KEY;
          };
 
          // Scanning reads the disk, so it runs off the UI thread; every control update afterwards
@@ -343,19 +344,19 @@ namespace Teldera.UI.Controllers
                                                       // Each failure path, whether a false return or an
                                                       // exception, ends the row with false so the row
                                                       // leaves its busy state.
-                                                      if (_pluginLoader.UninstallPlugin (senderControl.PluginFullName, doCleanUp: true))
+                                                      if (_pluginLoader.UninstallPlugin (senderControl.PluginFullName, removeData: true))
                                                       {
                                                          senderControl.ProgressStart = true;
-                                                         senderControl.EndBackgroundThread (argument: true);
+                                                         senderControl.EndBackgroundThread (succeeded: true);
                                                       }
                                                       else
                                                       {
-                                                         senderControl.EndBackgroundThread (argument: false);
+                                                         senderControl.EndBackgroundThread (succeeded: false);
                                                       }
                                                    }
                                                    catch (Exception)
                                                    {
-                                                      senderControl.EndBackgroundThread (argument: false);
+                                                      senderControl.EndBackgroundThread (succeeded: false);
                                                    }
 
                                                    return;
@@ -368,7 +369,7 @@ namespace Teldera.UI.Controllers
                                                    {
                                                       var fx35RequiredErrorDialog = new Fx35RequiredErrorDialog ();
                                                       fx35RequiredErrorDialog.ShowDialog (senderControl.PluginName);
-                                                      senderControl.EndBackgroundThread (argument: false);
+                                                      senderControl.EndBackgroundThread (succeeded: false);
                                                       return;
                                                    }
                                                 }
@@ -402,11 +403,11 @@ namespace Teldera.UI.Controllers
 
                                                    if (pluginInstallProc.ExitCode == 1)
                                                    {
-                                                      senderControl.EndBackgroundThread (argument: false);
+                                                      senderControl.EndBackgroundThread (succeeded: false);
                                                    }
                                                    else
                                                    {
-                                                      senderControl.EndBackgroundThread (argument: true);
+                                                      senderControl.EndBackgroundThread (succeeded: true);
                                                       // The plugin rescan is run synchronously on the UI
                                                       // thread.
                                                       View.Sidebar.Invoke (new EventHandler (delegate {
@@ -417,7 +418,7 @@ namespace Teldera.UI.Controllers
                                                 catch (Exception ex)
                                                 {
                                                    _log.Error ("Plugin installation failed", ex);
-                                                   senderControl.EndBackgroundThread (argument: false);
+                                                   senderControl.EndBackgroundThread (succeeded: false);
                                                 }
                                              };
             }

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using log4net;
 
-using Teldera.Data;
 using Teldera.Utility;
 
 using Teldera.Entities;
@@ -51,6 +50,7 @@ namespace Teldera.UI.Controllers
 
             // The list view binds to the filtered rows, not to the full set.
             _pageView.TagListView.DataSource = _tagRows;
+            ReloadTagRows();
         }
 
         // Redeclarations
@@ -306,10 +306,42 @@ namespace Teldera.UI.Controllers
 		{
 			// Try to locate the controllers
 			base.Init(model, view, controllers);
+
+			_pageController = (PageController)controllers[PageController.NAME];
+			_itemsTabController = (ItemsTabController)controllers[ItemsTabController.NAME];
+
+			_pageController.AddPage(_page);
+			_pageController.HomePage.PageClicked += PageViewPageClicked;
+			_pageController.HomePage.PageDragOver += PageContentDragOver;
+			_pageController.ActivePageChanged += PageControllerActivePageChanged;
+
+			_dataStoreManager.Tag.TagsCreated += TagsCreated;
+			_dataStoreManager.Tag.TagsUpdated += TagsUpdated;
+			_dataStoreManager.Tag.TagsDeleted += TagsDeleted;
+
+			_pageView.SearchTextBox.GhostIconTextBox.TextChangeCompleted += SidebarSliverSearchTextBoxTextChanged;
+			view.Sidebar.MouseWheel += SidebarSliverMouseWheel;
+			view.Sidebar.RightToLeftChanged += SidebarFormSidebarRightToLeftChanged;
 		}
 
 		public override void Dispose()
 		{
+			if (!Disposed)
+			{
+				_pageController.HomePage.PageClicked -= PageViewPageClicked;
+				_pageController.HomePage.PageDragOver -= PageContentDragOver;
+				_pageController.ActivePageChanged -= PageControllerActivePageChanged;
+				_pageController.RemovePage(PAGE_KEY);
+
+				_dataStoreManager.Tag.TagsCreated -= TagsCreated;
+				_dataStoreManager.Tag.TagsUpdated -= TagsUpdated;
+				_dataStoreManager.Tag.TagsDeleted -= TagsDeleted;
+
+				_pageView.SearchTextBox.GhostIconTextBox.TextChangeCompleted -= SidebarSliverSearchTextBoxTextChanged;
+				View.Sidebar.MouseWheel -= SidebarSliverMouseWheel;
+				View.Sidebar.RightToLeftChanged -= SidebarFormSidebarRightToLeftChanged;
+			}
+
 			base.Dispose();
 		}
 	}
