@@ -134,8 +134,12 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 				{
 					return false;
 				}
-				// SqlServer, SqlServerDatabase and TrustedConnection are not compared, so settings
-				// differing only in those fields count as equal.
+				if (other.connectionParameters.SqlServer != connectionParameters.SqlServer
+					|| other.connectionParameters.SqlServerDatabase != connectionParameters.SqlServerDatabase
+					|| other.connectionParameters.TrustedConnection != connectionParameters.TrustedConnection)
+				{
+					return false;
+				}
 				if (other.connectionParameters.ConnectionType != connectionParameters.ConnectionType)
 				{
 					return false;

@@ -14,7 +14,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 {
     /// <summary>
     /// Adds an "Open Attachment" entry to the sidebar context menu, offered only for selected items
-    /// whose source is "Wellview".
+    /// whose source is the crawler's (Crawler.ITEM_SOURCE).
     /// </summary>
     public class ContextMenuController : BaseController
     {
@@ -61,7 +61,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 
         /// <summary>
         /// The item is hidden first so it stays hidden unless the mouse is over the file list and
-        /// at least one Wellview item is selected.
+        /// at least one WellView item is selected.
         /// </summary>
         private void OnContextMenuPopup(object sender, EventArgs e)
         {
@@ -72,7 +72,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
                 int attachmentCount = 0;
                 foreach (FileViewItem selectedItem in itemsTabController.FileItemsView.SelectedItems)
                 {
-                    if (selectedItem.DataStoreItem.Source == "Wellview")
+                    if (selectedItem.DataStoreItem.Source == Crawler.ITEM_SOURCE)
                     {
                         attachmentCount++;
 
@@ -97,7 +97,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
         }
 
         /// <summary>
-        /// Non-Wellview items in a mixed selection are skipped, and each Wellview item is opened
+        /// Non-WellView items in a mixed selection are skipped, and each WellView item is opened
         /// one after another.
         /// </summary>
         private void OnOpenAttachmentItemClick(object sender, EventArgs e)
@@ -105,7 +105,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
             IList<Item> selectedItems = new List<Item>();
             foreach (BaseSectionViewItem selectedItem in itemsTabController.FileItemsView.SelectedItems)
             {
-                if (selectedItem.DataStoreItem.Source == "Wellview")
+                if (selectedItem.DataStoreItem.Source == Crawler.ITEM_SOURCE)
                 {
                     selectedItems.Add(selectedItem.DataStoreItem);
                 }

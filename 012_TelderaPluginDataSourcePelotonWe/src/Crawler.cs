@@ -810,7 +810,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
             if (!stop.Value)
             {
                 IList<Item> filesToDelete = new List<Item>();
-                IList<Item> items = dataStoreManager.Item.GetItems(ITEM_SOURCE);
+                IList<Item> items = dataStoreManager.Item.GetItems(ITEM_SOURCE, null, null);
                 foreach (Item item in items)
                 {
                     bool delete = false;
@@ -873,7 +873,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 
                 // groom the crawled attachments
 
-                IList<Item> items = dataStoreManager.Item.GetItems(ITEM_SOURCE);
+                IList<Item> items = dataStoreManager.Item.GetItems(ITEM_SOURCE, null, null);
                 IList<Item> outmodedItems = new List<Item>();
                 IList<Item> unmodifiedItems = new List<Item>();
                 foreach (Item item in items)
@@ -976,7 +976,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
         private void DisposeFiles()
         {
             // Removes every item with this source, whether or not it still matches a known well.
-            dataStoreManager.Item.DeleteItems(dataStoreManager.Item.GetItems(ITEM_SOURCE));
+            dataStoreManager.Item.DeleteItems(dataStoreManager.Item.GetItems(ITEM_SOURCE, null, null));
         }
 
         private Item CreateItemFromAttachment(Attachment attachment)

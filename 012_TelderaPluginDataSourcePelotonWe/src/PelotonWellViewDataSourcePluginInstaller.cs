@@ -51,12 +51,12 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 		{
 			try
 			{
-				dataStoreManager.UserData.DeleteUserData("PelotonWellViewGUIDs");
-				dataStoreManager.UserData.DeleteUserData("PelotonWellView-LibraryUdlProfiles");
+				dataStoreManager.UserData.DeleteUserData(string.Format("Teldera.Plugin.DataSource.PelotonWellView.Crawler({0}).WellRepository", PelotonWellViewDataSourcePlugin.CRAWLER_NAME));
+				dataStoreManager.UserData.DeleteUserData(string.Format("Teldera.Plugin.DataSource.PelotonWellView.Crawler({0}).AttachmentTypeRepository", PelotonWellViewDataSourcePlugin.CRAWLER_NAME));
 
 				if (removeData == true)
 				{
-					ISearchQuery query = new SimpleSearchQuery(ItemProperty.FeatureType, ComparisonType.Equal, "S3A");
+					ISearchQuery query = new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equal, Crawler.ITEM_SOURCE);
 					ICollection<Entities.Item> items = dataStoreManager.Item.GetItems(query);
 					dataStoreManager.Item.DeleteItems(items);
 				}

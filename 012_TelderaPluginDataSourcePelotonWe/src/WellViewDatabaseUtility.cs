@@ -127,13 +127,25 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
         }
 
         /// <summary>
+        /// Mono has no OleDb: there a new OleDbConnection throws NotImplementedException, and its
+        /// finalizer throws again and ends the process. So under Mono none is made; the call
+        /// fails at once with NotSupportedException, which the callers handle like any open failure.
+        /// </summary>
+        private static OleDbConnection CreateConnection(string connectionString) {
+            if (Type.GetType("Mono.Runtime") != null) {
+                throw new NotSupportedException("OleDb is not available under Mono.");
+            }
+            return new OleDbConnection(connectionString);
+        }
+
+        /// <summary>
         /// Open failures are reported as results, not thrown. The version check runs only after the
         /// probe connection opens, and it opens a second connection of its own.
         /// </summary>
         public static CheckConnectionResult CheckConnection(ConnectionParameters connectionParameters) {            
             DbConnection dbConnection = null;
             try {
-                dbConnection = new OleDbConnection(GetConnectionString(connectionParameters));
+                dbConnection = CreateConnection(GetConnectionString(connectionParameters));
                 dbConnection.Open();
             } catch (OleDbException e) {
                 _log.Error("", e);
@@ -171,7 +183,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
             DbDataReader dbDataReader = null;
             WellViewVersion schemaVersion = WellViewVersion.Unsupported;
             try {
-                dbConnection = new OleDbConnection(GetConnectionString(connectionParameters));
+                dbConnection = CreateConnection(GetConnectionString(connectionParameters));
                 dbConnection.Open();
                 DbCommand dbCommand = dbConnection.CreateCommand();
                 dbCommand.CommandText = "select * from WVDBSchemaVersion";
@@ -208,7 +220,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
             DbDataReader dbDataReader = null;
             DbConnection dbConnection = null;
             try {
-                dbConnection = new OleDbConnection(GetConnectionString(connectionParameters));
+                dbConnection = CreateConnection(GetConnectionString(connectionParameters));
                 dbConnection.Open();
                 DbCommand dbCommand = dbConnection.CreateCommand();
                 dbCommand.CommandText = "select [WellID],[WellName],[SWN] from Well";
@@ -249,7 +261,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
             DbConnection dbConnection = null;
             DbDataReader dbDataReader = null;
             try {
-                dbConnection = new OleDbConnection(string.Format("UDL={0};password={1}", connectionParameters.UdlFilename, connectionParameters.UdlPassword));
+                dbConnection = CreateConnection(string.Format("UDL={0};password={1}", connectionParameters.UdlFilename, connectionParameters.UdlPassword));
                 dbConnection.Open();
                 DbCommand dbCommand = dbConnection.CreateCommand();
                 dbCommand.CommandText = "select * from WVProfile";
@@ -284,7 +296,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
                 DbConnection dbConnection = null;
                 DbDataReader dbDataReader = null;
                 try {
-                    dbConnection = new OleDbConnection(string.Format("UDL={0};password={1}", connectionParameters.UdlFilename, connectionParameters.UdlPassword));
+                    dbConnection = CreateConnection(string.Format("UDL={0};password={1}", connectionParameters.UdlFilename, connectionParameters.UdlPassword));
                     dbConnection.Open();
                     DbCommand dbCommand = dbConnection.CreateCommand();
                     dbCommand.CommandText = string.Format("select ColumnName, DisplayName, DataType, Length from {0} order by SECONDARYKEY", profile.LibraryFieldLink);
@@ -324,7 +336,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
                 DbConnection dbConnection = null;
                 DbDataReader dbDataReader = null;
                 try {
-                    dbConnection = new OleDbConnection(string.Format("UDL={0};password={1}", connectionParameters.LibraryFilename, connectionParameters.LibraryPassword));
+                    dbConnection = CreateConnection(string.Format("UDL={0};password={1}", connectionParameters.LibraryFilename, connectionParameters.LibraryPassword));
                     dbConnection.Open();
                     DbCommand dbCommand = dbConnection.CreateCommand();
                     dbCommand.CommandText = "SELECT * from AttachmentTypes";
@@ -368,7 +380,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
             DbConnection dbConnection = null;
             DbDataReader dbDataReader = null;
             try {
-                dbConnection = new OleDbConnection(GetConnectionString(connectionParameters));
+                dbConnection = CreateConnection(GetConnectionString(connectionParameters));
                 dbConnection.Open();
                 DbCommand dbCommand = dbConnection.CreateCommand();
                 dbCommand.CommandText = since.HasValue ? "select * from RecordAttach where SysModDateTime > ?" : "select * from RecordAttach";
@@ -437,7 +449,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
             DbConnection dbConnection = null;
             DbDataReader dbDataReader = null;
             try {
-                dbConnection = new OleDbConnection(GetConnectionString(connectionParameters));
+                dbConnection = CreateConnection(GetConnectionString(connectionParameters));
                 dbConnection.Open();
                 DbCommand dbCommand = dbConnection.CreateCommand();
                 dbCommand.CommandText = since.HasValue ? "select ItemGUID, SysModDateTime from RecordLog where TableName = ? and ChangeType = 'DELETE' and SysModDateTime > ? " : "select ItemGUID, SysModDateTime from RecordLog where TableName = ? and ChangeType = 'DELETE'";
@@ -476,7 +488,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
             byte[] content = null;
             DbConnection dbConnection = null;
             try {
-                dbConnection = new OleDbConnection(GetConnectionString(connectionParameters));
+                dbConnection = CreateConnection(GetConnectionString(connectionParameters));
                 dbConnection.Open();
                 DbCommand dbCommand = dbConnection.CreateCommand();
                 dbCommand.CommandText = "select RecordAttachFile from RecordAttach where ItemGUID = ?";
@@ -500,7 +512,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
         public static bool CanGetAttachment(ConnectionParameters connectionParameters, string attachmentID) {
             DbConnection dbConnection = null;
             try {
-                dbConnection = new OleDbConnection(GetConnectionString(connectionParameters));
+                dbConnection = CreateConnection(GetConnectionString(connectionParameters));
                 dbConnection.Open();
                 DbCommand dbCommand = dbConnection.CreateCommand();
                 dbCommand.CommandText = "select RecordAttachFile from RecordAttach where ItemGUID = ?";

@@ -6,7 +6,7 @@ using Teldera.UI.Controllers.Licensing;
 
 namespace Teldera.Plugin.DataSource.PelotonWellView {
     /// <summary>
-    /// Adds three items to the sidebar's shared context menu and decides on each popup which ones
+    /// Adds four items to the sidebar's shared context menu and decides on each popup which ones
     /// to show. Dispose must be called to take them back out.
     /// </summary>
     public class WellViewHomePageContextMenuController {
@@ -14,6 +14,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
         private readonly MenuItem menuItemBeginConfiguration;
         private readonly MenuItem menuItemProcessAttachments;
         private readonly MenuItem menuItemOpenConfiguration;
+        private readonly MenuItem menuItemForgetConfiguration;
         private readonly MenuItem[] menuItems;
 
         private readonly View view;
@@ -46,7 +47,8 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
             this.menuItemOpenConfiguration = new MenuItem("Begin Configuration", delegate(Object s, EventArgs ea) {
                 this.configurationController.Show(this.view.Sidebar);
             }); 
-            this.menuItems = new MenuItem[] { menuItemBeginConfiguration, menuItemProcessAttachments, menuItemOpenConfiguration };
+            this.menuItemForgetConfiguration = new MenuItem("Forget Configuration", mForgetConfigurationClick);
+            this.menuItems = new MenuItem[] { menuItemBeginConfiguration, menuItemProcessAttachments, menuItemOpenConfiguration, menuItemForgetConfiguration };
             this.view.Sidebar.ContextMenu.MenuItems.AddRange(this.menuItems);
             // A new delegate for the same method compares equal, so the removal in Dispose
             // detaches this handler.
@@ -76,7 +78,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
                 && this.pageController.HomePage.ContentListView.SelectedItems[0].Name == DataSourceController.PageKey) {
 
                 // Unconfigured shows only Begin Configuration. Configured shows Process
-                // Attachments as the default item plus the configuration item.
+                // Attachments as the default item plus the configuration items.
                 if (this.configurationController.ConfigurationProperties == null || !this.configurationController.ConfigurationProperties.IsValid()) {
                     this.menuItemBeginConfiguration.Visible = true;
                     this.menuItemBeginConfiguration.DefaultItem = true;
@@ -85,6 +87,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
                     this.menuItemProcessAttachments.DefaultItem = true;
 
                     this.menuItemOpenConfiguration.Visible = true;
+                    this.menuItemForgetConfiguration.Visible = true;
                 }
             } 
         }

@@ -34,6 +34,27 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
         }
 
         /// <summary>
+        /// Opens the ADODB connection and creates the I/O object of the given version on it,
+        /// releasing any previous one first. An unsupported version throws NotSupportedException.
+        /// </summary>
+        public void CreateWellViewIOObject(string connectionString, string username, string password, WellViewVersion version) {
+            this.DisposeWellViewIOObject();
+            if (version != WellViewVersion.WellView300 && version != WellViewVersion.WellView310) {
+                throw new NotSupportedException("The WellView database version is not supported.");
+            }
+
+            this.m_wellviewConn = new Connection();
+            this.m_wellviewConn.Open(connectionString, username, password, -1);
+            if (version == WellViewVersion.WellView300) {
+                this.m_wellViewIO = new wvIOObj300();
+                this.m_wellViewIO.Init(this.m_wellviewConn);
+            } else {
+                this.m_wellViewIO31 = new wvIOObj310();
+                this.m_wellViewIO31.Init(this.m_wellviewConn);
+            }
+        }
+
+        /// <summary>
         /// Errors are logged, not thrown. The connection field is cleared and a collection forced
         /// even when cleanup fails partway.
         /// </summary>
@@ -46,7 +67,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
                         string vWellName = null;
                         this.m_wellViewIO.Remove(ref vWellName);
                     }
-                    Marshal.ReleaseComObject(this.m_wellViewIO);
+                    if (Marshal.IsComObject(this.m_wellViewIO)) Marshal.ReleaseComObject(this.m_wellViewIO);
                     this.m_wellViewIO = null;
                 }
 
@@ -55,7 +76,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
                         string vsWellName = null;
                         this.m_wellViewIO31.Remove(ref vsWellName);
                     }
-                    Marshal.ReleaseComObject(this.m_wellViewIO31);
+                    if (Marshal.IsComObject(this.m_wellViewIO31)) Marshal.ReleaseComObject(this.m_wellViewIO31);
                     this.m_wellViewIO31 = null;
                 }
 

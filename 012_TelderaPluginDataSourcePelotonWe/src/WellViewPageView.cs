@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using log4net;
-using Teldera.Plugin.DataSource.PelotonWellView.Properties;
 using Teldera.UI.Controls;
 using Teldera.UI.Resources;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Teldera.DataStore;
-using Teldera.DataStore.DataSet;
-using Teldera.DataStore.Entities;
 using Teldera.Plugin.Uploader;
 using Teldera.Utility;
 
