@@ -5,34 +5,67 @@ using Teldera.UI.Controls;
 namespace Teldera.UI.DragDrop
 {
     /// <summary>
-    /// The content of one file dragged out of the sidebar, made on demand: a subclass writes it
-    /// into a stream, telling its progress through a <see cref="ProgressWaitDialog"/>.
+    /// Base of the dragged file contents: WriteTo shows a progress dialog (with a cancel button)
+    /// while the subclass writes the bytes on a worker thread.
     /// </summary>
-    public abstract class FileContent
+    public abstract class FileContent : IFileContent
     {
-        private readonly string name;
-        private readonly DateTime date;
+        /// <summary>E_ABORT, returned when the user cancelled.</summary>
+        public const uint E_ABORT = 0x80004004u;
+
+        private volatile bool cancelled;
 
         protected FileContent(string name, DateTime date)
         {
-            this.name = name;
-            this.date = date;
+            Name = name;
+            Date = date;
         }
 
-        public string Name
+        public string Name { get; private set; }
+
+        public DateTime Date { get; private set; }
+
+        /// <summary>Set when the user cancelled the progress dialog.</summary>
+        public bool Cancelled
         {
-            get { return name; }
+            get { return cancelled; }
         }
 
-        public DateTime Date
+        public uint WriteTo(Stream stream)
         {
-            get { return date; }
+            uint result = E_ABORT;
+            Exception error = null;
+            using (ProgressWaitDialog dialog = new ProgressWaitDialog())
+            {
+                dialog.Text = Name;
+                dialog.Message = Name;
+                dialog.Cancelled += delegate { cancelled = true; };
+                dialog.BackgroundThread += delegate
+                {
+                    try
+                    {
+                        result = WriteFileContent(stream, dialog);
+                    }
+                    catch (Exception ex)
+                    {
+                        error = ex;
+                    }
+                    finally
+                    {
+                        dialog.BeginInvoke((EventHandler)delegate { dialog.Hide(); });
+                    }
+                };
+                dialog.ShowDialog();
+            }
+
+            if (error != null)
+            {
+                throw new IOException("Writing " + Name + " failed.", error);
+            }
+            return cancelled ? E_ABORT : result;
         }
 
-        /// <summary>Set when the user cancels the transfer.</summary>
-        public bool Cancelled { get; set; }
-
-        /// <summary>Writes the content into the stream; returns 0 or an error code.</summary>
+        /// <summary>Writes the content; runs on a worker thread while dialog is shown.</summary>
         protected abstract uint WriteFileContent(Stream stream, ProgressWaitDialog progressWaitDialog);
     }
 }
