@@ -9,6 +9,7 @@ using Teldera.UI.Controls.Custom;
 using Teldera.UI.Framework;
 using Teldera.Utility;
 using log4net;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.Plugin.DataSource.PelotonWellView
 {

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using log4net;
 using Teldera.DataStore;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.Plugin.DataSource.PelotonWellView
 {

@@ -9,6 +9,7 @@ using Teldera.UI.Controls;
 using Teldera.UI.Controllers;
 using Teldera.UI.Framework;
 using Teldera.Utility;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.Plugin.DataSource.PelotonWellView
 {

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using Teldera.UI.Framework;
 using Teldera.UI.Controllers.PageModule;
 using Teldera.UI.Controllers.Licensing;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.Plugin.DataSource.PelotonWellView {
     /// <summary>

@@ -8,14 +8,14 @@ namespace Teldera.Utility {
     /// </summary>
     public static class CryptUtility {
 
-        public static string CryptData(string data) {
+        public static byte[] CryptData(string data) {
             ArgumentValidator.ValidateNotNull(data, "data");
-            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(data), null, DataProtectionScope.CurrentUser));
+            return ProtectedData.Protect(Encoding.UTF8.GetBytes(data), null, DataProtectionScope.CurrentUser);
         }
 
-        public static string DecryptData(string data) {
+        public static string DecryptData(byte[] data) {
             ArgumentValidator.ValidateNotNull(data, "data");
-            return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(data), null, DataProtectionScope.CurrentUser));
+            return Encoding.UTF8.GetString(ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser));
         }
     }
 }
