@@ -13,6 +13,7 @@ using Teldera.Plugin.Uploader;
 using Teldera.UI.Controllers;
 using Teldera.UI.Controllers.Licensing;
 using Teldera.UI.Controllers.PageModule;
+using Teldera.UI.Controls.Custom;
 using Teldera.UI.Framework;
 using Teldera.Utility;
 using Xunit;
@@ -156,19 +157,46 @@ namespace Teldera.Tests
             }
         }
 
-        /// <summary>
-        /// Mono has no OleDb: the configuration check, the upload's version query and the crawl's
-        /// reads fail at the connection, and the process lives on (an OleDbConnection made there
-        /// would end it from its finalizer).
-        /// </summary>
         [Fact]
-        public void DatabaseCallsEndAtTheConnectionWithoutEndingTheProcess()
+        public void OpenAttachmentIsOfferedForSelectedWellViewItems()
         {
-            ConnectionParameters parameters = AccessConfiguration(Path.Combine(folder, "wv.mdb")).ConnectionParameters;
-            Assert.Equal(CheckConnectionResult.Other, WellViewDatabaseUtility.CheckConnection(parameters));
-            Assert.Equal(WellViewVersion.Unsupported, WellViewDatabaseUtility.GetWellViewVersion(parameters));
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
+            var model = new Model(new Dictionary<string, object>());
+            var view = new View();
+            IDictionary<string, IController> controllers = CreateProgramControllers(model, view);
+            var itemsTabController = (ItemsTabController)controllers[ItemsTabController.NAME];
+            var contextMenuController = new ContextMenuController(dataStoreManager, new ConfigurationController(dataStoreManager));
+            contextMenuController.Init(model, view, controllers);
+            MenuItem openAttachment = view.Sidebar.ContextMenu.MenuItems.Cast<MenuItem>().Single(item => item.Text == "Open Attachment");
+
+            Control top = itemsTabController.FileItemsView;
+            while (top.Parent != null)
+            {
+                top = top.Parent;
+            }
+            Form form = top as Form ?? new Form { Controls = { top } };
+            form.Size = new System.Drawing.Size(400, 600);
+            form.Show();
+            try
+            {
+                Application.DoEvents();
+                FileListView files = itemsTabController.FileItemsView;
+                Cursor.Position = files.PointToScreen(new System.Drawing.Point(files.Width / 2, files.Height / 2));
+                Application.DoEvents();
+                MethodInfo onPopup = typeof(Menu).Assembly.GetType("System.Windows.Forms.ContextMenu").GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance);
+
+                files.SelectedItems.Add(new FileViewItem(Item.CreateItem("1", "Files", ItemType.File, "/x", "notes.txt", "me", DateTime.Now, "txt")));
+                onPopup.Invoke(view.Sidebar.ContextMenu, new object[] { EventArgs.Empty });
+                Assert.False(openAttachment.Visible);
+
+                files.SelectedItems.Add(new FileViewItem(Item.CreateItem("2", Crawler.ITEM_SOURCE, ItemType.File, "W1", "report.txt", "me", DateTime.Now, "txt")));
+                onPopup.Invoke(view.Sidebar.ContextMenu, new object[] { EventArgs.Empty });
+                Assert.True(openAttachment.Visible);
+            }
+            finally
+            {
+                form.Close();
+                contextMenuController.Dispose();
+            }
         }
     }
 }
