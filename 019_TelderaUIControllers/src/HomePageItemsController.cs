@@ -4,13 +4,13 @@ using System.Drawing;
 using System.Windows.Forms;
 using log4net;
 
-using Teldera.Data;
 using Teldera.DataStore;
 using Teldera.UI.Controllers.PageModule;
 using Teldera.UI.Controls.Custom;
 using Teldera.UI.Framework;
 using Teldera.UI.Resources;
 using Teldera.Utility;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.UI.Controllers
 {
@@ -137,9 +137,8 @@ namespace Teldera.UI.Controllers
         /// <param name="loadHomePageItems">if set to <c>true</c> [load home page items].</param>
         private void DisplayPageTabGroup(bool loadHomePageItems)
         {
-            // The controller's registry name is passed as the page key, the same value compared
-            // against ActivePageKey in the handlers.
-            _itemsTabController.ShowAllItems(ControllerRegistry.Names.HomePageItemsController, _pageImage, loadHomePageItems);
+            // The whole library is listed under the same caption the modules page gives it.
+            _itemsTabController.ShowAllItems(LocalizedText.LIST_ALL_ITEMS_CAPTION, _pageImage, loadHomePageItems);
         }
 
         /// <summary>
@@ -159,7 +158,7 @@ namespace Teldera.UI.Controllers
 
             // Changes made while another page is active are ignored; the list is rebuilt with
             // fresh data when the home page becomes active again.
-            if (_pageController.ActivePageKey == ControllerRegistry.Names.HomePageItemsController)
+            if (_pageController.ActivePageKey == PageController.HOME_PAGE_KEY)
             {
                 // false asks ShowAllItems not to reload home page items, unlike a page switch or
                 // first show, which pass true.
@@ -181,7 +180,7 @@ namespace Teldera.UI.Controllers
                 return;
             }
 
-            if (_pageController.ActivePageKey == ControllerRegistry.Names.HomePageItemsController)
+            if (_pageController.ActivePageKey == PageController.HOME_PAGE_KEY)
             {
                 DisplayPageTabGroup(false);
             }
@@ -200,7 +199,7 @@ namespace Teldera.UI.Controllers
                 return;
             }
 
-            if (_pageController.ActivePageKey == ControllerRegistry.Names.HomePageItemsController)
+            if (_pageController.ActivePageKey == PageController.HOME_PAGE_KEY)
             {
                 DisplayPageTabGroup(false);
             }
@@ -213,7 +212,7 @@ namespace Teldera.UI.Controllers
         {
             // The event fires both when entering and when leaving a tab, so only activation of
             // this page triggers a full reload.
-            if (_pageController.ActivePageKey == ControllerRegistry.Names.HomePageItemsController)
+            if (_pageController.ActivePageKey == PageController.HOME_PAGE_KEY)
             {
                 DisplayPageTabGroup(true);
             }
