@@ -16,6 +16,19 @@ namespace Teldera.Utility {
         private Thread worker;
         private bool disposed;
 
+        public TaskScheduler() {
+        }
+
+        /// <summary>
+        ///     For callers that name how many tasks run at once: this scheduler runs one at a time,
+        ///     so 1 is the only count it takes.
+        /// </summary>
+        public TaskScheduler(int maxConcurrentTasks) {
+            if (maxConcurrentTasks != 1) {
+                throw new ArgumentOutOfRangeException("maxConcurrentTasks", "Tasks run one at a time.");
+            }
+        }
+
         public event EventHandler<TaskStartEventArgs<T>> TaskStart;
 
         public void AddTask(T task) {
