@@ -204,22 +204,41 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 
 		private void OnWellTreeDragOver(object sender, DragEventArgs e)
 		{
-			e.Effect = e.Data.GetDataPresent(DataFormats.FileDrop) && GetWellAt(e) != null ? DragDropEffects.Copy : DragDropEffects.None;
+			bool upload = DragDropHelper.IsFileDrop(e.Data) || DragDropHelper.IsOutlookEmailDrop(e.Data) || DragDropHelper.IsOutlookAttachmentDrop(e.Data);
+			e.Effect = upload && GetWellAt(e) != null ? DragDropEffects.Copy : DragDropEffects.None;
 		}
 
-		/// <summary>Files dropped on a well go to the upload dialog with that well filled in.</summary>
+		/// <summary>
+		/// Files, Outlook mails or mail attachments dropped on a well go to the upload dialog with
+		/// that well filled in; it opens once the drop has returned.
+		/// </summary>
 		private void OnWellTreeDragDrop(object sender, DragEventArgs e)
 		{
 			Well well = GetWellAt(e);
-			string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
-			if (well == null || files == null || files.Length == 0)
+			if (well == null)
 			{
 				return;
 			}
-			View.Sidebar.BeginInvoke((MethodInvoker)delegate
+			MethodInvoker upload;
+			if (DragDropHelper.IsFileDrop(e.Data))
 			{
-				uploadController.Upload(View.Sidebar, well.ID, files, null);
-			});
+				string[] files = DragDropHelper.ConvertFileDrop(e.Data);
+				upload = delegate { uploadController.Upload(View.Sidebar, well.ID, files, null); };
+			}
+			else if (DragDropHelper.IsOutlookEmailDrop(e.Data))
+			{
+				upload = delegate { uploadController.Upload(View.Sidebar, well.ID, OutlookAccessorHelper.Instance.GetMailItems(), null); };
+			}
+			else if (DragDropHelper.IsOutlookAttachmentDrop(e.Data))
+			{
+				IList<MailAttachment> attachments = DragDropHelper.ConvertOutlookAttachmentDrop(e.Data);
+				upload = delegate { uploadController.Upload(View.Sidebar, well.ID, attachments, null); };
+			}
+			else
+			{
+				return;
+			}
+			View.Sidebar.BeginInvoke(upload);
 		}
 
 		private void OnCrawlEvent(object sender, EventArgs e)
