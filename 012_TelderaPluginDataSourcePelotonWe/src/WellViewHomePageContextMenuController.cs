@@ -3,10 +3,11 @@ using System.Windows.Forms;
 using Teldera.UI.Framework;
 using Teldera.UI.Controllers.PageModule;
 using Teldera.UI.Controllers.Licensing;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.Plugin.DataSource.PelotonWellView {
     /// <summary>
-    /// Adds three items to the sidebar's shared context menu and decides on each popup which ones
+    /// Adds four items to the sidebar's shared context menu and decides on each popup which ones
     /// to show. Dispose must be called to take them back out.
     /// </summary>
     public class WellViewHomePageContextMenuController {
@@ -14,6 +15,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
         private readonly MenuItem menuItemBeginConfiguration;
         private readonly MenuItem menuItemProcessAttachments;
         private readonly MenuItem menuItemOpenConfiguration;
+        private readonly MenuItem menuItemForgetConfiguration;
         private readonly MenuItem[] menuItems;
 
         private readonly View view;
@@ -46,7 +48,8 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
             this.menuItemOpenConfiguration = new MenuItem("Begin Configuration", delegate(Object s, EventArgs ea) {
                 this.configurationController.Show(this.view.Sidebar);
             }); 
-            this.menuItems = new MenuItem[] { menuItemBeginConfiguration, menuItemProcessAttachments, menuItemOpenConfiguration };
+            this.menuItemForgetConfiguration = new MenuItem("Forget Configuration", mForgetConfigurationClick);
+            this.menuItems = new MenuItem[] { menuItemBeginConfiguration, menuItemProcessAttachments, menuItemOpenConfiguration, menuItemForgetConfiguration };
             this.view.Sidebar.ContextMenu.MenuItems.AddRange(this.menuItems);
             // A new delegate for the same method compares equal, so the removal in Dispose
             // detaches this handler.
@@ -76,7 +79,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
                 && this.pageController.HomePage.ContentListView.SelectedItems[0].Name == DataSourceController.PageKey) {
 
                 // Unconfigured shows only Begin Configuration. Configured shows Process
-                // Attachments as the default item plus the configuration item.
+                // Attachments as the default item plus the configuration items.
                 if (this.configurationController.ConfigurationProperties == null || !this.configurationController.ConfigurationProperties.IsValid()) {
                     this.menuItemBeginConfiguration.Visible = true;
                     this.menuItemBeginConfiguration.DefaultItem = true;
@@ -85,6 +88,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
                     this.menuItemProcessAttachments.DefaultItem = true;
 
                     this.menuItemOpenConfiguration.Visible = true;
+                    this.menuItemForgetConfiguration.Visible = true;
                 }
             } 
         }
