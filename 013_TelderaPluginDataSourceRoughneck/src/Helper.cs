@@ -31,6 +31,10 @@ namespace Teldera.Plugin.DataSource.Roughneck
 
 		public const string APPLICATION_KEY = "<APPLICATION_KEY>";
 
+		public const string PLUGIN_NAME = PluginInfo.PLUGIN_NAME;
+		public const string APPLICATION_NAME = "Roughneck";
+		public const string REAUTHENTICATION_ERROR_MESSAGE = "Your Roughneck sign-in is no longer valid. Please sign in again.";
+
 		public const char FIELD_SEPARATOR = ',';
 		public const string WHITE_SPACE = " ";
 
@@ -44,37 +48,37 @@ namespace Teldera.Plugin.DataSource.Roughneck
 		public const string MODULE_VERSION = "1.3.0";
 
 		/// <summary>
-		/// These addresses are built once, when the type is first used, so a change to the config
-		/// file needs a restart.
+		/// These addresses are built each time they are read, from the config file and the hidden
+		/// strings; reading one fails while the hidden strings are unavailable, and only then.
 		/// </summary>
-		public static readonly string AUTH_SERVICE_URI = GetBaseServiceUri() + 
+		public static string AUTH_SERVICE_URI => GetBaseServiceUri() + 
 			a.ab(-387535066);
 
-		public static readonly string LOCATION_SERVICE_URI = GetBaseServiceUri() + 
+		public static string LOCATION_SERVICE_URI => GetBaseServiceUri() + 
 			a.ab(-387535090);
 
-		public static readonly string ATTACHMENT_SERVICE_URI = GetBaseServiceUri() + 
+		public static string ATTACHMENT_SERVICE_URI => GetBaseServiceUri() + 
 			a.ab(-387534867);
 
-		public static readonly string EQUIPMENT_SERVICE_URI = GetBaseServiceUri() + 
+		public static string EQUIPMENT_SERVICE_URI => GetBaseServiceUri() + 
 			a.ab(-387534902);
 
-		public static readonly string WORK_ORDER_SERVICE_URI = GetBaseServiceUri() + 
+		public static string WORK_ORDER_SERVICE_URI => GetBaseServiceUri() + 
 			a.ab(-387534936);
 
-		private static readonly string PLAN_LOCATION_PAGE_URI_FORMAT
-			= GetServiceRootUri() + 
+		private static string PLAN_LOCATION_PAGE_URI_FORMAT
+			=> GetServiceRootUri() + 
 			a.ab(-387534970);
 
-		private static readonly string PLAN_EQUIPMENT_PAGE_URI_FORMAT
-			= GetServiceRootUri() + 
+		private static string PLAN_EQUIPMENT_PAGE_URI_FORMAT
+			=> GetServiceRootUri() + 
 			a.ab(-387536808);
 
-		private static readonly string WORK_ORDER_PAGE_URI_FORMAT
-			= GetServiceRootUri() + 
+		private static string WORK_ORDER_PAGE_URI_FORMAT
+			=> GetServiceRootUri() + 
 			a.ab(-387536650);
 
-		private static readonly IDictionary<string, string> PROVINCE_MAPPING = new Dictionary<string, string>
+		private static IDictionary<string, string> PROVINCE_MAPPING => new Dictionary<string, string>
 		{
 			{ a.ab(-387536757), a.ab(-387536544) },
 			{ a.ab(-387536533), a.ab(-387536519) },
