@@ -392,7 +392,7 @@ namespace Teldera.Plugin.DataSource.Roughneck
         /// <exception cref="ArgumentNullException">item is null.</exception>
         public void AddOrUpdateItem(Item item)
         {
-            Item itemStore = _dataStoreManager.Item.GetItem(item.Source, ItemType.Default, item.Id);
+            Item itemStore = _dataStoreManager.Item.GetItem(item.Source, ItemType.File, item.Id);
 
             if (itemStore == null)
             {

@@ -172,9 +172,9 @@ namespace Teldera.Plugin.DataSource.Roughneck.Controllers
                 // Rename and delete share one enabled state, taken from the account's permission
                 // for the attachment's parent type. Parent types other than these three leave both
                 // disabled.
-                item2.Enabled = item3.Enabled = (attachmentParentType == AttachmentParentType.Location && crawlerData.ModifyAttachmentInLocation != AuthorizationType.ReadWrite) ||
-                                (attachmentParentType == AttachmentParentType.Equipment && crawlerData.ModifyAttachmentInEquipment != AuthorizationType.ReadWrite) ||
-                                (attachmentParentType == AttachmentParentType.WorkOrder && crawlerData.ModifyAttachmentInWorkOrder != AuthorizationType.ReadWrite);
+                item2.Enabled = item3.Enabled = (attachmentParentType == AttachmentParentType.Location && crawlerData.ModifyAttachmentInLocation == AuthorizationType.Yes) ||
+                                (attachmentParentType == AttachmentParentType.Equipment && crawlerData.ModifyAttachmentInEquipment == AuthorizationType.Yes) ||
+                                (attachmentParentType == AttachmentParentType.WorkOrder && crawlerData.ModifyAttachmentInWorkOrder == AuthorizationType.Yes);
 
                 }
             else
@@ -207,9 +207,9 @@ namespace Teldera.Plugin.DataSource.Roughneck.Controllers
 
                  AttachmentParentType attachmentParentType = Helper.ParseParentType(((FileViewItem)fileViewItem).DataStoreItem);
 
-                 enableRWItem &= ((attachmentParentType == AttachmentParentType.Location && crawlerData.ModifyAttachmentInLocation != AuthorizationType.ReadWrite) ||
-                                (attachmentParentType == AttachmentParentType.Equipment && crawlerData.ModifyAttachmentInEquipment != AuthorizationType.ReadWrite) ||
-                                (attachmentParentType == AttachmentParentType.WorkOrder && crawlerData.ModifyAttachmentInWorkOrder != AuthorizationType.ReadWrite));
+                 enableRWItem &= ((attachmentParentType == AttachmentParentType.Location && crawlerData.ModifyAttachmentInLocation == AuthorizationType.Yes) ||
+                                (attachmentParentType == AttachmentParentType.Equipment && crawlerData.ModifyAttachmentInEquipment == AuthorizationType.Yes) ||
+                                (attachmentParentType == AttachmentParentType.WorkOrder && crawlerData.ModifyAttachmentInWorkOrder == AuthorizationType.Yes));
              }
 
              if (showRWItem)
@@ -238,9 +238,9 @@ namespace Teldera.Plugin.DataSource.Roughneck.Controllers
 
                   AttachmentParentType attachmentParentType = Helper.ParseParentType(item);
 
-                  bool readWriteAuthorization = (attachmentParentType == AttachmentParentType.Location && crawlerData.ModifyAttachmentInLocation == AuthorizationType.ReadWrite) ||
-                                  (attachmentParentType == AttachmentParentType.Equipment && crawlerData.ModifyAttachmentInEquipment == AuthorizationType.ReadWrite) ||
-                                  (attachmentParentType == AttachmentParentType.WorkOrder && crawlerData.ModifyAttachmentInWorkOrder == AuthorizationType.ReadWrite);
+                  bool readWriteAuthorization = (attachmentParentType == AttachmentParentType.Location && crawlerData.ModifyAttachmentInLocation == AuthorizationType.Yes) ||
+                                  (attachmentParentType == AttachmentParentType.Equipment && crawlerData.ModifyAttachmentInEquipment == AuthorizationType.Yes) ||
+                                  (attachmentParentType == AttachmentParentType.WorkOrder && crawlerData.ModifyAttachmentInWorkOrder == AuthorizationType.Yes);
                   // Without read-write permission there is no prompt, and the file is opened with
                   // readWriteAuthorization false.
                   bool isReadWrite = true;
@@ -258,7 +258,7 @@ namespace Teldera.Plugin.DataSource.Roughneck.Controllers
 
                   // The factory gives the sync controller a downloadable built with the token of
                   // the item's own account.
-                  syncFileController.OpenFile(item, readWriteAuthorization,
+                  syncFileController.OpenFile(item, !readWriteAuthorization,
                       (item_, fileName) =>
                       {
                           string accountName = Helper.ParseAccountName(item_);
@@ -296,10 +296,10 @@ namespace Teldera.Plugin.DataSource.Roughneck.Controllers
           try
           {
               // Cancel or an unchanged name makes no service call.
-              if (InputBox.Show(View.Sidebar, "New name:", "Rename File", ref name) == DialogResult.OK && oldName != name)
+              if (InputBox.Show(View.Sidebar, "Rename File", "New name:", ref name) == DialogResult.OK && oldName != name)
               {
                   string newFileName = name + extension;
-                  RenamingFileDialog fileRenamingDialog = new RenamingFileDialog(Helper.ParseRoughneckItemId(item), newFileName, _configurationController.AuthenticationToken);
+                  RenamingFileDialog fileRenamingDialog = new RenamingFileDialog(Helper.ParseRoughneckItemId(item), newFileName, _configurationController.GetAuthenticationTokenByAccount(Helper.ParseAccountName(item)));
                   bool isSucceeded = false;
                   // If the dialog throws, the error is logged and the method returns without a
                   // message box. The finally block still closes the dialog.

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using Teldera.Search;
-using Teldera.DataModel;
 using System.Runtime.Serialization;
 using Teldera.Entities;
 

@@ -1,6 +1,5 @@
 using System;
 using Teldera.Search;
-using Teldera.DataModel;
 using Teldera.Entities;
 using Teldera.Utility;
 using Peldetix.Roughneck.Entities;

@@ -6,7 +6,6 @@ using Teldera.Plugin.DataSource.Roughneck.Configuration;
 using Teldera.Plugin.Uploader;
 using Peldetix.Roughneck.Entities;
 using Peldetix.Roughneck.WebServices;
-using ItemFields = Teldera.Entities.ItemFields;
 
 namespace Teldera.Plugin.DataSource.Roughneck.Uploader
 {
@@ -239,7 +238,7 @@ namespace Teldera.Plugin.DataSource.Roughneck.Uploader
                     success = (m_UploadItem.Errors.Count <= 0 && attachment != null);
                     if (success)
                     {
-                        m_NewFileItem = new Item { Date = attachment.Created, Id = Helper.BuildIdFieldValue(m_UploadItem.RelatedAccount, attachment.Id), Description = attachment.OriginalName, Path = Helper.BuildPathFieldValue(attachment.ParentType, attachment.ParentId), Source = ItemFields.SourceFileFieldValue, Person = string.Empty, Info = attachment.Size.ToString() };
+                        m_NewFileItem = new Item { Date = attachment.Created, Id = Helper.BuildIdFieldValue(m_UploadItem.RelatedAccount, attachment.Id), Description = attachment.OriginalName, Path = Helper.BuildPathFieldValue(attachment.ParentType, attachment.ParentId), Source = Crawler.CRAWL_SOURCE, Person = string.Empty, Info = attachment.Size.ToString() };
                         // The new item is indexed so the uploaded file can be found by search
                         // without waiting for a crawl.
                         m_Crawler.AddOrUpdateItem(NewFileItem);
