@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Peldetix.Roughneck.Entities;
+using Peldetix.Roughneck.WebServices;
+using Teldera.DataStore;
+using Teldera.DataStore.SQLite;
+using Teldera.Plugin.DataSource.Roughneck;
+using Teldera.Plugin.DataSource.Roughneck.Configuration;
+using Teldera.Plugin.DataSource.Roughneck.Controllers;
+using Teldera.Plugin.DataSource.Roughneck.Data;
+using Teldera.Plugin.Uploader;
+using Xunit;
+using RoughneckUploader = Teldera.Plugin.DataSource.Roughneck.Uploader.Uploader;
+using UploadItem = Teldera.Plugin.DataSource.Roughneck.Uploader.UploadItem;
+using View = Teldera.UI.Framework.View;
+
+namespace Teldera.Tests
+{
+    /// <summary>
+    /// The Roughneck plug-in on a real data store. Its server's addresses are hidden strings, so the
+    /// server jobs are followed to the point where they need one.
+    /// </summary>
+    public class RoughneckTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "TelderaRoughneckTests-" + Guid.NewGuid().ToString("N"));
+        private readonly DataStoreManager store;
+
+        public RoughneckTests()
+        {
+            store = SQLiteDataStoreManager.CreateDataStoreManager(folder);
+        }
+
+        public void Dispose()
+        {
+            store.Dispose();
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void HiddenStringsFailLoudly()
+        {
+            Assert.Throws<HiddenStringException>(() => Helper.GetBaseServiceUri());
+            Assert.Throws<HiddenStringException>(() => Helper.CreateChannelFactory<ILocationWebService>());
+        }
+
+        [Fact]
+        public void AccountsAreStoredReadBackAndDeleted()
+        {
+            var configuration = new ConfigurationController(store);
+            int changes = 0;
+            configuration.AuthenticationTokenChanged += delegate { changes++; };
+            configuration.SetAccount("acme", "t1");
+            configuration.SetAccount("beta", "t2");
+            Assert.Equal(2, changes);
+
+            var reread = new ConfigurationController(store);
+            Assert.Equal("beta", reread.AccountName);
+            Assert.Equal("t2", reread.AuthenticationToken);
+            Assert.Equal("t1", reread.GetAuthenticationTokenByAccount("acme"));
+
+            string deleted = null;
+            reread.AccountDeleted += (sender, e) => deleted = e.AccountName;
+            reread.DeleteAccount("beta");
+            Assert.Equal("beta", deleted);
+            Assert.Null(reread.AuthenticationToken);
+            Assert.Equal(new[] { "acme" }, new ConfigurationController(store).AccountNames);
+        }
+
+        [Fact]
+        public void SignInEndsAtTheHiddenAddressAndStoresNothing()
+        {
+            var configuration = new ConfigurationController(store);
+            Assert.Throws<HiddenStringException>(() => configuration.SignIn("acme", "user", "password"));
+            Assert.Null(configuration.AccountName);
+            Assert.Empty(configuration.AccountNames);
+        }
+
+        [Fact]
+        public void PageSearchesTheCurrentAccountsStoredRecords()
+        {
+            var configuration = new ConfigurationController(store);
+            configuration.SetAccount("acme", "token");
+            var crawler = new Crawler(configuration, store, new View());
+            store.Record.CreateRecords(new[]
+            {
+                new LocationLocal { Id = 1, RelatedAccount = "acme", WellId = "100/01-02", Name = "North pad" },
+                new LocationLocal { Id = 2, RelatedAccount = "acme", WellId = "100/03-04", Name = "South pad" },
+                new LocationLocal { Id = 3, RelatedAccount = "other", WellId = "100/05-06", Name = "North other" }
+            });
+            store.Record.CreateRecords(new[] { new WorkOrderLocal { Id = 7, RelatedAccount = "acme", Description = "Replace the pump" } });
+
+            var page = new RoughneckPageController(store, configuration, crawler, null);
+
+            var location = Assert.Single(page.Search(AttachmentParentType.Location, "NORTH"));
+            Assert.Equal(1, location.Item.Id);
+            Assert.Equal("100/01-02", location.Item.DisplayText);
+            Assert.Equal(2, page.Search(AttachmentParentType.Location, "").Count);
+            Assert.Equal("7", Assert.Single(page.Search(AttachmentParentType.WorkOrder, "pump")).Item.DisplayText);
+            Assert.Empty(page.Search(AttachmentParentType.Equipment, ""));
+        }
+
+        [Fact]
+        public void UploadEndsAtTheHiddenAddressAsAFailure()
+        {
+            var configuration = new ConfigurationController(store);
+            configuration.SetAccount("acme", "token");
+            var crawler = new Crawler(configuration, store, new View());
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "content");
+            var item = new UploadItem { Name = "a.txt", Description = "a", Path = file, RelatedAccount = "acme", ParentType = AttachmentParentType.Location, ParentId = 1 };
+
+            new RoughneckUploader(crawler, configuration, item).Upload();
+
+            Assert.Equal(UploadStatus.Failed, item.Status);
+            Assert.IsType<HiddenStringException>(Assert.Single(item.Errors).Error);
+            Assert.Empty(store.Item.GetItems(Crawler.CRAWL_SOURCE, null, null));
+            File.Delete(file);
+        }
+    }
+}
