@@ -14,6 +14,8 @@ using Teldera.DataStore;
 using Peldetix.Roughneck.Entities;
 using Peldetix.Roughneck.WebServices;
 
+using View = Teldera.UI.Framework.View;
+
 namespace Teldera.Plugin.DataSource.Roughneck.Controllers
 {
    /// <summary>

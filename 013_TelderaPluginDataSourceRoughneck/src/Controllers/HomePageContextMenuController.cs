@@ -8,6 +8,8 @@ using Teldera.UI.Controllers.PageModule;
 using Teldera.UI.Controls;
 using Teldera.UI.Framework;
 
+using View = Teldera.UI.Framework.View;
+
 namespace Teldera.Plugin.DataSource.Roughneck.Controllers
 {
    /// <summary>

@@ -12,6 +12,8 @@ using Peldetix.Roughneck.Entities;
 using Teldera.Plugin.Uploader;
 using Teldera.Entities;
 
+using View = Teldera.UI.Framework.View;
+
 namespace Teldera.Plugin.DataSource.Roughneck.Uploader
 {
     /// <summary>
