@@ -13,11 +13,12 @@ using Teldera.Utility;
 using LogManager = log4net.LogManager;
 using ILog = log4net.ILog;
 using ServiceModel = System.ServiceModel;
-using Roughneck = Peldetix.Roughneck.Entities;
 using WebServices = Peldetix.Roughneck.WebServices;
 
 namespace Teldera.Plugin.DataSource.Roughneck
 {
+    using Roughneck = Peldetix.Roughneck.Entities;
+
     /// <summary>
     /// Manager Class for Crawler
     /// </summary>
