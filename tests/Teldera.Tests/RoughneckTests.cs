@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Peldetix.Roughneck.Entities;
 using Peldetix.Roughneck.WebServices;
 using Teldera.DataStore;
@@ -10,7 +11,12 @@ using Teldera.Plugin.DataSource.Roughneck;
 using Teldera.Plugin.DataSource.Roughneck.Configuration;
 using Teldera.Plugin.DataSource.Roughneck.Controllers;
 using Teldera.Plugin.DataSource.Roughneck.Data;
+using Teldera.Plugin.DataSource;
 using Teldera.Plugin.Uploader;
+using Teldera.UI.Controllers;
+using Teldera.UI.Controllers.PageModule;
+using Teldera.UI.Controllers.Licensing;
+using Teldera.UI.Framework;
 using Xunit;
 using RoughneckUploader = Teldera.Plugin.DataSource.Roughneck.Uploader.Uploader;
 using UploadItem = Teldera.Plugin.DataSource.Roughneck.Uploader.UploadItem;
@@ -120,6 +126,51 @@ namespace Teldera.Tests
             Assert.IsType<HiddenStringException>(Assert.Single(item.Errors).Error);
             Assert.Empty(store.Item.GetItems(Crawler.CRAWL_SOURCE, null, null));
             File.Delete(file);
+        }
+
+        [Fact]
+        public void LoaderCreatesThePluginAndJoinsItsPageAndMenus()
+        {
+            // The plug-in folder as the build ships it, in a plug-ins folder of its own.
+            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "bin", "Debug", "Plugins", "Roughneck");
+            string plugins = Path.Combine(folder, "Plugins");
+            Directory.CreateDirectory(Path.Combine(plugins, "Roughneck"));
+            foreach (string file in new[] { "Manifest.xml", "Teldera.Plugin.DataSource.Roughneck.dll" })
+            {
+                File.Copy(Path.Combine(shipped, file), Path.Combine(plugins, "Roughneck", file));
+            }
+
+            // The controllers the plug-in joins, created and initialized as the program does.
+            var model = new Model(new Dictionary<string, object>());
+            var view = new View();
+            var controllersByName = new Dictionary<string, IController>();
+            var loader = new DataSourcePluginLoader(model, view, controllersByName);
+            var controllers = new List<IController> { new ThreadingController(), new ClosureController(), new PageController(), new RefreshController(), new ItemsTabController(store), new SyncFileController(), new LicensingController(loader) };
+            foreach (IController controller in controllers)
+            {
+                controller.Init(model, view, controllersByName);
+                controllersByName[controller.Name] = controller;
+            }
+            try
+            {
+                loader.Init(store, plugins);
+
+                IDataSourcePlugin plugin = loader.LoadedPlugins[PluginInfo.PLUGIN_NAME];
+                Assert.Equal(ItemsTabController.PAGE_KEY, plugin.PageKey);
+                Assert.False(plugin.Configured);
+                var pageController = (PageController)controllers.First(c => c.Name == PageController.NAME);
+                Assert.Equal("RoughneckPageView", pageController.GetPage(ItemsTabController.PAGE_KEY).ContentControl.GetType().Name);
+                Assert.Contains(Resources.Menu_Home_AccountAdd, view.Sidebar.ContextMenu.MenuItems.Cast<MenuItem>().Select(item => item.Text));
+                Assert.Contains(Resources.Menu_FileContext_DownloadFile, view.Sidebar.ContextMenu.MenuItems.Cast<MenuItem>().Select(item => item.Text));
+            }
+            finally
+            {
+                loader.Dispose();
+                for (int i = controllers.Count - 1; i >= 0; i--)
+                {
+                    controllers[i].Dispose();
+                }
+            }
         }
     }
 }
