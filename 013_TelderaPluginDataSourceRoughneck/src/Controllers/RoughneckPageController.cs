@@ -384,14 +384,11 @@ namespace Teldera.Plugin.DataSource.Roughneck.Controllers
 				return;
 			}
 
-			// Without a valid module licence the page opens with no sign-in attempt.
+			// Signed out, the sign-in form comes first (with a valid module licence); the page opens
+			// either way and shows the current account's records.
 			if (licensingController.IsModuleLicenseValid(PluginInfo.PLUGIN_NAME) && configurationController.AuthenticationToken == null)
 			{
 				configurationController.ShowConfigurationForm(View.Sidebar, null);
-				if (configurationController.AuthenticationToken == null)
-				{
-					return;
-				}
 			}
 			pageController.ActivePageKey = PAGE_KEY;
 		}
