@@ -248,7 +248,6 @@ namespace Teldera.Plugin.DataSource.Roughneck.Controllers
 			tab.Selected = null;
 			tab.ListView.SelectedItems.Clear();
 			tab.ListView.DataSource = Search(tab.Type, text);
-			tab.ListView.Visible = true;
 			ShowSummary(tab, null);
 		}
 
@@ -273,6 +272,7 @@ namespace Teldera.Plugin.DataSource.Roughneck.Controllers
 		private void ShowSummary(Tab tab, RoughneckItem item)
 		{
 			bool hasList = tab.ListView.DataSource.Count > 0;
+			tab.ListView.Visible = hasList;
 			tab.StartMessageLabel.Visible = tab.PictureBox.Visible = !hasList;
 			tab.TitleLabel.Visible = tab.TitleIcon.Visible = tab.Summary.Visible = item != null;
 			tab.Summary.ClearAllSummaryInfo();
