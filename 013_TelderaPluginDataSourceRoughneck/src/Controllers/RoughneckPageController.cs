@@ -492,6 +492,12 @@ namespace Teldera.Plugin.DataSource.Roughneck.Controllers
 				StartMessageLabel = startMessageLabel;
 				PictureBox = pictureBox;
 				SmallIcon = new Icon(icon, 16, 16).ToBitmap();
+				if (System.Type.GetType("Mono.Runtime") != null)
+				{
+					// Mono's stand-in for the Windows UI font is taller than the summary's 13-pixel
+					// rows, and Mono draws no text that does not fit: a smaller size fits.
+					summary.Font = new Font(summary.Font.FontFamily, 7.5f);
+				}
 
 				var fields = new List<PropertyInfo>();
 				foreach (string name in Enum.GetNames(fieldEnum))
