@@ -24,7 +24,7 @@ namespace Teldera.Plugin.DataSource.Roughneck.Configuration
 			Controls.Add(accountList);
 
 			AddButton(0, "Switch to", delegate { controller.SwitchAccount(Selected); });
-			AddButton(1, "Sign in again", delegate { controller.ShowConfigurationForm(this, Selected); });
+			AddButton(1, "Sign in...", delegate { controller.ShowConfigurationForm(this, Selected); });
 			AddButton(2, "Add...", delegate { controller.ShowConfigurationForm(this, null); });
 			AddButton(3, "Delete", delegate
 			{
