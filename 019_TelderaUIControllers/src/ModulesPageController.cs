@@ -15,9 +15,12 @@ using Teldera.UI.Resources;
 using Teldera.Utility;
 using Teldera.Utility.FrameworkEnvironment;
 using log4net;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.UI.Controllers
 {
+   using PluginInstallUtility = Teldera.PluginInstallUtility.PluginInstallUtility;
+
    /// <summary>
    /// Settings page controller that scans the plugins folder on a worker thread, shows one row per
    /// module, and drives install and uninstall for each row.
@@ -90,7 +93,7 @@ namespace Teldera.UI.Controllers
          }
 
          _modulesPageView.BackButton.Click += delegate {
-                                                 _pageController.ActivePageKey = PageController.HOMEPAGE_KEY;
+                                                 _pageController.ActivePageKey = PageController.HOME_PAGE_KEY;
          };
 
          // Scanning reads the disk, so it runs off the UI thread; every control update afterwards
@@ -341,19 +344,19 @@ namespace Teldera.UI.Controllers
                                                       // Each failure path, whether a false return or an
                                                       // exception, ends the row with false so the row
                                                       // leaves its busy state.
-                                                      if (_pluginLoader.UninstallPlugin (senderControl.PluginFullName, doCleanUp: true))
+                                                      if (_pluginLoader.UninstallPlugin (senderControl.PluginFullName, removeData: true))
                                                       {
                                                          senderControl.ProgressStart = true;
-                                                         senderControl.EndBackgroundThread (argument: true);
+                                                         senderControl.EndBackgroundThread (succeeded: true);
                                                       }
                                                       else
                                                       {
-                                                         senderControl.EndBackgroundThread (argument: false);
+                                                         senderControl.EndBackgroundThread (succeeded: false);
                                                       }
                                                    }
                                                    catch (Exception)
                                                    {
-                                                      senderControl.EndBackgroundThread (argument: false);
+                                                      senderControl.EndBackgroundThread (succeeded: false);
                                                    }
 
                                                    return;
@@ -366,7 +369,7 @@ namespace Teldera.UI.Controllers
                                                    {
                                                       var fx35RequiredErrorDialog = new Fx35RequiredErrorDialog ();
                                                       fx35RequiredErrorDialog.ShowDialog (senderControl.PluginName);
-                                                      senderControl.EndBackgroundThread (argument: false);
+                                                      senderControl.EndBackgroundThread (succeeded: false);
                                                       return;
                                                    }
                                                 }
@@ -374,7 +377,7 @@ namespace Teldera.UI.Controllers
                                                 try
                                                 {
                                                    var pluginInstallProc = new Process ();
-                                                   pluginInstallProc.StartInfo.FileName = "TelderaModuleInstaller.exe";
+                                                   pluginInstallProc.StartInfo.FileName = Path.Combine (ApplicationPaths.BinFolder, PluginInstallExecutable.EXECUTABLE_NAME);
                                                    pluginInstallProc.StartInfo.WorkingDirectory = ApplicationPaths.BinFolder;
 
                                                    // The source may be a metadata file or a source
@@ -383,12 +386,12 @@ namespace Teldera.UI.Controllers
                                                    if (File.Exists (senderControl.Tag as string))
                                                    {
                                                       _log.DebugFormat ("{0} has been identified as a file", senderControl.Tag as string);
-                                                      pluginInstallProc.StartInfo.Arguments = "--InstallFromMetadataFile " + StringUtility.QuoteStringWithSpacePrefix (senderControl.Tag as string);
+                                                      pluginInstallProc.StartInfo.Arguments = PluginInstallExecutable.INSTALL_PLUGIN_SWITCH + " " + StringUtility.QuoteStringWithSpacePrefix (senderControl.Tag as string);
                                                    }
                                                    else
                                                    {
                                                       _log.DebugFormat ("{0} has been identified as a folder", senderControl.Tag as string);
-                                                      pluginInstallProc.StartInfo.Arguments = "--InstallFromSourceFolder " + StringUtility.QuoteStringWithSpacePrefix (senderControl.Tag as string);
+                                                      pluginInstallProc.StartInfo.Arguments = PluginInstallExecutable.INSTALL_PLUGIN_FROM_SOURCE_FOLDER_SWITCH + " " + StringUtility.QuoteStringWithSpacePrefix (senderControl.Tag as string);
                                                    }
 
                                                    pluginInstallProc.StartInfo.CreateNoWindow = true;
@@ -400,11 +403,11 @@ namespace Teldera.UI.Controllers
 
                                                    if (pluginInstallProc.ExitCode == 1)
                                                    {
-                                                      senderControl.EndBackgroundThread (argument: false);
+                                                      senderControl.EndBackgroundThread (succeeded: false);
                                                    }
                                                    else
                                                    {
-                                                      senderControl.EndBackgroundThread (argument: true);
+                                                      senderControl.EndBackgroundThread (succeeded: true);
                                                       // The plugin rescan is run synchronously on the UI
                                                       // thread.
                                                       View.Sidebar.Invoke (new EventHandler (delegate {
@@ -415,7 +418,7 @@ namespace Teldera.UI.Controllers
                                                 catch (Exception ex)
                                                 {
                                                    _log.Error ("Plugin installation failed", ex);
-                                                   senderControl.EndBackgroundThread (argument: false);
+                                                   senderControl.EndBackgroundThread (succeeded: false);
                                                 }
                                              };
             }

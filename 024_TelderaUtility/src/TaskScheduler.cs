@@ -2,77 +2,67 @@ namespace Teldera.Utility {
     using System;
     using System.Collections.Generic;
     using System.Threading;
+    using log4net;
 
     /// <summary>
-    ///     Queues tasks and runs them in order on background threads, at most MaxConcurrentTasks at
-    ///     once; each run raises TaskStart with the task. Tasks still queued at Dispose never start.
+    ///     Runs queued tasks one after another on a background thread: each task added raises
+    ///     <see cref="TaskStart"/> on that thread, in the order they were added.
     /// </summary>
     public class TaskScheduler<T> : IDisposable {
-        private const int DEFAULT_MAX_CONCURRENT_TASKS = 3;
-        private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(TaskScheduler<T>));
 
-        private readonly object m_Lock = new object();
-        private readonly Queue<T> m_Queue = new Queue<T>();
-        private readonly int m_MaxConcurrentTasks;
-        private int m_Running;
-        private bool m_Disposed;
+        private static readonly ILog log = LogManager.GetLogger(typeof(TaskScheduler<T>));
 
-        public TaskScheduler() : this(DEFAULT_MAX_CONCURRENT_TASKS) {
-        }
-
-        public TaskScheduler(int maxConcurrentTasks) {
-            if (maxConcurrentTasks < 1) {
-                throw new ArgumentOutOfRangeException("maxConcurrentTasks");
-            }
-            m_MaxConcurrentTasks = maxConcurrentTasks;
-        }
+        private readonly Queue<T> tasks = new Queue<T>();
+        private Thread worker;
+        private bool disposed;
 
         public event EventHandler<TaskStartEventArgs<T>> TaskStart;
 
-        public int MaxConcurrentTasks {
-            get { return m_MaxConcurrentTasks; }
-        }
-
         public void AddTask(T task) {
-            lock (m_Lock) {
-                if (m_Disposed) {
+            lock (tasks) {
+                if (disposed) {
                     throw new ObjectDisposedException(GetType().Name);
                 }
-                m_Queue.Enqueue(task);
-                if (m_Running < m_MaxConcurrentTasks) {
-                    m_Running++;
-                    new Thread(Run) { IsBackground = true }.Start();
+                tasks.Enqueue(task);
+                if (worker == null) {
+                    worker = new Thread(Run) { IsBackground = true, Name = "TaskScheduler" };
+                    worker.Start();
                 }
-            }
-        }
-
-        public void Dispose() {
-            lock (m_Lock) {
-                m_Disposed = true;
-                m_Queue.Clear();
+                Monitor.Pulse(tasks);
             }
         }
 
         private void Run() {
             while (true) {
                 T task;
-                lock (m_Lock) {
-                    if (m_Disposed || m_Queue.Count == 0) {
-                        m_Running--;
+                lock (tasks) {
+                    while (tasks.Count == 0 && !disposed) {
+                        Monitor.Wait(tasks);
+                    }
+                    if (disposed) {
                         return;
                     }
-                    task = m_Queue.Dequeue();
+                    task = tasks.Dequeue();
                 }
-
                 try {
                     EventHandler<TaskStartEventArgs<T>> handler = TaskStart;
                     if (handler != null) {
                         handler(this, new TaskStartEventArgs<T>(task));
                     }
+                } catch (Exception e) {
+                    log.Error("A scheduled task failed.", e);
                 }
-                catch (Exception ex) {
-                    Log.Error("Task failed", ex);
-                }
+            }
+        }
+
+        /// <summary>
+        ///     Drops the tasks not started yet; the running one ends on its own.
+        /// </summary>
+        public void Dispose() {
+            lock (tasks) {
+                disposed = true;
+                tasks.Clear();
+                Monitor.PulseAll(tasks);
             }
         }
     }
