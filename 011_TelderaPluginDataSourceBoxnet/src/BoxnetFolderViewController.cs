@@ -73,7 +73,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
         private readonly AuthenticationController _authenticationController;
         private readonly Page _page = new Page
                                           {
-                                              Caption = Constant.Boxnet.SOURCE,
+                                              Caption = BoxnetPlugin.ModuleCode,
                                               Description = DataSourceStringTable.WEB_DRIVE_PAGE_DESCRIPTION,
                                               Image =
                                                   new Icon(DataSourceResources.folder, new Size(48, 48)).ToBitmap(),
@@ -333,7 +333,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
             {
                 // Without a valid module licence the page is still opened, with no sign-in
                 // attempt. The page switches only after sign-in succeeds.
-                if(!_licensingController.IsModuleLicenseValid(Constant.Boxnet.SOURCE))
+                if(!_licensingController.IsModuleLicenseValid(BoxnetPlugin.ModuleCode))
                 {
                     _pageController.ActivePageKey = e.PageKey;
                     return;
@@ -875,7 +875,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
         }
         private void _pageController_LicenseExpiredAndNotActivated(object sender, LicenseExpiredEventArgs e)
         {
-            if (e.ModuleName == Constant.Boxnet.SOURCE)
+            if (e.ModuleName == BoxnetPlugin.ModuleCode)
             {
                 // An expired, unactivated licence for this module drops the token, so the page can
                 // no longer be used until the user signs in again.

@@ -23,19 +23,20 @@ namespace Teldera.Plugin.DataSource.Boxnet
     }
 
     /// <summary>
-    /// The licensed module name of the plug-in.
+    /// The licensed module name of the plug-in: the name it is loaded and licensed under.
     /// </summary>
     public static class BoxnetPlugin
     {
-        public const string ModuleCode = Constant.Boxnet.SOURCE;
+        public const string ModuleCode = BoxnetDataSourcePlugin.NAME;
     }
 
     public static class DataSourceConstant
     {
         /// <summary>
-        /// The name of the folder view controller, which is also the key of its sidebar page.
+        /// The name of the folder view controller, which is also the key of its sidebar page: the
+        /// plug-in's PageKey.
         /// </summary>
-        public const string BOX_FOLDER_VIEW_CONTROLLER = "BoxnetFolderView";
+        public const string BOX_FOLDER_VIEW_CONTROLLER = "Box.net";
     }
 
     public static class PageType

@@ -42,6 +42,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 		private PageController pageController;
 		private ItemsTabController itemsTabController;
 		private RefreshController refreshController;
+		private LicensingController licensingController;
 		private WellViewHomePageContextMenuController homePageContextMenuController;
 
 		public DataSourceController(ConfigurationController configurationController, Crawler crawler, UploadController uploadController)
@@ -75,7 +76,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 			pageController = (PageController)controllers[PageController.NAME];
 			itemsTabController = (ItemsTabController)controllers[ItemsTabController.NAME];
 			refreshController = (RefreshController)controllers[RefreshController.NAME];
-			LicensingController licensingController = (LicensingController)controllers[LicensingController.NAME];
+			licensingController = (LicensingController)controllers[LicensingController.NAME];
 
 			pageController.AddPage(page);
 			pageController.ActivePageChanged += OnActivePageChanged;
@@ -123,11 +124,17 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 			get { return configurationController.ConfigurationProperties != null && configurationController.ConfigurationProperties.IsValid(); }
 		}
 
-		/// <summary>Without a configuration the dialog opens first; the page opens once one is valid.</summary>
+		/// <summary>With a valid licence and no configuration the dialog opens first; the page opens once one is valid.</summary>
 		private void OnHomePageClicked(object sender, PageClickedEventArgs e)
 		{
 			if (e.PageKey != PageKey)
 			{
+				return;
+			}
+			// Without a valid module licence the page switch is left to the licence check.
+			if (!licensingController.IsModuleLicenseValid(PluginLicensingModuleName))
+			{
+				pageController.ActivePageKey = PageKey;
 				return;
 			}
 			if (!IsConfigured)

@@ -12,10 +12,9 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 	/// The WellView data source: creates and joins the configuration, crawler, upload, context
 	/// menu and page controllers. A locked plug-in loads only once it is registered.
 	/// </summary>
-	[Plugin(GUID, NAME, "Index WellView well attachments and file documents into wells")]
+	[Plugin(NAME, NAME, "Index WellView well attachments and file documents into wells")]
 	public class PelotonWellViewDataSourcePlugin : BaseDataSourcePlugin
 	{
-		public const string GUID = "{6C3F0E52-8D1B-4B7A-9A0E-3F5B2C7D9E14}";
 		public const string NAME = "WellView";
 		/// <summary>The crawler's name, part of the user-data keys it stores its repositories under.</summary>
 		public const string CRAWLER_NAME = "PelotonWellView";

@@ -53,6 +53,8 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 			{
 				dataStoreManager.UserData.DeleteUserData(string.Format("Teldera.Plugin.DataSource.PelotonWellView.Crawler({0}).WellRepository", PelotonWellViewDataSourcePlugin.CRAWLER_NAME));
 				dataStoreManager.UserData.DeleteUserData(string.Format("Teldera.Plugin.DataSource.PelotonWellView.Crawler({0}).AttachmentTypeRepository", PelotonWellViewDataSourcePlugin.CRAWLER_NAME));
+				dataStoreManager.UserData.DeleteUserData(string.Format("Teldera.Plugin.DataSource.PelotonWellView.Crawler({0}).CrawlerData", PelotonWellViewDataSourcePlugin.CRAWLER_NAME));
+				dataStoreManager.UserData.DeleteUserData("Teldera.Plugin.DataSource.PelotonWellView.ConfigurationProperties");
 
 				if (removeData == true)
 				{
