@@ -19,8 +19,8 @@ namespace Teldera.Plugin.DataSource.Boxnet
 		}
 
 		/// <summary>
-		/// Always removes the stored settings and synced tags; items are deleted only when
-		/// removeData is true.
+		/// Always removes the stored settings and synced tags; items, comments and folders are deleted
+		/// only when removeData is true.
 		/// </summary>
 		public ExecutionResult CleanDatabase(bool removeData, DataStoreManager dataStoreManager)
 		{
@@ -36,6 +36,8 @@ namespace Teldera.Plugin.DataSource.Boxnet
 					var query = new SimpleSearchQuery(ItemProperty.Provider, ComparisonType.Equal, Constant.Boxnet.SOURCE);
 					var items = dataStoreManager.Item.GetItems(query);
 					dataStoreManager.Item.DeleteItems(items);
+					dataStoreManager.Record.DropTable<Entities.CommentsRecord>();
+					dataStoreManager.Record.DropTable<Entities.BoxnetFolderRecord>();
 				}
 			}
 			catch (Exception ex)

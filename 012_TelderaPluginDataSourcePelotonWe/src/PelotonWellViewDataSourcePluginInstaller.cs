@@ -54,7 +54,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 				dataStoreManager.UserData.DeleteUserData(string.Format("Teldera.Plugin.DataSource.PelotonWellView.Crawler({0}).WellRepository", PelotonWellViewDataSourcePlugin.CRAWLER_NAME));
 				dataStoreManager.UserData.DeleteUserData(string.Format("Teldera.Plugin.DataSource.PelotonWellView.Crawler({0}).AttachmentTypeRepository", PelotonWellViewDataSourcePlugin.CRAWLER_NAME));
 				dataStoreManager.UserData.DeleteUserData(string.Format("Teldera.Plugin.DataSource.PelotonWellView.Crawler({0}).CrawlerData", PelotonWellViewDataSourcePlugin.CRAWLER_NAME));
-				dataStoreManager.UserData.DeleteUserData("Teldera.Plugin.DataSource.PelotonWellView.ConfigurationProperties");
+				dataStoreManager.UserData.DeleteUserData(ConfigurationController.CONFIG_KEY);
 
 				if (removeData == true)
 				{

@@ -158,6 +158,20 @@ namespace Teldera.Tests
         }
 
         [Fact]
+        public void CleanDatabaseDeletesTheConfigurationTheCrawlStateAndTheAttachments()
+        {
+            dataStoreManager.UserData.SetUserData(ConfigurationController.CONFIG_KEY, AccessConfiguration(Path.Combine(folder, "wv.mdb")));
+            string crawlerDataKey = string.Format("Teldera.Plugin.DataSource.PelotonWellView.Crawler({0}).CrawlerData", PelotonWellViewDataSourcePlugin.CRAWLER_NAME);
+            dataStoreManager.UserData.SetUserData(crawlerDataKey, "state");
+            dataStoreManager.Item.CreateItem(Item.CreateItem("a", Crawler.ITEM_SOURCE, ItemType.File, "W1", "report.txt", "me", DateTime.Now, "txt"));
+
+            Assert.True(new PelotonWellViewDataSourcePluginInstaller().CleanDatabase(true, dataStoreManager).Succeeded);
+            Assert.False(dataStoreManager.UserData.IsUserDataStored(ConfigurationController.CONFIG_KEY));
+            Assert.False(dataStoreManager.UserData.IsUserDataStored(crawlerDataKey));
+            Assert.Empty(dataStoreManager.Item.GetItems(Crawler.ITEM_SOURCE, null, null));
+        }
+
+        [Fact]
         public void OpenAttachmentIsOfferedForSelectedWellViewItems()
         {
             var model = new Model(new Dictionary<string, object>());
