@@ -252,7 +252,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
                 try
                 {
                     SharePointSite parentSite = entity.GetSite();
-                    SharePointDocumentLibrary parentLibrary = entity.GetLibrary();
+                    SharePointDocumentLibrary parentLibrary = entity.GetDocumentLibrary();
 
                     if (parentSite != null && parentLibrary != null)
                     {
@@ -378,7 +378,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
                 try
                 {
                     SharePointSite parentSite2 = entity.GetSite();
-                    SharePointDocumentLibrary parentLibrary = entity.GetLibrary();
+                    SharePointDocumentLibrary parentLibrary = entity.GetDocumentLibrary();
 
                     if (parentSite2 != null && parentLibrary != null)
                     {
@@ -486,7 +486,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
                 try
                 {
                     SharePointSite parentSite2 = entity.GetSite();
-                    SharePointDocumentLibrary parentLibrary = entity.GetLibrary();
+                    SharePointDocumentLibrary parentLibrary = entity.GetDocumentLibrary();
 
                     if (parentSite2 != null && parentLibrary != null)
                     {
@@ -566,7 +566,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
                 SharePointEntity entity = _folderManager.FindDocumentLibraryOrFolder(currentConfiguration.SiteUrl, item.Path);
 
                 SharePointSite parentSite = entity.GetSite();
-                SharePointDocumentLibrary parentLibrary = entity.GetLibrary();
+                SharePointDocumentLibrary parentLibrary = entity.GetDocumentLibrary();
 
                 if (parentSite != null && parentLibrary != null)
                 {
@@ -656,7 +656,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
                 SharePointEntity entity = _folderManager.FindDocumentLibraryOrFolder(currentConfiguration.SiteUrl, item.Path);
 
                 SharePointSite parentSite = entity.GetSite();
-                SharePointDocumentLibrary parentLibrary = entity.GetLibrary();
+                SharePointDocumentLibrary parentLibrary = entity.GetDocumentLibrary();
 
                 if (parentSite != null && parentLibrary != null)
                 {
@@ -742,7 +742,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
                     logger.DebugFormat("Root site: {0}", parentEntity.Path);
 
                     Lists listService = parentEntity.Path.GetWebServiceCredentials(currentConfiguration);
-                    listService.Url = string.Format("http://{0}/_vti_bin/Lists.asmx", parentEntity.Path);
+                    listService.Url = string.Format("{0}/_vti_bin/Lists.asmx", parentEntity.Path);
                     // Registered so a concurrent Stop or shutdown can abort these proxies; these
                     // lists are not locked, so a registration can race with the crawler thread
                     // clearing them.
@@ -1024,7 +1024,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
                     }
 
                     if (crawledSites != null)
-                        _folderManager.SetSites(crawledSites);
+                        _folderManager.SetAllSites(crawledSites);
 
                     while (!_closeThread)
                     {
@@ -1237,11 +1237,12 @@ namespace Teldera.Plugin.DataSource.SharePoint
 
                 lock (_syncRoot)
                 {
-                    restartCrawl = _isCrawling;
+                    restartCrawl = _isCrawling && Thread.CurrentThread != crawlerThread;
                 }
 
                 // Only a running pass is stopped; a sleeping thread can stay, since the site is
-                // removed from the queue below.
+                // removed from the queue below. When the crawler thread itself removed the site
+                // (missing credentials), it is not joined from itself.
                 if (restartCrawl)
                 {
                     CloseCrawlerThread();

@@ -80,13 +80,13 @@ namespace Teldera.Plugin.DataSource.SharePoint
             try
             {
                 // At most 500 rows are requested; anything past that is not indexed.
-                itemData = listsService.GetListItems(documentLibraryId, null, null, options, "500", listQueryNode, null).OuterXml;
+                itemData = listsService.GetListItems(documentLibraryId, null, listQueryNode, null, "500", options, null).OuterXml;
             }
             catch
             {
                 // If the standard proxy fails, the same query is sent through the second service,
                 // and the ows namespace attributes are stripped so the rows parse the same way.
-                itemData = list2Service.GetListItems(string.Format("http://{0}/_vti_bin/Lists.asmx", siteUrl), documentLibraryId, options, listQueryNode, listsService.Credentials);
+                itemData = list2Service.GetListItems(string.Format("{0}/_vti_bin/Lists.asmx", siteUrl), documentLibraryId, listQueryNode, options, listsService.Credentials);
 
                 logger.DebugFormat("Workaround for ListService GetListItems call: documentLibraryId: {0} / Name: {1} / Query: {2} / ReturnValue: {3}", documentLibraryId, documentLibraryName, folder.FullName, itemData);
 
@@ -135,10 +135,11 @@ namespace Teldera.Plugin.DataSource.SharePoint
                         string author = null;
                         try
                         {
-                            // The editor field is parsed with the date splitter: the text after
-                            // the first "#" becomes the author. If the field is missing or has no
-                            // "#", the author stays null and is stored as empty.
-                            author = ConvertDate(fileDirRef["ows_Editor"]);
+                            // The check-out user is parsed with the date splitter: the text after
+                            // the first "#" becomes the item's person, which the file menu reads as
+                            // the check-out user. If the field is missing or has no "#" (not checked
+                            // out), the person stays null and is stored as empty.
+                            author = ConvertDate(fileDirRef["ows_CheckoutUser"]);
                         }
                         catch { }
 

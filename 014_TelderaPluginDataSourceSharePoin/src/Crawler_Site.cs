@@ -71,8 +71,8 @@ namespace Teldera.Plugin.DataSource.SharePoint
 
             Webs ws = currentWebUrl.GetWebsServiceCredentials(currentConfiguration);
 
-            // Every web is reached over plain http on its own Webs.asmx endpoint.
-            ws.Url = string.Format("http://{0}/_vti_bin/Webs.asmx", currentWebUrl);
+            // Every web is reached on its own Webs.asmx endpoint.
+            ws.Url = string.Format("{0}/_vti_bin/Webs.asmx", currentWebUrl);
             // Registered so a Stop can abort a blocking call on this proxy.
             webCommandList.Add(ws);
 
@@ -161,7 +161,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
             // we use document library for crawling N of documents
             Lists listsService = currentWebUrl.GetWebServiceCredentials(currentConfiguration);
 
-            listsService.Url = string.Format("http://{0}/_vti_bin/Lists.asmx", currentWebUrl);
+            listsService.Url = string.Format("{0}/_vti_bin/Lists.asmx", currentWebUrl);
             listCommandList.Add(listsService);
 
             ListService list2Service = currentWebUrl.GetWebServiceCredentials2(currentConfiguration);
@@ -226,13 +226,13 @@ namespace Teldera.Plugin.DataSource.SharePoint
             try
             {
                 // At most 500 rows at the library root are requested.
-                itemData = listsService.GetListItems(theLibrary.Id, null, null, listQueryNode, "500", qOption, string.Empty).OuterXml;
+                itemData = listsService.GetListItems(theLibrary.Id, null, listQueryNode, null, "500", qOption, string.Empty).OuterXml;
             }
             catch
             {
                 // If the standard proxy fails, the second service is used with the same
                 // credentials, and its ows attributes are stripped.
-                itemData = list2Service.GetListItems(string.Format("http://{0}/_vti_bin/Lists.asmx", siteUrl), theLibrary.Id, listQueryNode, qOption, listsService.Credentials);
+                itemData = list2Service.GetListItems(string.Format("{0}/_vti_bin/Lists.asmx", siteUrl), theLibrary.Id, listQueryNode, qOption, listsService.Credentials);
 
                 logger.DebugFormat("Workaround for ListService GetListItems call: documentLibraryId: {0} / Name: {1} / ReturnValue: {2}", theLibrary.Id, theLibrary.Name, itemData);
 
@@ -286,8 +286,8 @@ namespace Teldera.Plugin.DataSource.SharePoint
                         string author = null;
                         try
                         {
-                            // The editor field is read with the date splitter; see CrawlFolder.
-                            author = ConvertDate(fileDirRef["ows_Editor"]);
+                            // The check-out user is read with the date splitter; see CrawlFolder.
+                            author = ConvertDate(fileDirRef["ows_CheckoutUser"]);
                         }
                         catch { }
 

@@ -354,7 +354,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 				IList<IFileContent> contents = new List<IFileContent>();
 				foreach (FileViewItem item in itemsTabController.FileItemsView.SelectedItems)
 				{
-					if (item.DataStoreItem.Source != SharePointDataSource.DATA_SOURCE)
+					if (item.DataStoreItem.Source != Crawler.ITEM_SOURCE)
 					{
 						canDrag = false;
 						break;
@@ -363,7 +363,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 					{
 						// Each file is fetched with the web client of its own site configuration,
 						// so a selection can span several sites.
-						contents.Add(new WebFileContent(item.DataStoreItem.Description, item.DataStoreItem.Date, item.DataStoreItem.GetUri(), (WebClient)configurationController.GetSiteConfiguration(item.DataStoreItem.GetSiteUri()).GetWebClient()));
+						contents.Add(new WebFileContent(item.DataStoreItem.Description, item.DataStoreItem.Date, item.DataStoreItem.GetUri(), (WebClient)configurationController.GetSiteConfiguration(item.DataStoreItem.GetRootSiteUrl()).CreateWebClient()));
 					}
 				}
 
@@ -392,7 +392,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 				StringBuilder content = new StringBuilder(Environment.NewLine);
 				foreach (FileViewItem item in itemsTabController.FileItemsView.SelectedItems)
 				{
-					if (item.DataStoreItem.Source != SharePointDataSource.DATA_SOURCE)
+					if (item.DataStoreItem.Source != Crawler.ITEM_SOURCE)
 					{
 						canDrag = false;
 						break;
@@ -443,7 +443,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 				{
 					e.DragEventArgs.Effect = DragDropEffects.Copy;
 					message = Resources.RelateToItemOperation;
-					submessage = SharePointDataSource.DATA_SOURCE;
+					submessage = Crawler.ITEM_SOURCE;
 
 					// The Tag marks the switch as already armed, so repeated DragOver events start
 					// the timer once instead of restarting the one-second wait on every move.

@@ -41,9 +41,9 @@ namespace Teldera.Plugin.DataSource.SharePoint {
                 private readonly ItemsTabController itemsTabController;
                 private readonly Crawler crawler;
 
-                private readonly MenuItem menuItemSeparator1 = new MenuItem(Strings.View);
-                private readonly MenuItem menuItemSeparator2 = new MenuItem(Strings.View);
-                private readonly MenuItem menuItemSeparator3 = new MenuItem(Strings.View);
+                private readonly MenuItem menuItemSeparator1 = new MenuItem("-");
+                private readonly MenuItem menuItemSeparator2 = new MenuItem("-");
+                private readonly MenuItem menuItemSeparator3 = new MenuItem("-");
 
                 private static readonly ILog logger = LogManager.GetLogger(typeof(FileContextMenuController));
                 public FileContextMenuController(View view, Model model, ConfigurationController configurationController, DataStoreManager dataStoreManager, ItemsTabController itemsTabController, Crawler crawler)
@@ -67,7 +67,7 @@ namespace Teldera.Plugin.DataSource.SharePoint {
                                         return;
                                 }
                                 var dataStoreItem = selectedItems[0];
-                                var siteConfiguration = configurationController.GetSiteConfiguration(dataStoreItem.GetSite());
+                                var siteConfiguration = configurationController.GetSiteConfiguration(dataStoreItem.GetRootSiteUrl());
                                 var waitDialog = new WaitDialog(Strings.CheckOutFileTitle, Strings.CheckingOutFileWaitText);
                                 waitDialog.BackgroundThread += delegate
                                 {
@@ -75,7 +75,7 @@ namespace Teldera.Plugin.DataSource.SharePoint {
                                                 // A false return and an exception are treated alike.
                                                 // Both mark the operation failed, and the local
                                                 // record is then left untouched.
-                                                if (!SharePointApi.CheckOutFile(siteConfiguration.SiteUrl, siteConfiguration.GetUsedCredential(siteConfiguration.SiteUrl), dataStoreItem.Id, false, DateTime.Now.ToString())) {
+                                                if (!SharePointApi.CheckOutFile(siteConfiguration.SiteUrl, siteConfiguration.SiteUrl.GetWebServiceCredentials(siteConfiguration), dataStoreItem.Id, false, DateTime.Now.ToString())) {
                                                         waitDialog.OperationFailed = true;
                                                 }
                                         } catch (Exception ex) {
@@ -191,7 +191,7 @@ namespace Teldera.Plugin.DataSource.SharePoint {
                                 // Only items whose Source is this plugin's namespace are returned.
                                 // The list is empty when none are selected, and callers return
                                 // early on that.
-                                if (fileViewItem.DataStoreItem.Source == SharePointDataSourcePlugin.Namespace) {
+                                if (fileViewItem.DataStoreItem.Source == Crawler.ITEM_SOURCE) {
                                         dataStoreItems.Add(fileViewItem.DataStoreItem);
                                 }
                         }
@@ -215,7 +215,7 @@ namespace Teldera.Plugin.DataSource.SharePoint {
                                 Item dataStoreItem = null;
 
                                 foreach (FileViewItem fileViewItem in itemsTabController.FileItemsView.SelectedItems) {
-                                        if (fileViewItem.DataStoreItem.Source == SharePointDataSourcePlugin.Namespace) {
+                                        if (fileViewItem.DataStoreItem.Source == Crawler.ITEM_SOURCE) {
                                                 dataStoreItem = fileViewItem.DataStoreItem;
                                                 // Counting stops at two because the menu only
                                                 // distinguishes none, one and several SharePoint
@@ -269,10 +269,10 @@ namespace Teldera.Plugin.DataSource.SharePoint {
                         // Each selected SharePoint file is opened in turn, each with its own modal
                         // connect dialog.
                         foreach (FileViewItem fileViewItem in itemsTabController.FileItemsView.SelectedItems) {
-                                if (fileViewItem.DataStoreItem.Source == SharePointDataSourcePlugin.Namespace) {
+                                if (fileViewItem.DataStoreItem.Source == Crawler.ITEM_SOURCE) {
                                         string username;
                                         string password;
-                                        configurationController.SitesConfiguration.GetCredentials(fileViewItem.DataStoreItem.GetSite(),
+                                        configurationController.SitesConfiguration.GetCredentials(fileViewItem.DataStoreItem.GetRootSiteUrl(),
                                                                                                    out username, out password);
                                         //Convert the url to UNC and the forward '/' to back slashes
                                         var uncFileName = SharePointApi.ConvertToUncPath(fileViewItem.DataStoreItem.Id);
@@ -326,7 +326,7 @@ namespace Teldera.Plugin.DataSource.SharePoint {
                 private void FileContextMenuControllerMenuItemOpenInBrowserClick(object sender, EventArgs e)
                 {
                         foreach (FileViewItem fileViewItem in itemsTabController.FileItemsView.SelectedItems) {
-                                if (fileViewItem.DataStoreItem.Source == SharePointDataSourcePlugin.Namespace) {
+                                if (fileViewItem.DataStoreItem.Source == Crawler.ITEM_SOURCE) {
                                         //Opening a file in browser
                                         Process.Start(HttpUtility.UrlPathEncode(fileViewItem.DataStoreItem.Id));
                                 }
@@ -340,7 +340,7 @@ namespace Teldera.Plugin.DataSource.SharePoint {
                         Item dataStoreItem = null;
                         // Only the first SharePoint file in the selection is downloaded.
                         foreach (FileViewItem fileViewItem in itemsTabController.FileItemsView.SelectedItems) {
-                                if (fileViewItem.DataStoreItem.Source == SharePointDataSourcePlugin.Namespace) {
+                                if (fileViewItem.DataStoreItem.Source == Crawler.ITEM_SOURCE) {
                                         //Download a file
                                         dataStoreItem = fileViewItem.DataStoreItem;
                                         break;
@@ -366,9 +366,9 @@ namespace Teldera.Plugin.DataSource.SharePoint {
                                 Item = dataStoreItem,
                                 Owner = view.Sidebar
                         };
-                        var siteConfiguration = configurationController.GetSiteConfiguration(dataStoreItem.GetSite());
+                        var siteConfiguration = configurationController.GetSiteConfiguration(dataStoreItem.GetRootSiteUrl());
                         var downloadFileProgressForm = new DownloadFileProgressForm(
-                                new WebClientDownloadable(dataStoreItem.Id, fileName, siteConfiguration.GetWebClientWithUsedCredenitalCache()),
+                                new WebClientDownloadable(dataStoreItem.Id, fileName, siteConfiguration.CreateWebClient()),
                                 downloadInfo);
                         // The progress form is shown modelessly, so the sidebar stays usable while
                         // the download runs. It uses a web client carrying the site's credentials.
@@ -379,7 +379,7 @@ namespace Teldera.Plugin.DataSource.SharePoint {
                 {
                         // Items from other data sources are skipped.
                         foreach (FileViewItem fileViewItem in itemsTabController.FileItemsView.SelectedItems) {
-                                if (fileViewItem.DataStoreItem.Source == SharePointDataSourcePlugin.Namespace) {
+                                if (fileViewItem.DataStoreItem.Source == Crawler.ITEM_SOURCE) {
                                         var mailLinkForm = new LinkShareForm {
                                                 Text = Strings.MM_File_SendLink,
                                                 Link = fileViewItem.DataStoreItem.Id,
@@ -406,12 +406,12 @@ namespace Teldera.Plugin.DataSource.SharePoint {
                         // The comment starts empty. The file is checked in as a major check-in
                         // only if the user confirms the input box.
                         if (InputBox.Show(view.Sidebar, Strings.CheckInFileTitle, Strings.CheckInFileMessageCommentsText, false, ref comments) == DialogResult.OK) {
-                                var siteConfiguration = configurationController.GetSiteConfiguration(dataStoreItem.GetSite());
+                                var siteConfiguration = configurationController.GetSiteConfiguration(dataStoreItem.GetRootSiteUrl());
                                 var waitDialog = new WaitDialog(Strings.CheckInFileTitle, Strings.CheckingInFileWaitText);
                                 waitDialog.BackgroundThread += delegate
                                 {
                                         try {
-                                                if (!SharePointApi.CheckInFile(siteConfiguration.SiteUrl, siteConfiguration.GetUsedCredential(siteConfiguration.SiteUrl), dataStoreItem.Id, comments, CheckInType.MajorCheckIn)) {
+                                                if (!SharePointApi.CheckInFile(siteConfiguration.SiteUrl, siteConfiguration.SiteUrl.GetWebServiceCredentials(siteConfiguration), dataStoreItem.Id, comments, CheckInType.MajorCheckIn)) {
                                                         waitDialog.OperationFailed = true;
                                                 }
                                         } catch (Exception ex) {
@@ -442,12 +442,12 @@ namespace Teldera.Plugin.DataSource.SharePoint {
                                 return;
                         }
                         var dataStoreItem = selectedItems[0];
-                        var siteConfiguration = configurationController.GetSiteConfiguration(dataStoreItem.GetSite());
+                        var siteConfiguration = configurationController.GetSiteConfiguration(dataStoreItem.GetRootSiteUrl());
                         var waitDialog = new WaitDialog(Strings.UndoCheckOutFileTitle, Strings.UndoCheckingOutFileWaitText);
                         waitDialog.BackgroundThread += delegate
                         {
                                 try {
-                                        if (!SharePointApi.UndoCheckOutFile(siteConfiguration.SiteUrl, siteConfiguration.GetUsedCredential(siteConfiguration.SiteUrl), dataStoreItem.Id)) {
+                                        if (!SharePointApi.UndoCheckOutFile(siteConfiguration.SiteUrl, siteConfiguration.SiteUrl.GetWebServiceCredentials(siteConfiguration), dataStoreItem.Id)) {
                                                 waitDialog.OperationFailed = true;
                                         }
                                 } catch (Exception ex) {
@@ -513,14 +513,14 @@ namespace Teldera.Plugin.DataSource.SharePoint {
                 private void ExploreFolderClick(object sender, EventArgs e)
                 {
                         foreach (FileViewItem fileViewItem in itemsTabController.FileItemsView.SelectedItems) {
-                                if (fileViewItem.DataStoreItem.Source == SharePointDataSourcePlugin.Namespace) {
+                                if (fileViewItem.DataStoreItem.Source == Crawler.ITEM_SOURCE) {
                                         //Convert the url to the equivalent network path ussing  UNC and replacing the forward '/' by back slashes
                                         //"file://SERVER/.../"
                                         var uncFileName = SharePointApi.ConvertToUncPath(fileViewItem.DataStoreItem.Id);
                                         logger.DebugFormat("Opening file with location {0}", uncFileName);
                                         string username;
                                         string password;
-                                        configurationController.SitesConfiguration.GetCredentials(fileViewItem.DataStoreItem.GetSite(),
+                                        configurationController.SitesConfiguration.GetCredentials(fileViewItem.DataStoreItem.GetRootSiteUrl(),
                                                                                                    out username, out password);
                                         string connectError = null;
                                         var waitDialog = new CancelableWaitDialog { Message = Strings.ConnectToRemotePath };

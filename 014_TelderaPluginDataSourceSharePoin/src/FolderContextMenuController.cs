@@ -7,6 +7,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
     using log4net;
     using Teldera.Plugin.DataSource.SharePoint.API;
     using Teldera.Plugin.DataSource.SharePoint.Configuration;
+    using Teldera.Plugin.DataSource.SharePoint.Properties;
     using Teldera.UI.Controls;
     using Teldera.UI.Framework;
 
@@ -50,11 +51,11 @@ namespace Teldera.Plugin.DataSource.SharePoint
 
             this.removeConfigurationMenuItem = new MenuItem(Resources.RemoveConfiguration, new EventHandler(this.OnRemoveConfiguration));
 
-            this.openInExplorerMenuItem = new MenuItem(Resources.RecurseRemoveConfiguration, new EventHandler(this.OnOpenInExplorer));
+            this.openInExplorerMenuItem = new MenuItem(Resources.OpenInExplorer, new EventHandler(this.OnOpenInExplorer));
 
             this.openMenuItem = new MenuItem(Resources.Open, (sender, args) => Process.Start(((SharePointEntity)this.folderView.SelectedNode.Tag).Path));
 
-            this.newFolderMenuItem = new MenuItem(Resources.UploadFile, new EventHandler(this.OnCreateFolder));
+            this.newFolderMenuItem = new MenuItem(Resources.NewFolder, new EventHandler(this.OnCreateFolder));
 
             this.createPictureLibraryMenuItem = new MenuItem(Resources.CreatePictureLibrary, new EventHandler(this.OnCreateFolder));
 
@@ -116,7 +117,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 
                     if (waitDialog.OperationFailed)
                     {
-                        MessageBox.Show(this.view.Sidebar, Resources.DeleteFailed, Resources.Rename, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        MessageBox.Show(this.view.Sidebar, Resources.RenameFailed, Resources.Rename, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                 }
             });
@@ -174,7 +175,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
                     linkShareForm.ShowDialog(this.view.Sidebar);
                 });
 
-            this.refreshMenuItem = new MenuItem(Resources.ExplorerShareSharepointLink, new EventHandler(this.OnRefreshFolder));
+            this.refreshMenuItem = new MenuItem(Resources.Refresh, new EventHandler(this.OnRefreshFolder));
 
             this.crawlSitesMenuItem = new MenuItem(Resources.CrawlSites, (sender, args) => this.crawler.CrawlSites());
 
@@ -246,7 +247,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 
                     this.addSiteMenuItem.DefaultItem = false;
                     this.newFolderMenuItem.Visible = true;
-                    this.newFolderMenuItem.Text = Resources.UploadFileIntoRoot;
+                    this.newFolderMenuItem.Text = Resources.NewDocumentLibrary;
                     this.createPictureLibraryMenuItem.Visible = true;
                     this.shareLinkMenuItem.Visible = true;
                     this.crawlSitesMenuItem.Visible = true;
@@ -272,7 +273,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
                     this.openInExplorerMenuItem.DefaultItem = false;
 
                     this.newFolderMenuItem.Visible = true;
-                    this.newFolderMenuItem.Text = Resources.UploadFile;
+                    this.newFolderMenuItem.Text = Resources.NewFolder;
                     this.createPictureLibraryMenuItem.Visible = false;
                     this.renameMenuItem.Visible = true;
                     this.deleteMenuItem.Visible = true;
@@ -308,7 +309,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
             }
             catch (Exception ex)
             {
-                Log.Error(Resources.ErrorOpeningFolderInExplorer, ex);
+                Log.Error(Resources.ErrorRemovingConfiguration, ex);
             }
         }
 

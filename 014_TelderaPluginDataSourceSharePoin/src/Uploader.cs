@@ -184,7 +184,7 @@ namespace Teldera.Plugin.DataSource.SharePoint {
 					// and path "Docs/Sub" give "R/Docs/Sub".
 					newFileUrl = uploadItem.DestinationFolder.Path.Substring(0, this.uploadItem.DestinationFolder.RootSiteUrl.Length) + "/" + path;
 					if (uploadItem.ColumnValues.Count > 0) {
-						if (!SharePointApi.SetColumnValues(siteFolderPath, siteFolderPath.GetSiteConfiguration(uploadItem.SiteConfiguration), this.rootFolderId, newFileUrl + "/" + filename, null, this.uploadItem.ColumnValues)) {
+						if (!SharePointApi.SetColumnValues(siteFolderPath, siteFolderPath.GetWebServiceCredentials(uploadItem.SiteConfiguration), this.rootFolderId, newFileUrl + "/" + filename, null, this.uploadItem.ColumnValues)) {
 							this.uploadItem.Errors.Add(new ErrorInfo {
 								ItemName = uploadItem.Name,
 								Message = "Could not set column values"
@@ -194,7 +194,7 @@ namespace Teldera.Plugin.DataSource.SharePoint {
 					
 					// A failed check-in is ignored, and the upload still counts as a success.
 					try {
-						SharePointApi.CheckInFile(siteFolderPath, siteFolderPath.GetSiteConfiguration(uploadItem.SiteConfiguration), newFileUrl + "/" + filename, string.Empty, CheckInType.MajorCheckIn);
+						SharePointApi.CheckInFile(siteFolderPath, siteFolderPath.GetWebServiceCredentials(uploadItem.SiteConfiguration), newFileUrl + "/" + filename, string.Empty, CheckInType.MajorCheckIn);
 					}
 					catch {
 					}
@@ -214,7 +214,7 @@ namespace Teldera.Plugin.DataSource.SharePoint {
 						Id = id,
 						Description = filename,
 						Path = newFileUrl,
-						Source = ItemInfos.EMAIL,
+						Source = Crawler.ITEM_SOURCE,
 						Person = string.Empty,
 						Info = uploadItem.DestinationFolder.RootSiteUrl
 					};

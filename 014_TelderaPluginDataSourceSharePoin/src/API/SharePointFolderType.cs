@@ -1,0 +1,7 @@
+namespace Teldera.Plugin.DataSource.SharePoint.API {
+	public enum SharePointFolderType {
+		NormalFolder,
+		DocumentLibrary,
+		PictureLibrary
+	}
+}

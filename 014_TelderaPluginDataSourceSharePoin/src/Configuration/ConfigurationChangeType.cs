@@ -1,0 +1,9 @@
+namespace Teldera.Plugin.DataSource.SharePoint.Configuration
+{
+	public enum ConfigurationChangeType
+	{
+		SiteAdded,
+		SiteUpdated,
+		SiteRemoved
+	}
+}
