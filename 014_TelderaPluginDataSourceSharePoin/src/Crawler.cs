@@ -865,7 +865,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
             ISearchQuery sourceQuery = new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equal, Crawler.ITEM_SOURCE);
             // Matches ids starting with parent plus "/"; the parent is escaped so wildcard
             // characters in a path are taken literally.
-            ISearchQuery parentQuery = new SimpleSearchQuery(ItemProperty.Id, ComparisonType.Like, SimpleSearchQuery.EscapeLikeValue(parent + "/"));
+            ISearchQuery parentQuery = new SimpleSearchQuery(ItemProperty.Id, ComparisonType.Like, SimpleSearchQuery.EscapeLikeValue(parent + "/") + "%");
             ISearchQuery compositeQuery = new CompositeSearchQuery(CompositionType.And, sourceQuery, parentQuery);
 
             IList<Item> compositeItems = _datastoreManager.Item.GetItems(compositeQuery);

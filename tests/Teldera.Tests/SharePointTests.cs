@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using SharePointStandIn;
+using Teldera.DataStore;
+using Teldera.DataStore.SQLite;
+using Teldera.Entities;
+using Teldera.Plugin.DataSource.SharePoint;
+using Teldera.Plugin.DataSource.SharePoint.API;
+using Teldera.Plugin.DataSource.SharePoint.Configuration;
+using Teldera.Plugin.Uploader;
+using Teldera.Search;
+using Xunit;
+
+namespace Teldera.Tests
+{
+    /// <summary>
+    /// The SharePoint plug-in's jobs against the SharePoint stand-in (stubs/SharePointServer) on a
+    /// free 127.0.0.1 port: the site is configured, the crawler started as the plug-in starts it.
+    /// </summary>
+    public class SharePointTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "TelderaSharePointTests-" + Guid.NewGuid().ToString("N"));
+        private readonly SharePointServer server;
+        private readonly DataStoreManager store;
+        private readonly ConfigurationController configuration;
+        private readonly SiteConfiguration site;
+        private readonly Crawler crawler;
+        private readonly AutoResetEvent crawled = new AutoResetEvent(false);
+
+        public SharePointTests()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            server = new SharePointServer(port, "alice", "secret");
+            server.Start();
+
+            store = SQLiteDataStoreManager.CreateDataStoreManager(folder);
+            configuration = new ConfigurationController(store);
+            site = new SiteConfiguration { SiteUrl = server.SiteUrl, Username = "alice", Password = "secret" };
+            configuration.SitesConfiguration.Sites.Add(site);
+            crawler = new Crawler(configuration, store);
+            crawler.CrawlCompleted += delegate { crawled.Set(); };
+            crawler.Init();
+            Assert.True(crawled.WaitOne(30000), "first crawl");
+        }
+
+        public void Dispose()
+        {
+            crawler.Dispose();
+            store.Dispose();
+            server.Dispose();
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        private IList<Item> Items()
+        {
+            return store.Item.GetItems(new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equal, Crawler.ITEM_SOURCE));
+        }
+
+        private Item File(string name)
+        {
+            return Items().Single(i => i.Description == name);
+        }
+
+        private SharePointEntity Entity(string relativePath)
+        {
+            return crawler.FolderManager.FindDocumentLibraryOrFolder(site.SiteUrl, server.SiteUrl + "/" + relativePath);
+        }
+
+        private void CrawlAgain()
+        {
+            crawler.CrawlSites();
+            Assert.True(crawled.WaitOne(30000), "crawl");
+        }
+
+        [Fact]
+        public void CrawlIndexesTheSiteFilesAndKeepsItsTree()
+        {
+            Item q1 = File("Q1.txt");
+            Assert.Equal(server.SiteUrl + "/Shared Documents/Reports/Q1.txt", q1.Id);
+            Assert.Equal(server.SiteUrl + "/Shared Documents/Reports", q1.Path);
+            Assert.Equal(2, Items().Count);
+
+            SharePointSite root = Assert.Single(crawler.FolderManager.AllSites);
+            Assert.Equal("Team Site", root.Name);
+            Assert.Equal(new[] { "Documents", "Pictures" }, root.DocumentLibraries.Select(l => l.Name));
+            SharePointFolder reports = Assert.Single(root.DocumentLibraries[0].Folders);
+            Assert.Equal("2024", Assert.Single(reports.ChildFolders).Name);
+
+            // The tree is kept in user data for the next start.
+            var kept = (IList<SharePointSite>)store.UserData.GetUserData(Crawler.CRAWLED_SITES_KEY);
+            Assert.Equal("2024", kept[0].DocumentLibraries[0].Folders[0].ChildFolders[0].Name);
+        }
+
+        [Fact]
+        public void UploadPutsTheFileWithItsColumnsAndTheNextCrawlListsItOnce()
+        {
+            string local = Path.Combine(folder, "Notes.txt");
+            System.IO.File.WriteAllText(local, "uploaded text");
+            UploadItem upload = new UploadItem
+            {
+                Path = local,
+                Name = "Notes.txt",
+                DestinationFolder = Entity("Shared Documents/Reports"),
+                SiteConfiguration = site,
+                ColumnValues = new Dictionary<string, string> { { "Title", "Meeting notes" } }
+            };
+            Thread uploading = new Thread(new Uploader(store, crawler, upload).Upload);
+            uploading.Start();
+            Assert.True(uploading.Join(30000));
+
+            Assert.Equal(UploadStatus.Success, upload.Status);
+            Assert.Equal("uploaded text", Encoding.UTF8.GetString(server.GetFile("Shared Documents/Reports/Notes.txt")));
+            Assert.Equal("Meeting notes", server.GetField("Shared Documents/Reports/Notes.txt", "Title"));
+            Assert.Equal(server.SiteUrl + "/Shared Documents/Reports", File("Notes.txt").Path);
+
+            CrawlAgain();
+            Assert.Equal(3, Items().Count);
+            File("Notes.txt");
+        }
+
+        [Fact]
+        public void RenameAndDeleteOfAFileChangeTheServerAndTheIndex()
+        {
+            Assert.True(crawler.RenameFile(File("Welcome.txt"), "Hello.txt"));
+            Assert.True(server.Exists("Shared Documents/Hello.txt"));
+            Assert.False(server.Exists("Shared Documents/Welcome.txt"));
+            Assert.Equal(server.SiteUrl + "/Shared Documents/Hello.txt", File("Hello.txt").Id);
+
+            Assert.True(crawler.DeleteFile(File("Hello.txt")));
+            Assert.False(server.Exists("Shared Documents/Hello.txt"));
+            Assert.DoesNotContain(Items(), i => i.Description == "Hello.txt");
+        }
+
+        [Fact]
+        public void DownloadGetsTheFileWithTheSiteCredentials()
+        {
+            Assert.Equal("First quarter.", site.CreateWebClient().DownloadString(File("Q1.txt").GetUri()));
+        }
+
+        [Fact]
+        public void CheckOutShowsTheUserAfterACrawlAndCheckInOrUndoEndsIt()
+        {
+            string url = File("Q1.txt").Id;
+            Assert.True(SharePointApi.CheckOutFile(site.SiteUrl, site.SiteUrl.GetWebServiceCredentials(site), url, false, DateTime.Now.ToString()));
+            CrawlAgain();
+            Assert.Equal("alice", File("Q1.txt").Person);
+
+            Assert.True(SharePointApi.CheckInFile(site.SiteUrl, site.SiteUrl.GetWebServiceCredentials(site), url, "done", CheckInType.MajorCheckIn));
+            CrawlAgain();
+            Assert.Equal(string.Empty, File("Q1.txt").Person);
+
+            Assert.True(SharePointApi.CheckOutFile(site.SiteUrl, site.SiteUrl.GetWebServiceCredentials(site), url, false, DateTime.Now.ToString()));
+            Assert.True(SharePointApi.UndoCheckOutFile(site.SiteUrl, site.SiteUrl.GetWebServiceCredentials(site), url));
+        }
+
+        [Fact]
+        public void NewRenamedAndDeletedLibrariesReachTheServerAndTheTree()
+        {
+            SharePointSite root = crawler.FolderManager.AllSites[0];
+            Assert.True(crawler.CreateFolder(root, "Specs", SharePointFolderType.DocumentLibrary));
+            SharePointDocumentLibrary specs = (SharePointDocumentLibrary)Entity("Specs");
+            Assert.Equal("Specs", specs.Name);
+            Assert.True(server.Exists("Specs"));
+
+            Assert.True(crawler.RenameFolder(specs, root, "Specs", "Specifications"));
+            Assert.Equal("Specifications", root.DocumentLibraries.Single(l => l.Path == specs.Path).Name);
+
+            Assert.True(crawler.DeleteFolder(Entity("Shared Documents/Reports"), root));
+            Assert.False(server.Exists("Shared Documents/Reports/Q1.txt"));
+            Assert.Equal("Welcome.txt", Assert.Single(Items()).Description);
+        }
+
+        [Fact]
+        public void RemovingTheSiteRemovesItsItemsAndTree()
+        {
+            Assert.True(configuration.DeleteSiteConfiguration(site.SiteUrl));
+            Assert.Empty(Items());
+            Assert.Empty(crawler.FolderManager.AllSites);
+        }
+    }
+}
