@@ -171,7 +171,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 				return new UploadItem
 				{
 					Path = path,
-					Name = UploadItem.GetValidName(Name.Text, true),
+					Name = SharePoint.UploadItem.GetValidName(Name.Text, true),
 					DeleteOnCompletion = deleteOnCompletion,
 					DestinationFolder = owner.destinationFolder,
 					SiteConfiguration = owner.siteConfiguration,
