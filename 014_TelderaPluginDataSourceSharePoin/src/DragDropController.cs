@@ -16,6 +16,7 @@ using Teldera.UI.Controllers.PageModule;
 using Teldera.UI.Controls.Custom;
 using Teldera.UI.DragDrop;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 using Teldera.Utility;
 using Teldera.Utility.UI;
 

@@ -12,6 +12,7 @@ using Teldera.UI.Controllers;
 using Teldera.UI.Controls;
 using Teldera.UI.Controls.Custom;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 using Teldera.Utility;
 
 using Teldera.DataStore;

@@ -10,6 +10,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
     using Teldera.Plugin.DataSource.SharePoint.Properties;
     using Teldera.UI.Controls;
     using Teldera.UI.Framework;
+    using View = Teldera.UI.Framework.View;
 
     public class FolderContextMenuController
     {

@@ -11,6 +11,7 @@ using Teldera.UI.Controllers;
 using Teldera.UI.Controllers.PageModule;
 using Teldera.UI.Controls;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 using Teldera.Utility;
 
 namespace Teldera.Plugin.DataSource.SharePoint

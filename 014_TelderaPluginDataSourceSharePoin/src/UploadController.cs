@@ -12,6 +12,7 @@ using Teldera.Plugin.DataSource.SharePoint.UI;
 using Teldera.Search;
 using Teldera.UI.Controls;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 using Teldera.Utility;
 using Teldera.Plugin.Uploader;
 using log4net;
