@@ -5,6 +5,7 @@ using log4net;
 using Teldera.DataStore;
 using Teldera.Plugin.DataSource.SharePoint.Configuration;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.Plugin.DataSource.SharePoint
 {

@@ -8,7 +8,7 @@ namespace Teldera.Utility {
     /// </summary>
     public static class StringUtility {
 
-        public static bool IsNullOrEmpty(string value) {
+        public static bool IsNullOrEmpty(this string value) {
             return string.IsNullOrEmpty(value);
         }
 
