@@ -72,6 +72,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 			fileContextMenuController = new FileContextMenuController(view, model, configurationController, dataStoreManager, itemsTabController, crawler);
 
 			FolderView.AfterSelect += OnAfterSelect;
+			pageController.HomePage.PageClicked += OnHomePageClicked;
 			crawler.FolderManager.FolderStructureChanged += OnFolderStructureChanged;
 			crawler.CrawlStarted += OnCrawlStateChanged;
 			crawler.CrawlCompleted += OnCrawlStateChanged;
@@ -86,6 +87,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 				crawler.CrawlStarted -= OnCrawlStateChanged;
 				crawler.CrawlCompleted -= OnCrawlStateChanged;
 				FolderView.AfterSelect -= OnAfterSelect;
+				pageController.HomePage.PageClicked -= OnHomePageClicked;
 				dragDropController.Dispose();
 				folderContextMenuController.Dispose();
 				fileContextMenuController.Dispose();
@@ -160,6 +162,12 @@ namespace Teldera.Plugin.DataSource.SharePoint
 			if (entity is SharePointDocumentLibrary || entity is SharePointFolder)
 				query = new CompositeSearchQuery(CompositionType.And, allFilesQuery, new SimpleSearchQuery(ItemProperty.Path, ComparisonType.Equal, entity.Path));
 			itemsTabController.ShowItems(query, e.Node.Text, page.Image, allFilesQuery, Crawler.ITEM_SOURCE, true);
+		}
+
+		private void OnHomePageClicked(object sender, PageClickedEventArgs e)
+		{
+			if (e.PageKey == PAGE_KEY)
+				pageController.ActivePageKey = PAGE_KEY;
 		}
 
 		private void OnFolderStructureChanged(object sender, EventArgs e)
