@@ -122,7 +122,8 @@ namespace SharePointStandIn
             try
             {
                 string path = Rel(req.Url.AbsolutePath);
-                bool login = path.EndsWith("_vti_bin/authentication.asmx", StringComparison.OrdinalIgnoreCase);
+                if (path.IndexOf("/_vti_bin/", StringComparison.OrdinalIgnoreCase) >= 0) { Reply(res, 404, "text/plain", "not a site"); return; }
+                bool login = path.Equals("_vti_bin/authentication.asmx", StringComparison.OrdinalIgnoreCase);
                 if (!login && !Authenticated(req))
                 {
                     res.StatusCode = 401;

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using SharePointStandIn;
 using Teldera.DataStore;
 using Teldera.DataStore.SQLite;
@@ -82,6 +83,27 @@ namespace Teldera.Tests
         {
             crawler.CrawlSites();
             Assert.True(crawled.WaitOne(30000), "crawl");
+        }
+
+        [Fact]
+        public void AddingASiteFindsItFromAPageUrlWithTheUserAndPassword()
+        {
+            using (SiteConfigurationForm form = new SiteConfigurationForm())
+            {
+                form.Show();
+                Func<string, Control> control = name => form.Controls.Find(name, true)[0];
+                control("_text_SiteUrl").Text = server.SiteUrl + "/Shared Documents/Forms/AllItems.aspx";
+                ((CheckBox)control("_checkbox_UseWindowsID")).Checked = false;
+                control("_text_Username").Text = "alice";
+                control("_text_Password").Text = "secret";
+                ((Button)control("_button_OK")).PerformClick();
+                for (DateTime end = DateTime.Now.AddSeconds(30); form.DialogResult != DialogResult.OK && DateTime.Now < end; Thread.Sleep(20))
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                }
+                Assert.Equal(server.SiteUrl, form.SiteConfiguration.SiteUrl);
+                Assert.Equal("alice", form.SiteConfiguration.Username);
+            }
         }
 
         [Fact]
