@@ -85,22 +85,52 @@ namespace Teldera.Tests
             Assert.True(crawled.WaitOne(30000), "crawl");
         }
 
+        /// <summary>
+        /// Fills in the add-site form and presses OK; returns the title of the message box shown,
+        /// if any (closed at once), once the form has accepted the site or given up.
+        /// </summary>
+        private static string AddSite(SiteConfigurationForm form, string url, string password)
+        {
+            string message = null;
+            form.Show();
+            Func<string, Control> control = name => form.Controls.Find(name, true)[0];
+            control("_text_SiteUrl").Text = url;
+            ((CheckBox)control("_checkbox_UseWindowsID")).Checked = false;
+            control("_text_Username").Text = "alice";
+            control("_text_Password").Text = password;
+            ((Button)control("_button_OK")).PerformClick();
+            System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 50 };
+            closer.Tick += delegate
+            {
+                foreach (Form open in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (open != form && open.Modal)
+                    {
+                        message = open.Text;
+                        open.Close();
+                    }
+                }
+            };
+            closer.Start();
+            for (DateTime end = DateTime.Now.AddSeconds(30); form.DialogResult != DialogResult.OK && message == null && DateTime.Now < end; Thread.Sleep(20))
+            {
+                System.Windows.Forms.Application.DoEvents();
+            }
+            closer.Dispose();
+            return message;
+        }
+
         [Fact]
-        public void AddingASiteFindsItFromAPageUrlWithTheUserAndPassword()
+        public void AddingASiteFindsItFromAPageUrlWithTheUserAndPasswordAndRefusesAWrongPassword()
         {
             using (SiteConfigurationForm form = new SiteConfigurationForm())
             {
-                form.Show();
-                Func<string, Control> control = name => form.Controls.Find(name, true)[0];
-                control("_text_SiteUrl").Text = server.SiteUrl + "/Shared Documents/Forms/AllItems.aspx";
-                ((CheckBox)control("_checkbox_UseWindowsID")).Checked = false;
-                control("_text_Username").Text = "alice";
-                control("_text_Password").Text = "secret";
-                ((Button)control("_button_OK")).PerformClick();
-                for (DateTime end = DateTime.Now.AddSeconds(30); form.DialogResult != DialogResult.OK && DateTime.Now < end; Thread.Sleep(20))
-                {
-                    System.Windows.Forms.Application.DoEvents();
-                }
+                Assert.Contains("Configuration Error", AddSite(form, server.SiteUrl, "wrong"));
+                Assert.Null(form.SiteConfiguration);
+            }
+            using (SiteConfigurationForm form = new SiteConfigurationForm())
+            {
+                Assert.Null(AddSite(form, server.SiteUrl + "/Shared Documents/Forms/AllItems.aspx", "secret"));
                 Assert.Equal(server.SiteUrl, form.SiteConfiguration.SiteUrl);
                 Assert.Equal("alice", form.SiteConfiguration.Username);
             }
