@@ -20,10 +20,16 @@ using Xunit;
 
 namespace Teldera.Tests
 {
+    [CollectionDefinition("SharePoint", DisableParallelization = true)]
+    public class SharePointCollection
+    {
+    }
+
     /// <summary>
     /// The SharePoint plug-in's jobs against the SharePoint stand-in (stubs/SharePointServer) on a
     /// free 127.0.0.1 port: the site is configured, the crawler started as the plug-in starts it.
     /// </summary>
+    [Collection("SharePoint")]
     public class SharePointTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "TelderaSharePointTests-" + Guid.NewGuid().ToString("N"));
