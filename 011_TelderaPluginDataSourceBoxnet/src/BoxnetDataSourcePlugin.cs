@@ -6,6 +6,7 @@ using Teldera.DataStore;
 using Teldera.Plugin.DataSource.Boxnet.Api;
 using Teldera.Plugin.DataSource.Boxnet.Entities;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.Plugin.DataSource.Boxnet
 {
@@ -134,7 +135,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
 
 		public override void ShowConfigurationDialog(IWin32Window owner)
 		{
-			this.authenticationController.ShowAuthenticationDialog(owner);
+			new BoxnetConfigurationController(this.authenticationController).Configure(owner);
 		}
 
 		private void SaveConfiguration()
