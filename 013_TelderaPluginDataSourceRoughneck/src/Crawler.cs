@@ -13,11 +13,12 @@ using Teldera.Utility;
 using LogManager = log4net.LogManager;
 using ILog = log4net.ILog;
 using ServiceModel = System.ServiceModel;
-using Roughneck = Peldetix.Roughneck.Entities;
 using WebServices = Peldetix.Roughneck.WebServices;
 
 namespace Teldera.Plugin.DataSource.Roughneck
 {
+    using Roughneck = Peldetix.Roughneck.Entities;
+
     /// <summary>
     /// Manager Class for Crawler
     /// </summary>
@@ -392,7 +393,7 @@ namespace Teldera.Plugin.DataSource.Roughneck
         /// <exception cref="ArgumentNullException">item is null.</exception>
         public void AddOrUpdateItem(Item item)
         {
-            Item itemStore = _dataStoreManager.Item.GetItem(item.Source, ItemType.Default, item.Id);
+            Item itemStore = _dataStoreManager.Item.GetItem(item.Source, ItemType.File, item.Id);
 
             if (itemStore == null)
             {

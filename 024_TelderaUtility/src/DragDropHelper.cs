@@ -16,22 +16,22 @@ namespace Teldera.Utility {
         private const string OUTLOOK_MESSAGES = "RenPrivateMessages";
 
 
-        public static bool IsFileDrop(IDataObject data) {
+        public static bool IsFileDrop(this IDataObject data) {
             return data != null && data.GetDataPresent(DataFormats.FileDrop);
         }
 
-        public static string[] ConvertFileDrop(IDataObject data) {
+        public static string[] ConvertFileDrop(this IDataObject data) {
             ArgumentValidator.ValidateNotNull(data, "data");
             return (data.GetData(DataFormats.FileDrop) as string[]) ?? new string[0];
         }
 
         /// <summary>Mails dragged from an Outlook folder (read through the Outlook accessor).</summary>
-        public static bool IsOutlookEmailDrop(IDataObject data) {
+        public static bool IsOutlookEmailDrop(this IDataObject data) {
             return data != null && data.GetDataPresent(OUTLOOK_MESSAGES);
         }
 
         /// <summary>Attachments dragged from an open Outlook mail: named files without paths.</summary>
-        public static bool IsOutlookAttachmentDrop(IDataObject data) {
+        public static bool IsOutlookAttachmentDrop(this IDataObject data) {
             return data != null && !IsOutlookEmailDrop(data) && data.GetDataPresent(FILE_CONTENTS)
                 && (data.GetDataPresent(FILE_GROUP_DESCRIPTOR_W) || data.GetDataPresent(FILE_GROUP_DESCRIPTOR));
         }
@@ -39,7 +39,7 @@ namespace Teldera.Utility {
         /// <summary>
         /// Saves the dropped attachments into a temporary folder; null when the drop holds none.
         /// </summary>
-        public static IList<MailAttachment> ConvertOutlookAttachmentDrop(IDataObject data) {
+        public static IList<MailAttachment> ConvertOutlookAttachmentDrop(this IDataObject data) {
             if (!IsOutlookAttachmentDrop(data)) {
                 return null;
             }
