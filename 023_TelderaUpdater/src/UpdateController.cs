@@ -116,6 +116,14 @@ namespace Teldera.Updater
         {
             if (CheckForUpdates && !disposed)
             {
+                // Its boxes go to the thread of the program's windows (see UiOwner): wait for the
+                // first, without keeping alive a start that ends without windows (a second start under Mono).
+                System.Threading.Thread.CurrentThread.IsBackground = true;
+                for (int i = 0; i < 600 && !disposed && UiOwner() == null; i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                System.Threading.Thread.CurrentThread.IsBackground = false;
                 CheckForUpdate(false);
             }
         }
@@ -206,12 +214,26 @@ namespace Teldera.Updater
         /// </summary>
         private static DialogResult ShowMessage(string message, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
-            Form owner = Form.ActiveForm;
+            Form owner = UiOwner();
             if (owner != null && owner.InvokeRequired)
             {
                 return (DialogResult) owner.Invoke(new Func<DialogResult>(() => MessageBox.Show(owner, message, TELDERA_UPDATE_MESSAGE_TITLE, buttons, icon)));
             }
             return MessageBox.Show(message, TELDERA_UPDATE_MESSAGE_TITLE, buttons, icon);
+        }
+
+        /// <summary>
+        /// The active window, else (Mono's modal loop disables the program's windows even when none
+        /// is active) the first open one.
+        /// </summary>
+        internal static Form UiOwner()
+        {
+            Form owner = Form.ActiveForm;
+            for (int i = 0; owner == null && i < Application.OpenForms.Count; i++)
+            {
+                owner = Application.OpenForms[i].IsHandleCreated ? Application.OpenForms[i] : null;
+            }
+            return owner;
         }
 
         /// <summary>

@@ -199,7 +199,16 @@ namespace Teldera.Updater
                     if ((!File.Exists(installerFileFullPath) || GetMD5HashFromFile(installerFileFullPath) != md5Hash) && (!File.Exists(installerReadyFileFullPath) || GetMD5HashFromFile(installerReadyFileFullPath) != md5Hash))
                     {
                         downloadProgressForm = new DownloadProgressForm(source, installerFileFullPath);
-                        downloadProgressForm.ShowDialog();
+                        Form owner = UpdateController.UiOwner();
+                        if (owner != null && owner.InvokeRequired)
+                        {
+                            // Checks run on worker threads: the form is shown on the thread of the program's windows.
+                            owner.Invoke(new MethodInvoker(() => downloadProgressForm.ShowDialog()));
+                        }
+                        else
+                        {
+                            downloadProgressForm.ShowDialog();
+                        }
                     }
                     else
                     {
