@@ -123,6 +123,7 @@ namespace Teldera.Application
             dataStoreManager = SQLiteDataStoreManager.CreateDataStoreManager(ApplicationPaths.DataFolder);
 
             CreateObjects();
+            UpdateController.Owner = view.SidebarSliver;
             // Blocks until the message loop ends. Shutdown work runs from the sidebar's
             // BeforeClose handler, before this returns.
             System.Windows.Forms.Application.Run(view.SidebarSliver);

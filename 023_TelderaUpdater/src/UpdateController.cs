@@ -116,10 +116,10 @@ namespace Teldera.Updater
         {
             if (CheckForUpdates && !disposed)
             {
-                // Its boxes go to the thread of the program's windows (see UiOwner): wait for the
-                // first, without keeping alive a start that ends without windows (a second start under Mono).
+                // Its boxes go to the thread of the program's main window (see Owner): wait for it,
+                // without keeping alive a start that ends without windows (a second start under Mono).
                 System.Threading.Thread.CurrentThread.IsBackground = true;
-                for (int i = 0; i < 600 && !disposed && UiOwner() == null; i++)
+                for (int i = 0; i < 600 && !disposed && (Owner == null || !Owner.IsHandleCreated); i++)
                 {
                     System.Threading.Thread.Sleep(100);
                 }
@@ -223,17 +223,18 @@ namespace Teldera.Updater
         }
 
         /// <summary>
-        /// The active window, else (Mono's modal loop disables the program's windows even when none
-        /// is active) the first open one.
+        /// The program's main window, set by the program: under Mono a modal loop on a worker thread
+        /// touches the program's windows cross-thread, so the checks' boxes and download form go to its thread.
+        /// </summary>
+        public static Form Owner { get; set; }
+
+        /// <summary>
+        /// The program's main window once it exists, else the active window.
         /// </summary>
         internal static Form UiOwner()
         {
-            Form owner = Form.ActiveForm;
-            for (int i = 0; owner == null && i < Application.OpenForms.Count; i++)
-            {
-                owner = Application.OpenForms[i].IsHandleCreated ? Application.OpenForms[i] : null;
-            }
-            return owner;
+            Form owner = Owner;
+            return owner != null && owner.IsHandleCreated ? owner : Form.ActiveForm;
         }
 
         /// <summary>
