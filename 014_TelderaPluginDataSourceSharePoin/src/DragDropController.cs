@@ -16,6 +16,7 @@ using Teldera.UI.Controllers.PageModule;
 using Teldera.UI.Controls.Custom;
 using Teldera.UI.DragDrop;
 using Teldera.UI.Framework;
+using View = Teldera.UI.Framework.View;
 using Teldera.Utility;
 using Teldera.Utility.UI;
 
@@ -354,7 +355,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 				IList<IFileContent> contents = new List<IFileContent>();
 				foreach (FileViewItem item in itemsTabController.FileItemsView.SelectedItems)
 				{
-					if (item.DataStoreItem.Source != SharePointDataSource.DATA_SOURCE)
+					if (item.DataStoreItem.Source != Crawler.ITEM_SOURCE)
 					{
 						canDrag = false;
 						break;
@@ -363,7 +364,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 					{
 						// Each file is fetched with the web client of its own site configuration,
 						// so a selection can span several sites.
-						contents.Add(new WebFileContent(item.DataStoreItem.Description, item.DataStoreItem.Date, item.DataStoreItem.GetUri(), (WebClient)configurationController.GetSiteConfiguration(item.DataStoreItem.GetSiteUri()).GetWebClient()));
+						contents.Add(new WebFileContent(item.DataStoreItem.Description, item.DataStoreItem.Date, item.DataStoreItem.GetUri(), (WebClient)configurationController.GetSiteConfiguration(item.DataStoreItem.GetRootSiteUrl()).CreateWebClient()));
 					}
 				}
 
@@ -392,7 +393,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 				StringBuilder content = new StringBuilder(Environment.NewLine);
 				foreach (FileViewItem item in itemsTabController.FileItemsView.SelectedItems)
 				{
-					if (item.DataStoreItem.Source != SharePointDataSource.DATA_SOURCE)
+					if (item.DataStoreItem.Source != Crawler.ITEM_SOURCE)
 					{
 						canDrag = false;
 						break;
@@ -443,7 +444,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 				{
 					e.DragEventArgs.Effect = DragDropEffects.Copy;
 					message = Resources.RelateToItemOperation;
-					submessage = SharePointDataSource.DATA_SOURCE;
+					submessage = Crawler.ITEM_SOURCE;
 
 					// The Tag marks the switch as already armed, so repeated DragOver events start
 					// the timer once instead of restarting the one-second wait on every move.
