@@ -116,6 +116,14 @@ namespace Teldera.Updater
         {
             if (CheckForUpdates && !disposed)
             {
+                // Its boxes go to the thread of the program's main window (see Owner): wait for it,
+                // without keeping alive a start that ends without windows (a second start under Mono).
+                System.Threading.Thread.CurrentThread.IsBackground = true;
+                for (int i = 0; i < 600 && !disposed && (Owner == null || !Owner.IsHandleCreated); i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                System.Threading.Thread.CurrentThread.IsBackground = false;
                 CheckForUpdate(false);
             }
         }
@@ -206,12 +214,27 @@ namespace Teldera.Updater
         /// </summary>
         private static DialogResult ShowMessage(string message, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
-            Form owner = Form.ActiveForm;
+            Form owner = UiOwner();
             if (owner != null && owner.InvokeRequired)
             {
                 return (DialogResult) owner.Invoke(new Func<DialogResult>(() => MessageBox.Show(owner, message, TELDERA_UPDATE_MESSAGE_TITLE, buttons, icon)));
             }
             return MessageBox.Show(message, TELDERA_UPDATE_MESSAGE_TITLE, buttons, icon);
+        }
+
+        /// <summary>
+        /// The program's main window, set by the program: under Mono a modal loop on a worker thread
+        /// touches the program's windows cross-thread, so the checks' boxes and download form go to its thread.
+        /// </summary>
+        public static Form Owner { get; set; }
+
+        /// <summary>
+        /// The program's main window once it exists, else the active window.
+        /// </summary>
+        internal static Form UiOwner()
+        {
+            Form owner = Owner;
+            return owner != null && owner.IsHandleCreated ? owner : Form.ActiveForm;
         }
 
         /// <summary>
