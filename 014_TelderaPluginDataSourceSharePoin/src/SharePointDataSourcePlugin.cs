@@ -13,10 +13,9 @@ namespace Teldera.Plugin.DataSource.SharePoint
 	/// The SharePoint data source: creates the configuration controller, the crawler, the upload
 	/// controller and the folder view (which joins the menus and drag and drop), then starts the crawler.
 	/// </summary>
-	[Plugin(GUID, Crawler.ITEM_SOURCE, "Browse, search and share the files of your SharePoint sites")]
+	[Plugin(Crawler.ITEM_SOURCE, Crawler.ITEM_SOURCE, "Browse, search and share the files of your SharePoint sites")]
 	public class SharePointDataSourcePlugin : BaseDataSourcePlugin
 	{
-		public const string GUID = "6E0C2F7A-4B1D-4C55-9A8E-2D3F5B7C9E14";
 		private static readonly ILog logger = LogManager.GetLogger(typeof(SharePointDataSourcePlugin));
 
 		private ConfigurationController configurationController;

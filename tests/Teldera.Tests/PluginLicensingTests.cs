@@ -38,7 +38,7 @@ namespace Teldera.Tests
         {
             string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "bin", "Debug", "Plugins");
             string plugins = Path.Combine(folder, "Plugins");
-            foreach (string name in new[] { "Boxnet", "PelotonWellView", "Roughneck" })
+            foreach (string name in new[] { "Boxnet", "PelotonWellView", "Roughneck", "SharePoint" })
             {
                 Directory.CreateDirectory(Path.Combine(plugins, name));
                 foreach (string file in Directory.GetFiles(Path.Combine(shipped, name)))
@@ -63,7 +63,7 @@ namespace Teldera.Tests
                 try
                 {
                     loader.Init(store, plugins);
-                    Assert.Equal(3, loader.LoadedPlugins.Count);
+                    Assert.Equal(4, loader.LoadedPlugins.Count);
                     var watch = Stopwatch.StartNew();
                     while (licensing.IsModuleLicenseValid("Roughneck") && watch.ElapsedMilliseconds < 3000)
                     {
