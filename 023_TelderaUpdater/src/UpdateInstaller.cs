@@ -105,7 +105,7 @@ namespace Teldera.Updater
                 installProgressForm.BackgroundThread += new EventHandler((sender, e) => {
                     // Unquoted: Mono does not find a quoted file name; ShellExecute needs no quotes.
                     process.StartInfo.FileName = destFile;
-                    process.StartInfo.Arguments = TELDERA_INSTALLER_ARGUMENTS + (File.Exists(SHORT_CUT_PATH) ? string.Empty : TELDERA_INSTALLER_NO_AUTOSTART_ARGUMENT);
+                    process.StartInfo.Arguments = TELDERA_INSTALLER_ARGUMENTS + (File.Exists(Teldera.Utility.ApplicationPaths.SHORT_CUT_PATH) ? string.Empty : TELDERA_INSTALLER_NO_AUTOSTART_ARGUMENT);
                     process.Start();
                     process.WaitForExit();
                     installProgressForm.ProgressDone = true;

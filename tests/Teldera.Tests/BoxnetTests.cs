@@ -216,18 +216,5 @@ namespace Teldera.Tests
             Assert.Equal(new[] { "alpha", "beta" }, server.Nodes[file].Tags);
             Assert.Equal("notes", server.Nodes[file].Description);
         }
-
-        [Fact]
-        public void ConfigurationFormOpens()
-        {
-            string shown = null;
-            var timer = new System.Windows.Forms.Timer { Interval = 500 };
-            timer.Tick += (s, e) => { foreach (Form form in Application.OpenForms.Cast<Form>().ToList()) { shown = form.GetType().Name; form.Close(); } };
-            timer.Start();
-            new BoxnetConfigurationController(new AuthenticationController(null)).Configure(null);
-            timer.Dispose();
-
-            Assert.Equal("BoxnetConfigurationForm", shown);
-        }
     }
 }

@@ -20,6 +20,7 @@ using Teldera.UI.Controls;
 using Teldera.UI.Controls.Custom;
 using Teldera.UI.Framework;
 using Teldera.Updater;
+using Teldera.Utility;
 using Xunit;
 using View = Teldera.UI.Framework.View;
 using ApplicationController = application::Teldera.Application.ApplicationController;
@@ -159,6 +160,28 @@ namespace Teldera.Tests
 
             Assert.Equal(1, refreshes);
             Assert.True(view.Sidebar.KeyPreview);
+        }
+
+        [Fact]
+        public void AutoStartMenuWritesTheShortcutAndRemovesItAgain()
+        {
+            var view = new View();
+            var controller = new AutoStartTelderaMenuController();
+            InitController(controller, new Model(new Dictionary<string, object>()), view);
+            ToolStripMenuItem item = view.Sidebar.MenuItems.AutoStartTelderaMenuItem;
+            bool before = item.Checked;
+            try
+            {
+                item.PerformClick();
+                Assert.Equal(!before, File.Exists(ApplicationPaths.SHORT_CUT_PATH));
+                Assert.Equal(!before, item.Checked);
+                item.PerformClick();
+                Assert.Equal(before, File.Exists(ApplicationPaths.SHORT_CUT_PATH));
+            }
+            finally
+            {
+                controller.Dispose();
+            }
         }
 
         [Fact]

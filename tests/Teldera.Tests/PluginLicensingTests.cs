@@ -79,6 +79,9 @@ namespace Teldera.Tests
                         pageController.ActivePageKey = plugin.PageKey;
                         Assert.Equal(PageController.HOME_PAGE_KEY, pageController.ActivePageKey);
                     }
+                    pageController.AddNoIconPage(new Page { Key = "OtherPage", Caption = "Other", ContentControl = new Panel() });
+                    pageController.ActivePageKey = "OtherPage";
+                    Assert.Equal("OtherPage", pageController.ActivePageKey);
                 }
                 finally
                 {

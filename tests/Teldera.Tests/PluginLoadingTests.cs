@@ -17,7 +17,6 @@ namespace Teldera.Tests
     using Teldera.UI.Framework;
     using Teldera.Utility;
     using Xunit;
-    using Teldera.UI.Controllers.Licensing;
     using Teldera.UI.Controllers.PageModule;
     using InstallUtility = Teldera.PluginInstallUtility.PluginInstallUtility;
     using View = Teldera.UI.Framework.View;
@@ -192,41 +191,6 @@ namespace Teldera.Tests
                 Assert.True(plugin.Configured);
                 Assert.Single(loader.AllPlugins);
                 Assert.Equal(Installed, loader.GetPluginDirectory("TestPlugin"));
-            }
-        }
-
-        [Fact]
-        public void LicensingRefusesAPluginsModuleAndPageButOpensOtherPages()
-        {
-            InstallUtility.InstallPluginFromSourceFolder(MakeSource());
-            using (DataStoreManager store = OpenStore())
-            {
-                var model = new Model(null);
-                var pageController = new PageController();
-                var controllers = new Dictionary<string, IController>();
-                pageController.Init(model, view, controllers);
-                controllers[PageController.NAME] = pageController;
-                var loader = new DataSourcePluginLoader(model, view, controllers);
-                var licensing = new LicensingController(loader);
-                licensing.Init(model, view, controllers);
-                try
-                {
-                    loader.Init(store, ApplicationPaths.PluginsFolder);
-                    Pump(() => !licensing.IsModuleLicenseValid("TestPlugin"));
-                    Assert.False(licensing.IsModuleLicenseValid("TestPlugin"));
-
-                    pageController.AddNoIconPage(new Page { Key = "TestPluginPage", Caption = "TestPlugin", ContentControl = new Panel() });
-                    pageController.AddNoIconPage(new Page { Key = "OtherPage", Caption = "Other", ContentControl = new Panel() });
-                    pageController.ActivePageKey = "TestPluginPage";
-                    Assert.Equal(PageController.HOME_PAGE_KEY, pageController.ActivePageKey);
-                    pageController.ActivePageKey = "OtherPage";
-                    Assert.Equal("OtherPage", pageController.ActivePageKey);
-                }
-                finally
-                {
-                    licensing.Dispose();
-                    loader.Dispose();
-                }
             }
         }
 

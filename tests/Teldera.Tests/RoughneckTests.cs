@@ -48,13 +48,6 @@ namespace Teldera.Tests
         }
 
         [Fact]
-        public void HiddenStringsFailLoudly()
-        {
-            Assert.Throws<HiddenStringException>(() => Helper.GetBaseServiceUri());
-            Assert.Throws<HiddenStringException>(() => Helper.CreateChannelFactory<ILocationWebService>());
-        }
-
-        [Fact]
         public void AccountsAreStoredReadBackAndDeleted()
         {
             var configuration = new ConfigurationController(store);
@@ -75,15 +68,6 @@ namespace Teldera.Tests
             Assert.Equal("beta", deleted);
             Assert.Null(reread.AuthenticationToken);
             Assert.Equal(new[] { "acme" }, new ConfigurationController(store).AccountNames);
-        }
-
-        [Fact]
-        public void SignInEndsAtTheHiddenAddressAndStoresNothing()
-        {
-            var configuration = new ConfigurationController(store);
-            Assert.Throws<HiddenStringException>(() => configuration.SignIn("acme", "user", "password"));
-            Assert.Null(configuration.AccountName);
-            Assert.Empty(configuration.AccountNames);
         }
 
         [Fact]

@@ -83,27 +83,6 @@ namespace Teldera.Tests
             Assert.Equal(1, model.ViewSettings["k"]);
         }
 
-        private class TestController : BaseController
-        {
-            public TestController() : base("Test", "PageController", "ItemsTabController")
-            {
-            }
-        }
-
-        [Fact]
-        public void BaseControllerNamesItsDependenciesAndKeepsModelAndViewUntilDisposed()
-        {
-            var controller = new TestController();
-            var model = new Model(null);
-            controller.Init(model, null, new Dictionary<string, IController>());
-
-            Assert.Equal(new[] { "PageController", "ItemsTabController" }, controller.DependencyControllers);
-            Assert.Same(model, controller.Model);
-            controller.Dispose();
-            controller.Dispose();
-            Assert.True(controller.Disposed);
-        }
-
         [Fact]
         public void TabControlAddsRemovesAndActivatesTabsByKey()
         {

@@ -1,3 +1,4 @@
+extern alias application;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -10,6 +11,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Teldera.Updater;
 using Xunit;
+using Entry = application::Teldera.Application.Entry;
 
 namespace Teldera.Tests
 {
@@ -210,10 +212,8 @@ namespace Teldera.Tests
         public void DisableAutoUpdateTurnsStartupCheckOffAndItStaysOff()
         {
             StartServer("2.2.0.0");
-            // What Entry does for /disable_au.
-            UpdateController updateCtrl = new UpdateController();
-            updateCtrl.CheckForUpdates = false;
-            updateCtrl.Save();
+            Entry.Main(new[] { "/disable_au" });
+            Control.CheckForIllegalCrossThreadCalls = false; // Entry turns it on for the whole process
 
             UpdateController nextStart = new UpdateController();
             List<string> messages = RunAnsweringMessages(nextStart.RunUpdater);
