@@ -299,6 +299,7 @@ namespace Teldera.Tests
         [Fact]
         public void WaitDialogRunsItsOperationOnAWorkerThreadUntilTheOperationClosesIt()
         {
+            Control.CheckForIllegalCrossThreadCalls = true; // as Entry sets it for the program
             using (var dialog = new WaitDialog("Rename", "Renaming..."))
             {
                 int uiThread = Thread.CurrentThread.ManagedThreadId, workerThread = uiThread;
@@ -320,6 +321,7 @@ namespace Teldera.Tests
                 Assert.NotEqual(uiThread, workerThread);
                 Assert.True(dialog.OperationFailed);
             }
+            Control.CheckForIllegalCrossThreadCalls = false;
         }
 
         private class TagListView : BaseGenericListView<TagViewItem, TagViewRow>

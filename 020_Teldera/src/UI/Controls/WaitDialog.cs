@@ -58,6 +58,18 @@ namespace Teldera.UI.Controls
         /// <summary>Set by the handlers when the operation failed.</summary>
         public bool OperationFailed { get; set; }
 
+        /// <summary>Closes the dialog; the handlers call it from the worker thread too.</summary>
+        public new void Close()
+        {
+            if (InvokeRequired) BeginInvoke((MethodInvoker)delegate { base.Close(); }); else base.Close();
+        }
+
+        /// <summary>Hides the dialog, which ends ShowDialog; the handlers call it from the worker thread too.</summary>
+        public new void Hide()
+        {
+            if (InvokeRequired) BeginInvoke((MethodInvoker)delegate { base.Hide(); }); else base.Hide();
+        }
+
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
