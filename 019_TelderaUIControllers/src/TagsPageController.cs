@@ -142,15 +142,30 @@ namespace Teldera.UI.Controllers
 
 			// Are there items selected?
 			if (items.Count == 0)
+			{
+				_itemsTabController.ShowAllItems(LocalizedText.LIST_ALL_ITEMS_CAPTION, _page.Image, true);
 				return;
+			}
 
 			// Get all selected tags
 			IList<Tag> selectedTags = new List<Tag>(items.Count);
+			IList<string> tagNames = new List<string>(items.Count);
 
 			foreach (TagViewItem tagViewItem in items)
 			{
 				selectedTags.Add(tagViewItem.Tag);
+				tagNames.Add(tagViewItem.Tag.Name);
 			}
+
+			// The items attached to every selected tag, as a query on their ids and sources
+			IList<ISearchQuery> itemQueries = new List<ISearchQuery>();
+
+			foreach (Item item in _dataStoreManager.ItemTag.GetAttachedItems(selectedTags, CompositionType.And))
+			{
+				itemQueries.Add(new CompositeSearchQuery(CompositionType.And, new SimpleSearchQuery(ItemProperty.Id, ComparisonType.Equal, item.Id), new SimpleSearchQuery(ItemProperty.Source, ComparisonType.Equal, item.Source)));
+			}
+
+			_itemsTabController.ShowItems(new CompositeSearchQuery(CompositionType.Union, itemQueries), string.Join(", ", tagNames), _page.Image, null, null, true);
 		}
 
         private void TagsCreated(object sender, TagsCreatedEventArgs e)
@@ -271,6 +286,15 @@ namespace Teldera.UI.Controllers
 			}
 		}
 
+		private void TagListViewSelectedItemsChanged(object sender, CollectionChangedEventArgs<TagViewItem> e)
+		{
+			//Check if it is the tags page that is active
+			if (_pageController.ActivePageKey == PAGE_KEY)
+			{
+				UpdateTabSelectedTags();
+			}
+		}
+
 		/// <summary>
 		/// Each keystroke re-highlights the current rows and then rebuilds them with the new
 		/// filter.
@@ -320,6 +344,7 @@ namespace Teldera.UI.Controllers
 			_dataStoreManager.Tag.TagsDeleted += TagsDeleted;
 
 			_pageView.SearchTextBox.GhostIconTextBox.TextChangeCompleted += SidebarSliverSearchTextBoxTextChanged;
+			_pageView.TagListView.SelectedItems.CollectionChanged += TagListViewSelectedItemsChanged;
 			view.Sidebar.MouseWheel += SidebarSliverMouseWheel;
 			view.Sidebar.RightToLeftChanged += SidebarFormSidebarRightToLeftChanged;
 		}
@@ -338,6 +363,7 @@ namespace Teldera.UI.Controllers
 				_dataStoreManager.Tag.TagsDeleted -= TagsDeleted;
 
 				_pageView.SearchTextBox.GhostIconTextBox.TextChangeCompleted -= SidebarSliverSearchTextBoxTextChanged;
+				_pageView.TagListView.SelectedItems.CollectionChanged -= TagListViewSelectedItemsChanged;
 				View.Sidebar.MouseWheel -= SidebarSliverMouseWheel;
 				View.Sidebar.RightToLeftChanged -= SidebarFormSidebarRightToLeftChanged;
 			}

@@ -287,6 +287,50 @@ namespace Teldera.Tests
         }
 
         [Fact]
+        public void SelectedTagsListTheItemsAttachedToAllOfThem()
+        {
+            DataStoreManager dataStoreManager = SQLiteDataStoreManager.CreateDataStoreManager(folder);
+            var view = new View();
+            var model = new Model(null);
+            try
+            {
+                Item report = Item.CreateItem("1", "Test", ItemType.File, "/a", "report.doc", "ann", DateTime.Now, null);
+                Item budget = Item.CreateItem("2", "Test", ItemType.File, "/b", "budget.xls", "bob", DateTime.Now, null);
+                dataStoreManager.Item.CreateItems(new[] { report, budget, Item.CreateItem("3", "Test", ItemType.File, "/c", "notes.txt", "ann", DateTime.Now, null) });
+                Tag work = new Tag("work"), finance = new Tag("finance");
+                dataStoreManager.Tag.CreateTags(new[] { work, finance });
+                dataStoreManager.ItemTag.AttachItemsToTags(new[] { report, budget }, new List<Tag> { work });
+                dataStoreManager.ItemTag.AttachItemToTag(budget, finance);
+                IntPtr handle = view.Sidebar.Handle;
+                var pageController = new PageController();
+                IDictionary<string, IController> controllers = InitController(pageController, model, view);
+                var itemsTabController = new ItemsTabController(dataStoreManager);
+                InitController(itemsTabController, model, view, controllers);
+                InitController(new TagsPageController(dataStoreManager), model, view, controllers);
+                TagListView tagList = ((TagsPageView)pageController.GetPage(TagsPageController.NAME).ContentControl).TagListView;
+                Func<string> shown = () => string.Join(",", itemsTabController.FileItemsView.DataSource.Select(i => i.DataStoreItem.Description).OrderBy(n => n));
+                pageController.ActivePageKey = TagsPageController.NAME;
+
+                tagList.SelectedItems.Add(new TagViewItem(work));
+                Pump(() => shown() == "budget.xls,report.doc");
+                Assert.Equal("budget.xls,report.doc", shown());
+
+                tagList.SelectedItems.Add(new TagViewItem(finance));
+                Pump(() => shown() == "budget.xls");
+                Assert.Equal("budget.xls", shown());
+
+                tagList.SelectedItems.Clear();
+                Pump(() => shown() == "budget.xls,notes.txt,report.doc");
+                Assert.Equal("budget.xls,notes.txt,report.doc", shown());
+            }
+            finally
+            {
+                view.Sidebar.Dispose();
+                dataStoreManager.Dispose();
+            }
+        }
+
+        [Fact]
         public void UpdatingTabShowsAndSavesTheSilentUpdateSetting()
         {
             var updateController = new UpdateController { SilentUpdate = false };

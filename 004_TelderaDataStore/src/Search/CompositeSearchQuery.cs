@@ -28,6 +28,11 @@ namespace Teldera.Search
 
         public string ToSqlClause()
         {
+            // With no queries, as IsQuerySatisfied: a union matches no item, an intersection every item.
+            if (m_Queries.Count == 0)
+            {
+                return m_CompositionType == CompositionType.Union ? "(0)" : "(1)";
+            }
             string separator = m_CompositionType == CompositionType.Union ? " or " : " and ";
             return "(" + string.Join(separator, m_Queries.Select(query => query.ToSqlClause()).ToArray()) + ")";
         }

@@ -202,8 +202,8 @@ namespace Teldera.UI.Controls
             }
             else
             {
-                _selectedItems.Clear();
-                _selectedItems.Add(item);
+                // The item replaces the selection in one change.
+                _selectedItems.Collection = new LinkedList<TItem>(new[] { item });
             }
         }
 
