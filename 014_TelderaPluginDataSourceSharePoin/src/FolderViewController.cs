@@ -73,6 +73,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 
 			FolderView.AfterSelect += OnAfterSelect;
 			pageController.HomePage.PageClicked += OnHomePageClicked;
+			pageController.ActivePageChanged += OnActivePageChanged;
 			crawler.FolderManager.FolderStructureChanged += OnFolderStructureChanged;
 			crawler.CrawlStarted += OnCrawlStateChanged;
 			crawler.CrawlCompleted += OnCrawlStateChanged;
@@ -88,6 +89,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
 				crawler.CrawlCompleted -= OnCrawlStateChanged;
 				FolderView.AfterSelect -= OnAfterSelect;
 				pageController.HomePage.PageClicked -= OnHomePageClicked;
+				pageController.ActivePageChanged -= OnActivePageChanged;
 				dragDropController.Dispose();
 				folderContextMenuController.Dispose();
 				fileContextMenuController.Dispose();
@@ -154,14 +156,21 @@ namespace Teldera.Plugin.DataSource.SharePoint
 			return null;
 		}
 
-		/// <summary>Lists the files of the selected library or folder (all SharePoint files for the other nodes).</summary>
+		/// <summary>While the SharePoint page is active, lists the files of the selected library or folder (all SharePoint files for the other nodes).</summary>
 		private void OnAfterSelect(object sender, TreeViewEventArgs e)
 		{
+			if (pageController.ActivePageKey != PAGE_KEY)
+				return;
 			SharePointEntity entity = e.Node.Tag as SharePointEntity;
 			ISearchQuery query = allFilesQuery;
 			if (entity is SharePointDocumentLibrary || entity is SharePointFolder)
 				query = new CompositeSearchQuery(CompositionType.And, allFilesQuery, new SimpleSearchQuery(ItemProperty.Path, ComparisonType.Equal, entity.Path));
 			itemsTabController.ShowItems(query, e.Node.Text, page.Image, allFilesQuery, Crawler.ITEM_SOURCE, true);
+		}
+
+		private void OnActivePageChanged(object sender, ActivePageChangedEventArgs e)
+		{
+			OnAfterSelect(sender, new TreeViewEventArgs(FolderView.SelectedNode));
 		}
 
 		private void OnHomePageClicked(object sender, PageClickedEventArgs e)

@@ -16,7 +16,11 @@ using Teldera.Plugin.DataSource.SharePoint.API;
 using Teldera.Plugin.DataSource.SharePoint.Configuration;
 using Teldera.Plugin.Uploader;
 using Teldera.Search;
+using Teldera.UI.Controllers;
+using Teldera.UI.Controllers.PageModule;
+using Teldera.UI.Framework;
 using Xunit;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.Tests
 {
@@ -238,6 +242,56 @@ namespace Teldera.Tests
             Assert.True(crawler.DeleteFolder(Entity("Shared Documents/Reports"), root));
             Assert.False(server.Exists("Shared Documents/Reports/Q1.txt"));
             Assert.Equal("Welcome.txt", Assert.Single(Items()).Description);
+        }
+
+        [Fact]
+        public void FolderTreeChangesTheItemsTabOnlyWhileTheSharePointPageIsActive()
+        {
+            var model = new Model(new Dictionary<string, object>());
+            var view = new View();
+            IntPtr handle = view.Sidebar.Handle;
+            var pageController = new PageController();
+            var itemsTab = new ItemsTabController(store);
+            var controllers = new Dictionary<string, IController>();
+            foreach (IController controller in new IController[] { pageController, itemsTab })
+            {
+                controller.Init(model, view, controllers);
+                controllers[controller.Name] = controller;
+            }
+            // Joined as the plug-in's Init joins them, past its licence check.
+            var uploadController = new UploadController(store, configuration, crawler);
+            uploadController.Init(model, view, controllers);
+            var folderView = new FolderViewController(store, crawler, configuration, uploadController);
+            folderView.Init(model, view, controllers);
+            Func<string> shown = () => string.Join(",", itemsTab.FileItemsView.DataSource.Select(i => i.DataStoreItem.Description).OrderBy(n => n));
+            Action<Func<bool>> pump = done => { for (DateTime end = DateTime.Now.AddSeconds(2); !done() && DateTime.Now < end; Thread.Sleep(10)) System.Windows.Forms.Application.DoEvents(); };
+            handle = folderView.FolderView.Handle; // the tree raises AfterSelect once its window exists, as on screen
+            TreeNode siteNode = folderView.FolderView.Nodes[0].Nodes[0];
+            TreeNode documents = siteNode.Nodes.Cast<TreeNode>().Single(n => n.Text == "Documents");
+            try
+            {
+                itemsTab.ShowAllItems("All items", null, true);
+                pump(() => shown() == "Q1.txt,Welcome.txt");
+                folderView.FolderView.SelectedNode = documents.Nodes[0];
+                pump(() => shown() != "Q1.txt,Welcome.txt");
+                Assert.Equal("Q1.txt,Welcome.txt", shown());
+
+                pageController.ActivePageKey = FolderViewController.PAGE_KEY;
+                pump(() => shown() == "Q1.txt");
+                Assert.Equal("Q1.txt", shown());
+                folderView.FolderView.SelectedNode = documents;
+                pump(() => shown() == "Welcome.txt");
+                Assert.Equal("Welcome.txt", shown());
+                folderView.FolderView.SelectedNode = siteNode;
+                pump(() => shown() == "Q1.txt,Welcome.txt");
+                Assert.Equal("Q1.txt,Welcome.txt", shown());
+            }
+            finally
+            {
+                folderView.Dispose();
+                uploadController.Dispose();
+                view.Sidebar.Dispose();
+            }
         }
 
         [Fact]
