@@ -170,7 +170,8 @@ namespace Teldera.Plugin.DataSource.SharePoint
 
 		private void OnActivePageChanged(object sender, ActivePageChangedEventArgs e)
 		{
-			OnAfterSelect(sender, new TreeViewEventArgs(FolderView.SelectedNode));
+			if (FolderView.SelectedNode != null)
+				OnAfterSelect(sender, new TreeViewEventArgs(FolderView.SelectedNode));
 		}
 
 		private void OnHomePageClicked(object sender, PageClickedEventArgs e)
