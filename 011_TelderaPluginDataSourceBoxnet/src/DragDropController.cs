@@ -11,7 +11,7 @@ using Teldera.Utility;
 namespace Teldera.Plugin.DataSource.Boxnet
 {
     /// <summary>
-    /// Files dropped on a folder of the Box.net tree are uploaded into that folder.
+    /// Files, Outlook mails and mail attachments dropped on a folder of the Box.net tree are uploaded into that folder.
     /// </summary>
     public class DragDropController : BaseController
     {
@@ -55,11 +55,13 @@ namespace Teldera.Plugin.DataSource.Boxnet
         }
 
         /// <summary>
-        /// The folder under the cursor, when the drag holds files and the account is signed in.
+        /// The folder under the cursor, when the drag holds files, Outlook mails or mail attachments and the
+        /// account is signed in.
         /// </summary>
         private BoxnetFolder GetTarget(DragEventArgs e)
         {
-            if (_authenticationController.AuthToken == null || !e.Data.GetDataPresent(DataFormats.FileDrop))
+            bool upload = DragDropHelper.IsFileDrop(e.Data) || DragDropHelper.IsOutlookEmailDrop(e.Data) || DragDropHelper.IsOutlookAttachmentDrop(e.Data);
+            if (_authenticationController.AuthToken == null || !upload)
             {
                 return null;
             }
@@ -75,13 +77,32 @@ namespace Teldera.Plugin.DataSource.Boxnet
         private void OnDragDrop(object sender, DragEventArgs e)
         {
             BoxnetFolder folder = GetTarget(e);
-            var files = e.Data.GetData(DataFormats.FileDrop) as string[];
-            if (folder == null || files == null || files.Length == 0)
+            if (folder == null)
             {
                 return;
             }
+            MethodInvoker upload;
+            if (DragDropHelper.IsFileDrop(e.Data))
+            {
+                var files = e.Data.GetData(DataFormats.FileDrop) as string[];
+                if (files == null || files.Length == 0)
+                {
+                    return;
+                }
+                upload = () => _uploadController.Upload(View.Sidebar, folder, new List<string>(files), null);
+            }
+            else if (DragDropHelper.IsOutlookEmailDrop(e.Data))
+            {
+                upload = () => _uploadController.Upload(View.Sidebar, folder, OutlookAccessorHelper.Instance.GetMailItems(), null);
+            }
+            else
+            {
+                // The attachments are saved while the drop's data is still there.
+                IList<MailAttachment> attachments = DragDropHelper.ConvertOutlookAttachmentDrop(e.Data);
+                upload = () => _uploadController.Upload(View.Sidebar, folder, attachments, null);
+            }
             // The upload dialog is shown after the drop event has returned.
-            View.Sidebar.BeginInvoke((MethodInvoker)(() => _uploadController.Upload(View.Sidebar, folder, new List<string>(files), null)));
+            View.Sidebar.BeginInvoke(upload);
         }
     }
 }

@@ -16,6 +16,7 @@ using Teldera.Plugin.DataSource.SharePoint.API;
 using Teldera.Plugin.DataSource.SharePoint.Configuration;
 using Teldera.Plugin.Uploader;
 using Teldera.Search;
+using Teldera.UI.Framework;
 using Xunit;
 
 namespace Teldera.Tests
@@ -246,6 +247,81 @@ namespace Teldera.Tests
             Assert.True(configuration.DeleteSiteConfiguration(site.SiteUrl));
             Assert.Empty(Items());
             Assert.Empty(crawler.FolderManager.AllSites);
+        }
+
+        /// <summary>
+        /// An Outlook message file (an OLE compound file, one sector a stream) with a subject and one attached file.
+        /// </summary>
+        private static byte[] Message(string subject, string attachmentName, byte[] attachment)
+        {
+            const uint none = 0xFFFFFFFF, end = 0xFFFFFFFE;
+            byte[] file = new byte[512 * 7]; // header; sector 0: FAT; 1-2: directory; 3-5: the streams
+            Action<int, uint> put = (at, value) => BitConverter.GetBytes(value).CopyTo(file, at);
+            BitConverter.GetBytes(0xE11AB1A1E011CFD0).CopyTo(file, 0);
+            file[0x1E] = 9;
+            put(0x2C, 1); put(0x30, 1); put(0x3C, end); put(0x44, end); // no mini stream: its cut-off (0x38) is 0
+            put(512 + 4, 2);
+            for (int sector = 2; sector <= 5; sector++) put(512 + sector * 4, end);
+            var entries = new (string Name, byte Type, uint Right, uint Child, byte[] Data)[]
+            {
+                ("Root Entry", 5, none, 1, null),
+                ("__substg1.0_0037001F", 2, 2, none, Encoding.Unicode.GetBytes(subject)),
+                ("__attach_version1.0_#00000000", 1, none, 3, null),
+                ("__substg1.0_37010102", 2, 4, none, attachment),
+                ("__substg1.0_3707001F", 2, none, none, Encoding.Unicode.GetBytes(attachmentName)),
+            };
+            for (int i = 0, at = 1024, sector = 3; i < entries.Length; i++, at += 128)
+            {
+                Encoding.Unicode.GetBytes(entries[i].Name).CopyTo(file, at);
+                file[at + 0x40] = (byte)(entries[i].Name.Length * 2 + 2);
+                file[at + 0x42] = entries[i].Type;
+                put(at + 0x44, none); put(at + 0x48, entries[i].Right); put(at + 0x4C, entries[i].Child); put(at + 0x74, end);
+                if (entries[i].Data != null)
+                {
+                    put(at + 0x74, (uint)sector); put(at + 0x78, (uint)entries[i].Data.Length);
+                    entries[i].Data.CopyTo(file, ++sector * 512);
+                }
+            }
+            return file;
+        }
+
+        [Fact]
+        public void DroppedMailFilesReachTheUploadDialogWithTheirAttachmentsAndUpload()
+        {
+            string mail = Path.Combine(folder, "Status.msg");
+            System.IO.File.WriteAllBytes(mail, Message("Status", "plan.txt", Encoding.UTF8.GetBytes("the plan")));
+            var view = new Teldera.UI.Framework.View();
+            var uploadController = new UploadController(store, configuration, crawler);
+            uploadController.Init(new Model(null), view, new Dictionary<string, IController>());
+            string[] rows = null;
+            System.Windows.Forms.Timer upload = new System.Windows.Forms.Timer { Interval = 200 };
+            upload.Tick += delegate
+            {
+                foreach (WorkFlowDialog dialog in System.Windows.Forms.Application.OpenForms.OfType<WorkFlowDialog>().ToList())
+                {
+                    rows = dialog[UploadItemType.EmailAndAttachment].ItemRows.Select(row => row.Name.Text).ToArray();
+                    dialog.UploadItemType = UploadItemType.EmailAndAttachment;
+                    dialog.UploadBtn.PerformClick();
+                }
+            };
+            upload.Start();
+            try
+            {
+                uploadController.Upload(Entity("Shared Documents/Reports"), new DataObject(DataFormats.FileDrop, new[] { mail }));
+                Assert.Equal(new[] { "Status.msg", "plan.txt" }, rows);
+                for (DateTime end = DateTime.Now.AddSeconds(30); !server.Exists("Shared Documents/Reports/plan.txt") && DateTime.Now < end; Thread.Sleep(20))
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                }
+                Assert.Equal("the plan", Encoding.UTF8.GetString(server.GetFile("Shared Documents/Reports/plan.txt")));
+                Assert.Equal(System.IO.File.ReadAllBytes(mail), server.GetFile("Shared Documents/Reports/Status.msg"));
+            }
+            finally
+            {
+                upload.Dispose();
+                uploadController.Dispose();
+                view.Sidebar.Dispose();
+            }
         }
     }
 }
