@@ -344,8 +344,8 @@ namespace Teldera.Plugin.DataSource.Boxnet
 
 		/// <summary>
 		/// The finally block always removes the package and ends the sync event, even if Upload
-		/// throws, so the sync controller is never left waiting. A failed or cancelled status is
-		/// passed as true.
+		/// throws, so the sync controller is never left waiting. Success is passed only when the
+		/// upload completed.
 		/// </summary>
 		private void UploadSyncFile(object sender, TaskStartEventArgs<SyncFileUploadPackage> e)
 		{
@@ -362,9 +362,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
 					_uploadingSyncFilePackages.Remove(package);
 				}
 
-				package.EventArgs.EndUpload(
-					package.AsyncFileUpload.Status == UploadStatus.Failed ||
-					package.AsyncFileUpload.Status == UploadStatus.Cancelled);
+				package.EventArgs.EndUpload(package.AsyncFileUpload.Status == UploadStatus.Completed);
 			}
 		}
 

@@ -6,7 +6,7 @@ using Teldera.Utility;
 namespace Teldera.UI.Controllers
 {
     /// <summary>
-    /// Shows the download of a file that is being opened: its name and a progress bar. Cancel
+    /// Starts the download of a file that is being opened when shown, with its name and a progress bar. Cancel
     /// cancels the download; the form closes itself when the download ends.
     /// </summary>
     public class OpenFileProgressForm : Form
@@ -26,6 +26,12 @@ namespace Teldera.UI.Controllers
 
             this.downloadable.DownloadProgressChanged += this.Downloadable_DownloadProgressChanged;
             this.downloadable.DownloadCompleted += this.Downloadable_DownloadCompleted;
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            this.downloadable.Start();
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)

@@ -53,7 +53,12 @@ namespace Teldera.Utility {
         ///     Opens the file with the program the system associates with it.
         /// </summary>
         public static void Open(string path) {
-            Process.Start(path);
+            try {
+                Process.Start(path);
+            } catch (System.ComponentModel.Win32Exception) {
+                // No shell to open documents with (Mono): the desktop's opener opens it.
+                Process.Start("xdg-open", "\"" + path + "\"");
+            }
         }
 
         /// <summary>

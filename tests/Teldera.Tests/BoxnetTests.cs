@@ -16,8 +16,13 @@ using Teldera.Plugin.DataSource.Boxnet.Api;
 using Teldera.Plugin.DataSource.Boxnet.Entities;
 using Teldera.Plugin.Uploader;
 using Teldera.Stubs.Boxnet;
+using Teldera.UI.Controllers;
+using Teldera.UI.Controllers.PageModule;
+using Teldera.UI.Controls.Custom;
+using Teldera.UI.Framework;
 using Teldera.Utility;
 using Xunit;
+using View = Teldera.UI.Framework.View;
 
 namespace Teldera.Tests
 {
@@ -215,6 +220,61 @@ namespace Teldera.Tests
 
             Assert.Equal(new[] { "alpha", "beta" }, server.Nodes[file].Tags);
             Assert.Equal("notes", server.Nodes[file].Description);
+        }
+
+        [Fact]
+        public void OpenedFileIsDownloadedOpenedAndItsEditUploadedOrReportedAsFailed()
+        {
+            long file = server.AddFile(0, "plan.txt", Encoding.UTF8.GetBytes("draft"));
+            Crawl();
+            // The desktop's opener (xdg-open under Mono) writes down the path it is handed.
+            string bin = Path.Combine(folder, "bin"), opened = Path.Combine(folder, "opened"), path = Environment.GetEnvironmentVariable("PATH");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\nprintf %s \"$1\" > " + opened + ".new && mv " + opened + ".new " + opened + "\n");
+            Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            var model = new Model(new Dictionary<string, object>());
+            var view = new View();
+            var controllers = new Dictionary<string, IController>();
+            IntPtr handle = view.Sidebar.Handle; // the handlers invoke on the sidebar
+            var menu = new BoxnetFileContextMenuController(store, auth, null, crawler, new CutCopyPasteController());
+            var joined = new List<IController> { new ClosureController(), new PageController(), new ItemsTabController(store), new SyncFileController(), new UploadController(store, auth, crawler), menu };
+            foreach (IController controller in joined)
+            {
+                controller.Init(model, view, controllers);
+                controllers[controller.Name] = controller;
+            }
+            int failures = 0;
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) => { foreach (Form form in Application.OpenForms.OfType<SyncFileUploadFailureDialog>().ToList()) { failures++; form.Close(); } };
+            timer.Start();
+            Func<Func<bool>, int, bool> pump = (done, ms) => { var watch = Stopwatch.StartNew(); while (!done() && watch.ElapsedMilliseconds < ms) { Application.DoEvents(); Thread.Sleep(20); } return done(); };
+            try
+            {
+                // The file list's double-click, as the program joins it.
+                ((ItemsTabController)controllers[ItemsTabController.NAME]).FileItemsView.SelectedItems.Add(new FileViewItem(store.Item.GetItems("Boxnet", null, null).Single()));
+                typeof(BoxnetFileContextMenuController).GetMethod("DoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(menu, new object[] { null, EventArgs.Empty });
+
+                Assert.True(pump(() => File.Exists(opened), 10000), "the download was not handed to the opener");
+                string local = File.ReadAllText(opened);
+                Assert.Equal("draft", File.ReadAllText(local));
+                File.WriteAllText(local, "final plan");
+                Assert.True(pump(() => Encoding.UTF8.GetString(server.Nodes[file].Data) == "final plan", 30000), "the edit was not uploaded");
+                Assert.False(pump(() => failures > 0 || server.Nodes.Count > 2, 3000));
+
+                server.Dispose();
+                File.WriteAllText(local, "last plan");
+                Assert.True(pump(() => failures > 0, 30000), "no failure window");
+            }
+            finally
+            {
+                timer.Dispose();
+                Environment.SetEnvironmentVariable("PATH", path);
+                for (int i = joined.Count - 1; i >= 0; i--)
+                {
+                    joined[i].Dispose();
+                }
+            }
         }
 
         [Fact]
