@@ -86,6 +86,8 @@ namespace Teldera.UI.Controllers
 			closure.ApplicationClosing += this.onApplicationClosing;
 
 			uploadingToolTipTimer.Elapsed += onUploadingToolTipTimerElapsed;
+			// The tray icon is a window under Mono, which only the sidebar's thread may change.
+			uploadingToolTipTimer.SynchronizingObject = view.Sidebar;
 
 			// Clean the old temporary folders.
 			cleaner = new Thread(() =>
@@ -814,9 +816,10 @@ namespace Teldera.UI.Controllers
 						changeUploadTooltipIcon(false);
 						if (toDiscard)
 						{
-							// The balloon names only the last file to leave the queue.
-							base.View.SystemTrayItems.Icon.ShowBalloonTip(COMPLETED_TOOLTIP_TIMEOUT, UPLOAD_COMPLETED_TOOLTIP,
-									syncFile.FileItem.Description, ToolTipIcon.Info);
+							// The balloon names only the last file to leave the queue. It is a window under Mono,
+							// so the sidebar's thread shows it.
+							base.View.Sidebar.BeginInvoke(new MethodInvoker(delegate { this.View.SystemTrayItems.Icon.ShowBalloonTip(COMPLETED_TOOLTIP_TIMEOUT, UPLOAD_COMPLETED_TOOLTIP,
+									syncFile.FileItem.Description, ToolTipIcon.Info); }));
 						}
 					}
 				}
@@ -844,6 +847,11 @@ namespace Teldera.UI.Controllers
 		{
 			// forceToNormal shows the normal icon even while files are queued, which is used when
 			// closing.
+			if (base.View.Sidebar.InvokeRequired)
+			{
+				base.View.Sidebar.BeginInvoke(new MethodInvoker(delegate { changeUploadTooltipIcon(forceToNormal); }));
+				return;
+			}
 			if (uploadingQueue.Count > 0 && !forceToNormal)
 			{
 				base.View.SystemTrayItems.Icon.Icon = base.View.SystemTrayItems.UploadingIcon;

@@ -225,6 +225,7 @@ namespace Teldera.Tests
         [Fact]
         public void OpenedFileIsDownloadedOpenedAndItsEditUploadedOrReportedAsFailed()
         {
+            Control.CheckForIllegalCrossThreadCalls = true; // as Entry sets it for the program
             long file = server.AddFile(0, "plan.txt", Encoding.UTF8.GetBytes("draft"));
             Crawl();
             // The desktop's opener (xdg-open under Mono) writes down the path it is handed.
@@ -269,6 +270,7 @@ namespace Teldera.Tests
             finally
             {
                 timer.Dispose();
+                Control.CheckForIllegalCrossThreadCalls = false;
                 Environment.SetEnvironmentVariable("PATH", path);
                 for (int i = joined.Count - 1; i >= 0; i--)
                 {
