@@ -177,7 +177,9 @@ namespace Teldera.Tests
             auth.AuthToken = null;
 
             var watch = Stopwatch.StartNew();
-            while (store.Item.GetItems("Boxnet", null, null).Count > 0 && watch.ElapsedMilliseconds < 10000)
+            // Until the items are gone and the crawler has started again (so that Dispose finds it running).
+            var thread = typeof(Crawler).GetField("thread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            while ((store.Item.GetItems("Boxnet", null, null).Count > 0 || thread.GetValue(crawler) == null) && watch.ElapsedMilliseconds < 10000)
             {
                 Thread.Sleep(50);
             }
