@@ -5,6 +5,7 @@ using Teldera.DataStore;
 using Teldera.Plugin.DataSource;
 using Teldera.UI.Controls;
 using Teldera.UI.Framework;
+using Teldera.Utility;
 
 namespace Teldera.UI.Controllers
 {
@@ -55,26 +56,13 @@ namespace Teldera.UI.Controllers
 			// Senders other than the two items are ignored.
 			if (sender == View.Sidebar.MenuItems.InvitePeopleToolStripMenuItem)
 			{
-				// Process.Start with a URL opens it in the system's default handler for that
-				// scheme.
-				OpenLink(INVITE_PEOPLE_URL);
+				// FileUtility.Open (Process.Start, or xdg-open under Mono) opens a URL in the system's
+				// default handler for that scheme.
+				FileUtility.Open(INVITE_PEOPLE_URL);
 			}
 			else if (sender == View.Sidebar.MenuItems.ForumsToolStripMenuItem)
 			{
-				OpenLink(FORUMS_URL);
-			}
-		}
-
-		private static void OpenLink(string url)
-		{
-			try
-			{
-				System.Diagnostics.Process.Start(url);
-			}
-			catch (System.ComponentModel.Win32Exception)
-			{
-				// No shell to open URLs with (Mono): the desktop's opener opens it.
-				System.Diagnostics.Process.Start("xdg-open", url);
+				FileUtility.Open(FORUMS_URL);
 			}
 		}
 	}
