@@ -240,6 +240,11 @@ namespace Teldera.Tests
             var view = new View();
             var controllers = new Dictionary<string, IController>();
             IntPtr handle = view.Sidebar.Handle; // the handlers invoke on the sidebar
+            // The download's completion comes back to this thread, as to the program's one UI thread. Mono's context
+            // posts to the control of the thread that first made one: in a test run, another test's that no longer pumps.
+            var contextControl = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object previousControl = contextControl.GetValue(null);
+            contextControl.SetValue(null, view.Sidebar);
             var menu = new BoxnetFileContextMenuController(store, auth, null, crawler, new CutCopyPasteController());
             var joined = new List<IController> { new ClosureController(), new PageController(), new ItemsTabController(store), new SyncFileController(), new UploadController(store, auth, crawler), menu };
             foreach (IController controller in joined)
@@ -273,6 +278,7 @@ namespace Teldera.Tests
             {
                 timer.Dispose();
                 Control.CheckForIllegalCrossThreadCalls = false;
+                contextControl.SetValue(null, previousControl);
                 Environment.SetEnvironmentVariable("PATH", path);
                 for (int i = joined.Count - 1; i >= 0; i--)
                 {

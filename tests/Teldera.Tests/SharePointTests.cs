@@ -362,7 +362,8 @@ namespace Teldera.Tests
             {
                 uploadController.Upload(Entity("Shared Documents/Reports"), new DataObject(DataFormats.FileDrop, new[] { mail }));
                 Assert.Equal(new[] { "Status.msg", "plan.txt" }, rows);
-                for (DateTime end = DateTime.Now.AddSeconds(30); !server.Exists("Shared Documents/Reports/plan.txt") && DateTime.Now < end; Thread.Sleep(20))
+                // Until both uploads have ended, which is when each file is in the index.
+                for (DateTime end = DateTime.Now.AddSeconds(30); Items().Count(i => i.Description == "plan.txt" || i.Description == "Status.msg") < 2 && DateTime.Now < end; Thread.Sleep(20))
                 {
                     System.Windows.Forms.Application.DoEvents();
                 }
