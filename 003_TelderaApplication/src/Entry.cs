@@ -30,6 +30,7 @@ namespace Teldera.Application
 		/// Every message on the pipe is one byte.
 		/// </summary>
 		private const int BUFFER_SIZE = 1;
+		private const int ERROR_PIPE_CONNECTED = 535;
 		private static ApplicationController applicationController;
 		private const string INITIAL_LOG_CONFIGURATION_FILE = @"\Config\log4netConfig.xml";
 		private const string LOG_FOLDER = "Log";
@@ -305,11 +306,11 @@ namespace Teldera.Application
 				IntPtr pipeHandle = NativeFunctions.CreateNamedPipe(PIPE_NAME, NativeFunctions.PIPE_ACCESS_INBOUND, 6, NativeFunctions.PIPE_UNLIMITED_INSTANCES, 1, 1, 1024, NamedPipeHelper.GetSecurityDescriptor());
 
 				byte[] data = new byte[1];
-				bool listening = true;
+				bool listening = -1 != pipeHandle.ToInt32();
 				while (listening)
 				{
 					int connected = NativeFunctions.ConnectNamedPipe(pipeHandle, IntPtr.Zero);
-					if (0 != connected)
+					if (0 != connected || ERROR_PIPE_CONNECTED == System.Runtime.InteropServices.Marshal.GetLastWin32Error())
 					{
 						int bytesRead = -1;
 						NativeFunctions.ReadFile(pipeHandle, buffer, BUFFER_SIZE, ref bytesRead, IntPtr.Zero);
@@ -332,6 +333,10 @@ namespace Teldera.Application
 								listening = false;
 								break;
 						}
+					}
+					else
+					{
+						NativeFunctions.DisconnectNamedPipe(pipeHandle);
 					}
 				}
 			}
