@@ -153,7 +153,10 @@ namespace Teldera.DataStore
 
         public IList<Tag> GetAllTags()
         {
-            return new List<Tag>(m_TagCache.Values);
+            using (CreateLock())
+            {
+                return new List<Tag>(m_TagCache.Values);
+            }
         }
 
         public void UpdateTags(IEnumerable<Tag> oldTags, IEnumerable<Tag> newTags)
