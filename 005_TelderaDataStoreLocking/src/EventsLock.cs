@@ -50,18 +50,33 @@ namespace Teldera.DataStore.Locking
             // only in Dispose, so the nested counters are guarded by that lock.
             ImportantStepsLockImplementation = LockingUtility.CreateLock(LockingManager.GetSyncRoot());
 
-            // The counter starts at -1, so after this increment the outermost lock sees 0 and
-            // IsFirstLock is true.
-            LockingManager.AddNestedLock();
+            bool nestedLockAdded = false;
+            try
+            {
+                // The counter starts at -1, so after this increment the outermost lock sees 0 and
+                // IsFirstLock is true.
+                LockingManager.AddNestedLock();
+                nestedLockAdded = true;
 
-        	// Only the outermost lock creates the event queue; nested locks add to the same one.
-        	if (lockingManager.IsFirstLock())
-        	{
-        		LockingManager.CreateEventsData();
-        	}
+                // Only the outermost lock creates the event queue; nested locks add to the same one.
+                if (lockingManager.IsFirstLock())
+                {
+                    LockingManager.CreateEventsData();
+                }
 
-        	// Runs last so subclasses see the counter and the queue already set up.
-        	OnCreation();
+                // Runs last so subclasses see the counter and the queue already set up.
+                OnCreation();
+            }
+            catch
+            {
+                if (nestedLockAdded)
+                {
+                    LockingManager.RemoveNestedLock();
+                }
+                ImportantStepsLockImplementation.Dispose();
+                IsDisposedField = true;
+                throw;
+            }
         }
 
         /// <summary>
