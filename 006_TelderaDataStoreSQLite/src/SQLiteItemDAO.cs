@@ -531,7 +531,7 @@ namespace Teldera.DataStore.SQLite
             SQLUtility.AddParameter(command, null, item.Path, DbType.String);
             SQLUtility.AddParameter(command, null, item.Description, DbType.String);
             SQLUtility.AddParameter(command, null, item.Person, DbType.String);
-            SQLUtility.AddParameter(command, null, item.Date, DbType.Date);
+            SQLUtility.AddParameter(command, null, item.Date, DbType.DateTime);
             SQLUtility.AddParameter(command, null, item.Info, DbType.String);
             SQLUtility.AddParameter(command, null, Serialize(item.Data), DbType.Binary);
             // where...
