@@ -215,7 +215,8 @@ namespace Teldera.IPC
 
                     int result = ConnectNamedPipe(handle, System.IntPtr.Zero);
 
-                    if (result == 0)
+                    // 535 = ERROR_PIPE_CONNECTED: client connected before ConnectNamedPipe was called
+                    if (result == 0 && Marshal.GetLastWin32Error() != 535)
                         break;
 
                     Client o = new Client();
@@ -281,7 +282,7 @@ namespace Teldera.IPC
                 //client disconnected
                 FlushFileBuffers(o.Handle);
                 DisconnectNamedPipe(o.Handle);
-                CloseHandle(o.Handle);
+                o.ClientStream.Close();
                 lock (clients)
                 {
                     clients.Remove(o);
