@@ -60,6 +60,8 @@ namespace Teldera.Plugin.DataSource.Boxnet
                     {
                         // Set before Close so the FormClosing handler lets the close through.
                         _waitTimeout = true;
+                        while (!IsHandleCreated)
+                            System.Threading.Thread.Sleep(10);
                         Invoke(new EventHandler((e, d) => Close()));
                     }
                 }).Start();
