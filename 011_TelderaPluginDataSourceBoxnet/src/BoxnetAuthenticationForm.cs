@@ -29,21 +29,18 @@ namespace Teldera.Plugin.DataSource.Boxnet
         #region Public methods
 
         /// <summary>
-        /// Starts navigation on a separate thread and then shows the page modally; it returns only
+        /// Starts navigation and then shows the page modally; it returns only
         /// when the form closes.
         /// </summary>
         public void Navigate(string url, IWin32Window owner)
         {
             try
             {
-                new System.Threading.Thread(p =>
+                string u = url;
+                if (u != null && !string.IsNullOrEmpty(u.Trim()))
                 {
-                    string u = p as string;
-                    if (u != null && !string.IsNullOrEmpty(u.Trim()))
-                    {
-                        webBrowser.Navigate(u);
-                    }
-                }).Start(url);
+                    webBrowser.Navigate(u);
+                }
             }
             catch
             {
