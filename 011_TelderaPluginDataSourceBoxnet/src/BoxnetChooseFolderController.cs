@@ -67,7 +67,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
             }
 
             // select the folder
-            if (_form.ShowDialog(owner) == DialogResult.OK)
+            if (_form.ShowDialog(owner) == DialogResult.OK && _form.FolderTree.SelectedNode != null)
             {
                 // The OK button stays disabled until a node is selected, so OK always comes with a
                 // selection; a double-click, though, can close with OK before one is chosen.
