@@ -372,8 +372,11 @@ namespace Teldera.Plugin.DataSource.Boxnet
                     boxnetPermission = selectedItem.Data as BoxnetFilePermissionsItem;
                     if (boxnetPermission != null && !string.IsNullOrEmpty(boxnetPermission.Permissions))
                     {
-                        log.DebugFormat("Current BoxnetFolder {0}", m_BoxnetFolder.Name);
-                        log.DebugFormat("Current BoxnetFolder {0}", m_BoxnetFolder.Id);
+                        if (m_BoxnetFolder != null)
+                        {
+                            log.DebugFormat("Current BoxnetFolder {0}", m_BoxnetFolder.Name);
+                            log.DebugFormat("Current BoxnetFolder {0}", m_BoxnetFolder.Id);
+                        }
                         log.DebugFormat("Current BoxnetFile {0}", selectedItem.Id);
                         log.DebugFormat("Current BoxnetFile {0}", selectedItem.Description);
                         log.DebugFormat("Current BoxnetFile.Permissions {0}", boxnetPermission.Permissions); 
