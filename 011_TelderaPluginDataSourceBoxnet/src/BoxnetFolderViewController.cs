@@ -511,7 +511,7 @@ namespace Teldera.Plugin.DataSource.Boxnet
                             FindTreeNode((_treeViewLastSelectedNode.Tag as BoxnetFolder).Parent, _tree.Nodes[0]);
                         if (null != newNode)
                         {
-                            if (newNode.Nodes.Count > 0 && _treeViewLastSelectedNode.Index - 1 >= 0)
+                            if (newNode.Nodes.Count > _treeViewLastSelectedNode.Index - 1 && _treeViewLastSelectedNode.Index - 1 >= 0)
                             {
                                 newNode = newNode.Nodes[_treeViewLastSelectedNode.Index - 1];
                             }
