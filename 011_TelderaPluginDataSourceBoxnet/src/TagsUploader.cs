@@ -177,12 +177,17 @@ namespace Teldera.Plugin.DataSource.Boxnet
                     }
                 }
 
-                // Removed whether or not the send worked. The target entry is left in place and
-                // overwritten if the same id comes back.
+                // Removed whether or not the send worked, unless Add replaced the entry meanwhile.
+                // The target entry is left in place and overwritten if the same id comes back.
                 lock (this)
                 {
-                    this.tagsAndAuthTokenInfo[retryCycle].Remove(id);
-                    this.descriptionAndAuthTokenInfo[retryCycle].Remove(id);
+                    if (ReferenceEquals(this.tagsAndAuthTokenInfo[retryCycle][id], tags)
+                        && this.descriptionAndAuthTokenInfo[retryCycle][id] == description
+                        && Equals(this.targetAndAuthTokenInfo[retryCycle][id], target))
+                    {
+                        this.tagsAndAuthTokenInfo[retryCycle].Remove(id);
+                        this.descriptionAndAuthTokenInfo[retryCycle].Remove(id);
+                    }
                 }
             }
         }
