@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Threading;
 using System.Web;
@@ -227,7 +228,7 @@ namespace Teldera.Plugin.DataSource.Boxnet.UI
 				return this.avatarUrl;
 			}
 			// Null or empty values are ignored and keep the previous URL. Each new value starts
-			// its own thread to load the image.
+			// its own thread to load the image, once the row's handle exists.
 			set
             {
 				if (StringUtility.IsNullOrEmpty(value))
@@ -237,7 +238,15 @@ namespace Teldera.Plugin.DataSource.Boxnet.UI
 				try
                 {
 					this.avatarUrl = value;
-					new Thread(setBitmapImage).Start(value);
+					if (this.IsHandleCreated)
+					{
+						new Thread(setBitmapImage).Start(value);
+					}
+					else
+					{
+						this.HandleCreated -= loadAvatarOnHandleCreated;
+						this.HandleCreated += loadAvatarOnHandleCreated;
+					}
 				}
 				catch
                 {
@@ -303,6 +312,12 @@ namespace Teldera.Plugin.DataSource.Boxnet.UI
 			}
 		}
 		
+		private void loadAvatarOnHandleCreated(object sender, EventArgs e)
+		{
+			this.HandleCreated -= loadAvatarOnHandleCreated;
+			new Thread(setBitmapImage).Start(this.avatarUrl);
+		}
+
 		/// <summary>
 		/// Runs first on the loader thread and re-posts itself to the UI thread. PictureBox.Load is
 		/// synchronous, so the download itself happens on the UI thread.
