@@ -131,6 +131,8 @@ namespace Teldera.Plugin.DataSource.Boxnet.UI
 		public void InsertComments(IList<BoxnetComment> comments)
 		{
 			// Remove the new comment image and text if there are already some comments
+			foreach (CommentRow oldRow in AllCommentRows)
+				oldRow.Dispose();
 			panelContentPanel.Controls.Clear();
 
 			// Despite its name this is the running vertical offset; rows are placed at X 0 and
