@@ -45,10 +45,10 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 				ret.ConnectionParameters.SqlServerDatabase = txtDatabaseName.Text;
 				ret.ConnectionParameters.TrustedConnection = chkTrustedConnection.Checked;
 				ret.ConnectionParameters.Filename = txtAccessFile.Text;
-				// Credentials are blanked unless Login is on and Trusted Connection is off, which
-				// keeps a trusted login from storing a stale username.
-				ret.ConnectionParameters.Username = chkLogin.Checked && !chkTrustedConnection.Checked ? txtUsername.Text : String.Empty;
-				ret.ConnectionParameters.Password = chkLogin.Checked && !chkTrustedConnection.Checked ? txtPassword.Text : String.Empty;
+				// Credentials are blanked unless Login is on and Trusted Connection is off for SQL Server,
+				// which keeps a trusted login from storing a stale username.
+				ret.ConnectionParameters.Username = chkLogin.Checked && !(radSqlServer.Checked && chkTrustedConnection.Checked) ? txtUsername.Text : String.Empty;
+				ret.ConnectionParameters.Password = chkLogin.Checked && !(radSqlServer.Checked && chkTrustedConnection.Checked) ? txtPassword.Text : String.Empty;
 				ret.ConnectionParameters.LibraryFilename = txtLibraryFile.Text;
 				ret.ConnectionParameters.LibraryPassword = txtLibraryPassword.Text;
 				ret.ConnectionParameters.UdlFilename = txtUdlFile.Text;
