@@ -614,7 +614,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
                 {
                     DisposeThread();
 
-                    if (args.OldConfiguration != null)
+                    if (args.OldConfiguration != null && configurationController.ConfigurationProperties != null)
                     {
                         // A different database (connection string or type) invalidates all indexed
                         // items and tags, so everything is removed and progress dates reset.
