@@ -83,15 +83,16 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 
 				// Repeated IDAs are numbered: the first "Well 7" keeps that name, the second
 				// becomes "Well 7 2", the third "Well 7 3".
-				if (m_wellIDAIterator.ContainsKey(well.IDA))
+				String ida = well.IDA ?? String.Empty;
+				if (m_wellIDAIterator.ContainsKey(ida))
 				{
 					tagName = String.Format("{0} {1}",
 						tagName,
-						m_wellIDAIterator[well.IDA] = m_wellIDAIterator[well.IDA] + 1);
+						m_wellIDAIterator[ida] = m_wellIDAIterator[ida] + 1);
 				}
 				else
 				{
-					m_wellIDAIterator[well.IDA] = 1;
+					m_wellIDAIterator[ida] = 1;
 				}
 
 				// An existing tag name is overwritten rather than rejected.
