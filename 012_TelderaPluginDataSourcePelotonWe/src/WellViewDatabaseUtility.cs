@@ -387,7 +387,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
                 if(since.HasValue) {
                     // OLE DB binds "?" placeholders by position, not by the parameter name.
                     dbCommand.Parameters.Add(new OleDbParameter("@since", OleDbType.DBTimeStamp));
-                    dbCommand.Parameters[0].Value = (DateTime)DateTime.Parse(since.ToString());
+                    dbCommand.Parameters[0].Value = since.Value;
                 }                
                 dbDataReader = dbCommand.ExecuteReader();
                 while (dbDataReader.Read() && !abort.Value) {
@@ -459,7 +459,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView {
                 dbCommand.Parameters[0].Value = "RecordAttach";
                 if (since.HasValue) {
                     dbCommand.Parameters.Add(new OleDbParameter("@since", OleDbType.DBTimeStamp));
-                    dbCommand.Parameters[1].Value = (DateTime)DateTime.Parse(since.ToString());
+                    dbCommand.Parameters[1].Value = since.Value;
                 }
                 dbDataReader = dbCommand.ExecuteReader();
                 while (dbDataReader.Read() && !abort.Value) {
