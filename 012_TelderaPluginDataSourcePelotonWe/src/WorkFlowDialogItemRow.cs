@@ -62,7 +62,7 @@ namespace Teldera.Plugin.DataSource.PelotonWellView
 
 			ArgumentValidator.ValidateNotNullAndEmpty(path, "path");
 
-			ArgumentValidator.ValidateNotNullAndEmpty(extension, "extension");
+			ArgumentValidator.ValidateNotNull(extension, "extension");
 
 			this.attachmentTypeRepository = typeRepository;
 			this.wellRepository = wellRepository;
