@@ -362,7 +362,13 @@ namespace Teldera.Plugin.DataSource.Roughneck
             _configurationController.AuthenticationTokenChanged -= OnAuthenticationTokenChanged;
             _configurationController.AccountDeleted -= OnAccountDeleted;
 
-            Stop(true);
+            lock (_lockObject)
+            {
+                if (_crawlThread != null)
+                {
+                    Stop(true);
+                }
+            }
         }
 
         /// <summary>
@@ -1019,16 +1025,16 @@ namespace Teldera.Plugin.DataSource.Roughneck
                 return;
             }
 
-            // The watermarks are set on the in-memory crawl data only. They are stored by
-            // UpdateRecord in Crawl, even if the item writes below throw.
+            _dataStoreManager.Item.CreateOrUpdateItems(itemsAdd);
+
+            _dataStoreManager.Item.DeleteItems(itemsDelete);
+
+            // The watermarks are set on the in-memory crawl data only, after the item writes
+            // above succeed. They are stored by UpdateRecord in Crawl.
             _crawlerData.LastImportedLocationDateTime = lastImportedLocationDateTime;
             _crawlerData.LastImportedEquipmentDateTime = lastImportedEquipmentDateTime;
             _crawlerData.LastImportedWorkOrderDateTime = lastImportedWorkOrderDateTime;
             _crawlerData.LastImportedAttachmentDateTime = lastImportedAttachmentDateTime;
-
-            _dataStoreManager.Item.CreateOrUpdateItems(itemsAdd);
-
-            _dataStoreManager.Item.DeleteItems(itemsDelete);
 
             _logger.DebugFormat("Create or Delete items for Attachments complete in {0}", (DateTime.Now - baseTime));
         }
