@@ -79,6 +79,10 @@ namespace Teldera.Plugin.DataSource.Roughneck.UI
         {
             // Clearing removes the links too, so they are added back first to keep them at indices
             // 0 and 1.
+            for (int i = this.Controls.Count - 1; i >= 2; i--)
+            {
+                this.Controls[i].Dispose();
+            }
             this.Controls.Clear();
 
             this.Controls.Add(viewLink);
