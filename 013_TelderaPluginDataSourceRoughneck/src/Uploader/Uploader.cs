@@ -155,6 +155,8 @@ namespace Teldera.Plugin.DataSource.Roughneck.Uploader
                         // content chunks.
                         if (m_File.Length <= 0)
                         {
+                            m_File.Close();
+                            m_File = null;
                             throw new IOException("The file is suspiciously small (it length is negative or zero)");
                         }
                     }
