@@ -158,6 +158,7 @@ namespace Teldera.Plugin.DataSource.SharePoint.Configuration
 			}
 
 			_authSvc = new Authentication();
+			_cancelling = false;
 
 			var backgroundThread = new Thread(delegate()
 			{
