@@ -101,10 +101,15 @@ namespace Teldera.Plugin.DataSource.SharePoint
             // The DataSet has no "row" table when the response has no rows.
             if (theFolderData.Tables["row"] != null)
             {
+                string folderKey = folderName.ToLower().MakeUniformForIndexing().Trim('/');
                 foreach (DataRow fileDirRef in theFolderData.Tables["row"].Rows)
                 {
                     if (_closeThread || (_isWebServiceCommandsStopped() && isRecursive))
                         break;
+
+                    // Only rows directly inside this folder are handled here.
+                    if (!IsDirectChild(fileDirRef, siteUrl, documentLibraryName, folderKey))
+                        continue;
 
                     // An object type starting with "1" is taken as a folder; everything else as a
                     // file.
@@ -147,6 +152,13 @@ namespace Teldera.Plugin.DataSource.SharePoint
                     }
                 }
             }
+        }
+
+        private static bool IsDirectChild(DataRow row, string siteUrl, string documentLibraryName, string parentKey)
+        {
+            string rowName = MakeFolderFullName(siteUrl, documentLibraryName, Uri.UnescapeDataString(row["ows_FILEREF"].ToString()));
+            int slash = rowName.LastIndexOf('/');
+            return slash >= 0 && rowName.Substring(0, slash) == parentKey;
         }
 
         private static SharePointFolder CreateFolderFromRow(DataRow fileDirRef, string siteUrl, string documentLibraryName, string rootSiteUrl, SharePointEntity parent)
