@@ -63,7 +63,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
             this.renameMenuItem = new MenuItem(Resources.RenameEntity, (sender, args) =>
             {
                 // The entity is expected to be either a document library or a folder. Any other
-                // type falls into the folder cast below, which yields null.
+                // type takes its name from the base entity below.
                 var entity = this.folderView.SelectedNode.Tag as SharePointEntity;
 
                 var currentName = string.Empty;
@@ -73,7 +73,7 @@ namespace Teldera.Plugin.DataSource.SharePoint
                 }
                 else
                 {
-                    currentName = (entity as SharePointFolder).Name;
+                    currentName = entity.Name;
                 }
 
                 // The original name is kept because the crawler needs both the old and the new
