@@ -180,6 +180,11 @@ namespace Teldera.Plugin.DataSource.SharePoint
             if (foundSite != null)
             {
                 SharePointEntity foundEntity = GetDocLibOrFldrByPath(foundSite, entity.Path);
+                if (foundEntity == null)
+                {
+                    return;
+                }
+
                 SharePointFolder folder = new SharePointFolder()
                 {
                     Id = folderId,
