@@ -25,6 +25,7 @@ namespace Teldera.Plugin.Uploader
         private bool allUploadsAreDone;
         private Timer timer;
         private bool isModal;
+        private bool isReopening;
         public const string NAME = "BaseProgressFormController";
 
         //for backwards compatibility, keep these ints in uiimages
@@ -44,6 +45,13 @@ namespace Teldera.Plugin.Uploader
             isModal = false;
             progressForm.FormClosing += delegate(object sender, FormClosingEventArgs e)
             {
+                if (isReopening)
+                {
+                    //closing only to re-open as non-modal
+                    isReopening = false;
+                    return;
+                }
+
                 if (allUploadsAreDone == false)
                 {
                     if (MessageBox.Show(progressForm, ResourceStrings.USER_CANCEL_UPLOAD_WARNING,
@@ -152,6 +160,7 @@ namespace Teldera.Plugin.Uploader
                     else
                     {
                         //close and re-open in next tick
+                        isReopening = true;
                         progressForm.Close();
                         timer.Enabled = true;
                     }
