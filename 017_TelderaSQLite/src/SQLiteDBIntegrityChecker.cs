@@ -220,7 +220,7 @@ namespace Teldera.SQLite {
 				// while the file is checked or restored.
 				using (CreateLock()) {
 					// vérification de l'intégrité de la base de données.
-					if (CheckDBIntegrity() == true) { return; }
+					if (CheckDBIntegrity() == true) { isDbChecked = true; return; }
 				
 					// restauration de la base de données.
 					RestoreDB();
@@ -320,7 +320,11 @@ namespace Teldera.SQLite {
 					// The stop flag is checked only between iterations, so a backup already
 					// running completes first.
 					while (!isStopBackupThread) {
-						BackupDB();
+						try {
+							BackupDB();
+						} catch (SQLiteDBIntegrityCheckerException) {
+							// Déjà journalisé par BackupDB ; nouvel essai à la période suivante.
+						}
 						SleepMs(backupPeriodMs);
 					}
 				}));
