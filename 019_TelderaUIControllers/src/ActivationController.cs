@@ -239,7 +239,7 @@ namespace Teldera.UI.Controllers
                 {
                     // Only reacts when the probed point is on the desktop icons or the taskbar
                     // class, not on any other window.
-                    if (hoverWindowHandle == this.desktopListViewHandle || WindowHandleUtility.GetWindowClassName(hoverWindowHandle) == "Shell TrayWnd")
+                    if (hoverWindowHandle == this.desktopListViewHandle || WindowHandleUtility.GetWindowClassName(hoverWindowHandle) == "Shell_TrayWnd")
                     {
                         LOG.DebugFormat("Desktop click at {0}. ListViewHandle={1}!={2}=DesktopListViewHandle",
                             hoverWindowHandle,
