@@ -66,6 +66,8 @@ namespace Teldera.UI.Controllers
         private ISearchQuery defaultViewItemsFilterQuery;
         private string defaultViewItemsFilterQueryCaption;
         private int runningSearchCount;
+        private int supersededSearchCount;
+        private int preloadGeneration;
 
         private string savedSearchString = string.Empty;
         private SearchFilterType searchFilterType;
@@ -364,10 +366,12 @@ namespace Teldera.UI.Controllers
             // Both cached lists are cleared under the lock before the reload starts. Any search
             // that runs in the meantime sees null and falls back to an asynchronous query instead
             // of stale results.
+            int generation;
             lock (dataQueryLockObject)
             {
                 defaultViewItemsList = null;
                 queryViewItemsList = null;
+                generation = ++preloadGeneration;
             }
 
             ReinitializeHeader();
@@ -392,11 +396,14 @@ namespace Teldera.UI.Controllers
                     IList<BaseSectionViewItem> tmpQueryViewItemsList = searchFilterType != SearchFilterType.NoDefaultFilter ? PreProcessItems(dataStoreManager.Item.GetItems(defaultViewItemsFilterQuery, searchOption)) : null;
 
                     // Both lists are published together under the lock, so a reader never sees one
-                    // new list paired with one old list.
+                    // new list paired with one old list. Lists of an older refresh are dropped.
                     lock (dataQueryLockObject)
                     {
-                        defaultViewItemsList = tmpDefaultViewItemsList;
-                        queryViewItemsList = tmpQueryViewItemsList;
+                        if (generation == preloadGeneration)
+                        {
+                            defaultViewItemsList = tmpDefaultViewItemsList;
+                            queryViewItemsList = tmpQueryViewItemsList;
+                        }
                     }
                 }
                 ).Start();
@@ -578,6 +585,8 @@ namespace Teldera.UI.Controllers
         private void PerformSearch(ISearchQuery searchQuery, IList<BaseSectionViewItem> baseViewItems)
         {
             log.DebugFormat("Starting synchronous search...");
+            // Results of asynchronous searches still running are older than this search.
+            supersededSearchCount = runningSearchCount;
 
             // Filtering happens in memory on the preloaded list, with the same 1000-item cap used
             // by the asynchronous path.
@@ -782,6 +791,18 @@ namespace Teldera.UI.Controllers
             // Completions of older searches only decrement the counter. Their results are never
             // shown.
             runningSearchCount--;
+            if (supersededSearchCount > 0)
+            {
+                supersededSearchCount--;
+                if (runningSearchCount == 0)
+                {
+                    itemsTabControl.LoadingPictureBox.Visible = false;
+                    viewItemsManager.SetVisibilityForSelectedType(true);
+                }
+
+                return;
+            }
+
             if (runningSearchCount == 0)
             {
                 // The selection is pruned first, so only selected items that are still among the
