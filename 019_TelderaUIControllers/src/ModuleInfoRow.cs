@@ -24,6 +24,7 @@ namespace Teldera.UI.Controllers
         private bool moduleInstalled             = false;
         private bool progressDone                = false;
         private bool progressStart               = false;
+        private bool lastSucceeded               = false;
         private string pluginVersionSuccess;
         private string pluginDir;
         private string pluginDllName;
@@ -343,6 +344,7 @@ namespace Teldera.UI.Controllers
             }
 
             this.ProgressDone = true;
+            this.lastSucceeded = (bool)succeeded;
             // A failed operation leaves the installed flag as it was. A successful one flips it,
             // because the same path runs both add and remove.
             this.ModuleInstalled = (bool)succeeded ? !ModuleInstalled : ModuleInstalled;
@@ -399,12 +401,13 @@ namespace Teldera.UI.Controllers
                 // take action dependent on whether or not the module is installed or not
                 if (this.ModuleInstalled == false)
                 {
-                    // Once a module is removed, the button stays disabled until restart. If it was
-                    // never started, it offers Add again.
-                    manageStatusButton.Enabled = !this.ProgressStart;
-                    manageStatusButton.Text = this.ProgressStart ? ModuleInfoRow.REMOVED_BUTTON_TEXT : ModuleInfoRow.ADD_BUTTON_TEXT;
+                    // Once a module is removed, the button stays disabled until restart. If
+                    // nothing was removed, it offers Add again.
+                    bool removed = this.ProgressStart && this.lastSucceeded;
+                    manageStatusButton.Enabled = !removed;
+                    manageStatusButton.Text = removed ? ModuleInfoRow.REMOVED_BUTTON_TEXT : ModuleInfoRow.ADD_BUTTON_TEXT;
 
-                    if (this.ProgressStart)
+                    if (removed)
                     {
                         PluginDesc = "Restart Teldera to finish the operation.";
                     }
