@@ -190,7 +190,7 @@ namespace Teldera.UI.Controllers.PageModule
                 itemUnderMouseCursor.Selected = true;
                 // Raises a last drag-over so subscribers can set e.Effect before the drop event
                 // sees it.
-                OnPageDragOver(new PageDragOverEventArgs(Key, e));
+                OnPageDragOver(new PageDragOverEventArgs(itemUnderMouseCursor.Name, e));
                 OnPageDragDrop(new PageDragDropEventArgs(itemUnderMouseCursor.Name, e));
 
             }
