@@ -244,9 +244,16 @@ namespace Teldera.UI.Controllers.PageModule
             {
                 return false;
             }
+            Page page = GetPage(key);
             bool removed = _pages.Remove(key);
             if (removed)
             {
+                if (key == _activePageKey)
+                {
+                    _activePageKey = HOME_PAGE_KEY;
+                    page.ContentControl.Visible = false;
+                    _homePage.ContentControl.Visible = true;
+                }
                 RemovePageFromListViewForStopThread(key);
             }
             return removed;
