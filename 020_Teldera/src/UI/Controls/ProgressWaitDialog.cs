@@ -115,7 +115,9 @@ namespace Teldera.UI.Controls {
         }
 
         private void cancelButton_Click( object sender, EventArgs e ) {
-            this.OnCancelled( EventArgs.Empty );
+            // A modal dialog closes on the button's DialogResult, and FormClosing reports the cancel.
+            if( !this.Modal )
+                this.OnCancelled( EventArgs.Empty );
         }
 
         /// <summary>[C#] : Releases the manages and unmanaged resources used by ProgressWaitDialog</summary>
