@@ -39,7 +39,7 @@ namespace Teldera.Utility {
             /// <summary>
             ///     Tooltip identifier
             /// </summary>
-            public int Id;
+            public IntPtr Id;
 
             /// <summary>
             ///     Area where the tooltip is being hovered on.
@@ -49,7 +49,7 @@ namespace Teldera.Utility {
             /// <summary>
             ///     Unused.
             /// </summary>
-            public int NullValue;
+            public IntPtr NullValue;
 
             /// <summary>
             ///     Tooltip text.
@@ -107,7 +107,7 @@ namespace Teldera.Utility {
             /// <summary>
             ///     Icon index.
             /// </summary>
-            public IntPtr iIcon;
+            public int iIcon;
 
             /// <summary>
             ///     File attribute.
