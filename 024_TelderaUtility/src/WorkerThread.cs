@@ -18,6 +18,10 @@ namespace Teldera.Utility {
         /// without taking it.
         /// </summary>
         private readonly object m_Lock = new object();
+        /// <summary>
+        /// Serializes callers so that only one job is submitted and awaited at a time.
+        /// </summary>
+        private readonly object m_JobLock = new object();
         private readonly Thread m_Thread;
         private readonly Queue<ThreadStart> m_WorkQueue = new Queue<ThreadStart>();
         /// <summary>
@@ -59,23 +63,27 @@ namespace Teldera.Utility {
         public void DoJobSync(ThreadStart job) {
             ArgumentValidator.ValidateNotNull(job, @"job");
 
-            // After disposal a job is dropped silently and never runs.
-            using (LockingUtility.CreateLock(this.m_Lock)) {
-                if (this.m_Disposed) {
-                    return;
+            lock (this.m_JobLock) {
+                // After disposal a job is dropped silently and never runs.
+                using (LockingUtility.CreateLock(this.m_Lock)) {
+                    if (this.m_Disposed) {
+                        return;
+                    }
+
+                    lock (this.m_WorkQueue) {
+                        this.m_WorkQueue.Enqueue(job);
+                    }
                 }
 
-                this.m_WorkQueue.Enqueue(job);
-            }
-
-            this.m_WorkSemaphore.Release();
-            // The caller blocks until its job finishes. The single shared result slot relies on
-            // jobs finishing one at a time, in queue order.
-            this.m_RunSemaphore.WaitOne();
-            // When the worker thread was aborted at dispose, the result is failed with a null
-            // exception, so the throw below raises NullReferenceException.
-            if (!this.m_LastExecutionResult.Success) {
-                throw this.m_LastExecutionResult.Exception;
+                this.m_WorkSemaphore.Release();
+                // The caller blocks until its job finishes. The single shared result slot relies on
+                // jobs finishing one at a time, in queue order.
+                this.m_RunSemaphore.WaitOne();
+                // When the worker thread was aborted at dispose, the result is failed with a null
+                // exception, so the throw below raises NullReferenceException.
+                if (!this.m_LastExecutionResult.Success) {
+                    throw this.m_LastExecutionResult.Exception;
+                }
             }
         }
 
@@ -87,14 +95,18 @@ namespace Teldera.Utility {
             while (true) {
                 this.m_WorkSemaphore.WaitOne();
 
+                ThreadStart job;
+                lock (this.m_WorkQueue) {
+                    if (this.m_WorkQueue.Count == 0) {
+                        return;
+                    }
+
+                    job = this.m_WorkQueue.Dequeue();
+                }
+
                 // The result is cleared before each job, so no result can outlive the job it came
                 // from.
                 this.m_LastExecutionResult = null;
-                if (this.m_WorkQueue.Count == 0) {
-                    return;
-                }
-
-                ThreadStart job = this.m_WorkQueue.Dequeue();
 
                 try {
                     job.Invoke();
