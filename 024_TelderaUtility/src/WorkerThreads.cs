@@ -32,16 +32,18 @@ namespace Teldera.Utility {
             }
 
             if (!disposed) {
+                WorkerThread worker;
                 using (LockingUtility.CreateLock(this.m_ThreadsLock)) {
                     if (!this.m_ThreadDictionary.ContainsKey(workerReference)) {
                         // The check and the create happen under one lock, so two callers with the
                         // same new key share a single worker.
                         this.m_ThreadDictionary[workerReference] = new WorkerThread();
                     }
+                    worker = this.m_ThreadDictionary[workerReference];
                 }
                 // The wait for the job happens outside the lock, so jobs on different keys can run
                 // at the same time.
-                this.m_ThreadDictionary[workerReference].DoJobSync(job);
+                worker.DoJobSync(job);
             }
         }
 
@@ -51,20 +53,21 @@ namespace Teldera.Utility {
         public void Dispose(int maxWaitMs) {
             int waitMs = maxWaitMs;
 
+            IList<Thread> threadsToDispose;
             using (LockingUtility.CreateLock(this.m_ThreadsLock)) {
                 this.m_Disposed = true;
-            }
 
-            // The dictionary is read here without the lock.
-            IList<Thread> threadsToDispose = new List<Thread>(this.m_ThreadDictionary.Count);
-            // Signal each thread to finish their jobs (contributed via getting CPU control).
-            foreach (KeyValuePair<T, WorkerThread> workerThreadPair in this.m_ThreadDictionary) {
-                WorkerThread workerThread = workerThreadPair.Value;
-                // Each worker is disposed on its own helper thread, so their timeouts overlap
-                // instead of adding up.
-                Thread thread = new Thread(() => workerThread.Dispose(waitMs));
-                thread.Start();
-                threadsToDispose.Add(thread);
+                // The dictionary is read here under the lock.
+                threadsToDispose = new List<Thread>(this.m_ThreadDictionary.Count);
+                // Signal each thread to finish their jobs (contributed via getting CPU control).
+                foreach (KeyValuePair<T, WorkerThread> workerThreadPair in this.m_ThreadDictionary) {
+                    WorkerThread workerThread = workerThreadPair.Value;
+                    // Each worker is disposed on its own helper thread, so their timeouts overlap
+                    // instead of adding up.
+                    Thread thread = new Thread(() => workerThread.Dispose(waitMs));
+                    thread.Start();
+                    threadsToDispose.Add(thread);
+                }
             }
 
             // Wait each thread for maximum amount of time
