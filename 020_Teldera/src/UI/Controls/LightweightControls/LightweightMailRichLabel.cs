@@ -30,7 +30,7 @@ namespace Teldera.UI.Controls.LightweightControls
         /// Starts non-null, and the setter ignores null, so RenderText and the tooltip always have
         /// a value.
         /// </summary>
-        private string _personText = "James";
+        private string _personText = string.Empty;
         /// <summary>
         /// Set by OnPaint around each RenderText call so that only the third line, Text, receives
         /// the keyword; the date and person lines get an empty one.
