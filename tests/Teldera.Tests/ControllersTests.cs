@@ -301,6 +301,10 @@ namespace Teldera.Tests
 
                 pageController.ActivePageKey = TagsPageController.NAME;
                 Assert.Equal(TagsPageController.NAME, pageController.ActivePageKey);
+
+                // Removing the shown page goes back to the home page.
+                tagsPageController.Dispose();
+                Assert.Equal(PageController.HOME_PAGE_KEY, pageController.ActivePageKey);
             }
             finally
             {

@@ -115,6 +115,17 @@ namespace Teldera.Tests
             other = sqlServer();
             other.ConnectionParameters.TrustedConnection = false;
             Assert.False(sqlServer().Equals(other));
+
+            // Trusted Connection belongs to SQL Server: an Oracle login keeps its user and password.
+            using (var dialog = new ConfigurationDialog())
+            {
+                dialog.ConfigurationProperties = new ConfigurationProperties
+                {
+                    ConnectionParameters = new ConnectionParameters { ConnectionType = ConnectionType.Oracle, ConnectionString = "wv", TrustedConnection = true, Username = "ann", Password = "pw" }
+                };
+                Assert.Equal("ann", dialog.ConfigurationProperties.ConnectionParameters.Username);
+                Assert.Equal("pw", dialog.ConfigurationProperties.ConnectionParameters.Password);
+            }
         }
 
         [Fact]
@@ -150,6 +161,20 @@ namespace Teldera.Tests
                 Assert.All(indexed, i => Assert.Equal("report.txt", i.Description));
                 Assert.NotEqual(indexed[0].Id, indexed[1].Id);
                 Assert.True(File.Exists(file));
+
+                // The upload dialog takes a file without an extension, and a well without an IDA.
+                var wells = new WellRepository();
+                Assert.Equal("Well 7", wells.AddWell(new Well("W1", "7", "Seven")));
+                Assert.Equal(string.Empty, wells.AddWell(new Well("W3", null, "Unnamed")));
+                typeof(Crawler).GetMethod("SetWellRepository", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(crawler, new object[] { wells });
+                typeof(Crawler).GetMethod("SetAttachmentTypeRepository", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(crawler, new object[] { new AttachmentTypeRepository() });
+                string bare = Path.Combine(folder, "README");
+                File.WriteAllText(bare, "notes");
+                using (var dialog = new WorkFlowDialogController(dataStoreManager, crawler, "W1"))
+                {
+                    dialog.SetItems(new List<string> { bare });
+                    Assert.Equal("README", Assert.Single(dialog.Dialog[UploadItemType.File].ItemRows).Name.Text);
+                }
             }
             finally
             {
