@@ -36,10 +36,9 @@ namespace Teldera.Plugin.DataSource.Boxnet
         {
             try
             {
-                string u = url;
-                if (u != null && !string.IsNullOrEmpty(u.Trim()))
+                if (url != null && !string.IsNullOrEmpty(url.Trim()))
                 {
-                    webBrowser.Navigate(u);
+                    webBrowser.Navigate(url);
                 }
             }
             catch
