@@ -159,7 +159,7 @@ namespace Teldera.UI.Framework
 				cp = base.CreateParams;
 				// Clearing this style bit keeps the window from showing the thin frame a
 				// FixedToolWindow would otherwise get.
-				cp.Style &= ~(int)0x800000; // removes WS_BORDER
+				cp.Style &= ~WindowsConstants.WS_BORDER;
 				return cp;
 			}
 		}

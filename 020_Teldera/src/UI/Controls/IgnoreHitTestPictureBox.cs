@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using Teldera.Utility;
 
 
 namespace Teldera.UI.Controls
@@ -19,7 +20,7 @@ namespace Teldera.UI.Controls
             // hit-testing to the window underneath, so that window receives clicks and tooltips.
             base.WndProc(ref message);
             
-            if (message.Msg == 0x84) // WM_NCHITTEST
+            if (message.Msg == WindowsConstants.WM_NCHITTEST)
                 message.Result = new System.IntPtr(-1);
         }
     }
