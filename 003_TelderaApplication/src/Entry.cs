@@ -30,7 +30,6 @@ namespace Teldera.Application
 		/// Every message on the pipe is one byte.
 		/// </summary>
 		private const int BUFFER_SIZE = 1;
-		private const int ERROR_PIPE_CONNECTED = 535;
 		private static ApplicationController applicationController;
 		private const string INITIAL_LOG_CONFIGURATION_FILE = @"\Config\log4netConfig.xml";
 		private const string LOG_FOLDER = "Log";
@@ -310,7 +309,7 @@ namespace Teldera.Application
 				while (listening)
 				{
 					int connected = NativeFunctions.ConnectNamedPipe(pipeHandle, IntPtr.Zero);
-					if (0 != connected || ERROR_PIPE_CONNECTED == System.Runtime.InteropServices.Marshal.GetLastWin32Error())
+					if (0 != connected || NativeFunctions.ERROR_PIPE_CONNECTED == System.Runtime.InteropServices.Marshal.GetLastWin32Error())
 					{
 						int bytesRead = -1;
 						NativeFunctions.ReadFile(pipeHandle, buffer, BUFFER_SIZE, ref bytesRead, IntPtr.Zero);

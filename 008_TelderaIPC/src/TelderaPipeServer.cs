@@ -215,8 +215,8 @@ namespace Teldera.IPC
 
                     int result = ConnectNamedPipe(handle, System.IntPtr.Zero);
 
-                    // 535 = ERROR_PIPE_CONNECTED: client connected before ConnectNamedPipe was called
-                    if (result == 0 && Marshal.GetLastWin32Error() != 535)
+                    // A client that connected before ConnectNamedPipe was called is accepted too.
+                    if (result == 0 && Marshal.GetLastWin32Error() != NativeFunctions.ERROR_PIPE_CONNECTED)
                         break;
 
                     Client o = new Client();

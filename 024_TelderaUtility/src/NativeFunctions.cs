@@ -12,6 +12,7 @@ namespace Teldera.Utility {
         public const int OPEN_EXISTING = 3;
         public const uint PIPE_ACCESS_INBOUND = 0x00000001;
         public const uint PIPE_UNLIMITED_INSTANCES = 255;
+        public const int ERROR_PIPE_CONNECTED = 535;
         public const int LBS_OWNERDRAWFIXED = WindowsConstants.LBS_OWNERDRAWFIXED;
 
         public enum SystemMetric {
