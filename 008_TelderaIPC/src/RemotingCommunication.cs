@@ -79,11 +79,12 @@ namespace Teldera.IPC
             // Client channel parameters
             BinaryClientFormatterSinkProvider ipcClientChannelProvider =
                 new BinaryClientFormatterSinkProvider();
-            // Server channel parameters. TypeFilterLevel has to be Full in order to serialize
-            // complex data such as returning new objects from the client to server or vice versa.
+            // Server channel parameters. The services take only plain serializable data (log events),
+            // so the server deserializes at the Low filter level, which refuses object references,
+            // delegates and other types that could run code in this process.
             BinaryServerFormatterSinkProvider ipcServerChannelProvider =
                 new BinaryServerFormatterSinkProvider {
-                    TypeFilterLevel = TypeFilterLevel.Full
+                    TypeFilterLevel = TypeFilterLevel.Low
                 };
             var channel = new IpcChannel(ipcProperties, ipcClientChannelProvider, ipcServerChannelProvider);
             // Register the channel.
