@@ -709,13 +709,15 @@ namespace Teldera.Plugin.DataSource
             // Only these two extensions are loaded as managed assemblies. Any other extension
             // returns null without a log entry.
             if (fileInfo == ".dll" || fileInfo == ".h_0") {
-                var assembly = LoadAssembly(assemblyPath);
-                // The manifest's version is overwritten with the assembly's version in three
-                // parts, for example 2.1.0.
-                manifestInfo.Version = assembly.GetName().Version.ToString(3);
-
-                // Attempt to create and register the installer    
+                // A corrupt or unreadable assembly is logged by the catch below like any other
+                // failure, so the remaining plugins still load.
                 try {
+                    var assembly = LoadAssembly(assemblyPath);
+                    // The manifest's version is overwritten with the assembly's version in three
+                    // parts, for example 2.1.0.
+                    manifestInfo.Version = assembly.GetName().Version.ToString(3);
+
+                    // Attempt to create and register the installer    
                     var installerType = assembly.GetType(manifestInfo.Installer);
                     IPluginInstaller installer = null;
                     if (installerType == null) {

@@ -176,6 +176,10 @@ namespace Teldera.Tests
             string broken = Path.Combine(ApplicationPaths.PluginsFolder, "Broken");
             Directory.CreateDirectory(broken);
             File.WriteAllText(broken + Constants.Manifest.ManifestFileName, string.Format(MANIFEST, "1.0.0", ""));
+            string corrupt = Path.Combine(ApplicationPaths.PluginsFolder, "Corrupt");
+            Directory.CreateDirectory(corrupt);
+            File.WriteAllText(corrupt + Constants.Manifest.ManifestFileName, string.Format(MANIFEST, "1.0.0", "Teldera.Tests.TestPluginInstaller"));
+            File.WriteAllText(Path.Combine(corrupt, "Teldera.Tests.dll"), "not an assembly");
 
             using (DataStoreManager store = OpenStore())
             {
