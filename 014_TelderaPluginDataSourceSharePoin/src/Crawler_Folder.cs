@@ -79,8 +79,8 @@ namespace Teldera.Plugin.DataSource.SharePoint
 
             try
             {
-                // At most 500 rows are requested; anything past that is not indexed.
-                itemData = listsService.GetListItems(documentLibraryId, null, listQueryNode, null, "500", options, null).OuterXml;
+                // Every row is requested, so none is left out of the index.
+                itemData = listsService.GetListItems(documentLibraryId, null, listQueryNode, null, int.MaxValue.ToString(), options, null).OuterXml;
             }
             catch
             {
@@ -111,9 +111,8 @@ namespace Teldera.Plugin.DataSource.SharePoint
                     if (!IsDirectChild(fileDirRef, siteUrl, documentLibraryName, folderKey))
                         continue;
 
-                    // An object type starting with "1" is taken as a folder; everything else as a
-                    // file.
-                    if (fileDirRef["ows_FSObjType"].ToString().StartsWith("1"))
+                    // The object type is the item id, ";#", then 1 for a folder or 0 for a file.
+                    if (fileDirRef["ows_FSObjType"].ToString().EndsWith("1"))
                     {
                         SharePointFolder newFolder = CreateFolderFromRow(fileDirRef, siteUrl, documentLibraryName, rootSiteUrl, folder);
                         if (isRecursive)

@@ -225,8 +225,8 @@ namespace Teldera.Plugin.DataSource.SharePoint
 
             try
             {
-                // At most 500 rows at the library root are requested.
-                itemData = listsService.GetListItems(theLibrary.Id, null, listQueryNode, null, "500", qOption, string.Empty).OuterXml;
+                // Every row at the library root is requested, so none is left out of the index.
+                itemData = listsService.GetListItems(theLibrary.Id, null, listQueryNode, null, int.MaxValue.ToString(), qOption, string.Empty).OuterXml;
             }
             catch
             {
@@ -248,8 +248,8 @@ namespace Teldera.Plugin.DataSource.SharePoint
             {
                 foreach (DataRow fileDirRef in theLibraryData.Tables["row"].Rows)
                 {
-                    // we got a folder
-                    if (fileDirRef["ows_FSObjType"].ToString().StartsWith("1")) 
+                    // we got a folder: the value is the item id, ";#", then 1 for a folder or 0 for a file
+                    if (fileDirRef["ows_FSObjType"].ToString().EndsWith("1")) 
                     {
                         SharePointFolder newFolder = CreateFolderFromRow(
                             fileDirRef,

@@ -4,10 +4,10 @@
 // (GetListCollection, GetListItems, AddList, UpdateList, DeleteList, UpdateListItems, CheckOutFile,
 // CheckInFile, UndoCheckOut), and PUT/GET of files. Every answer comes from what is stored.
 // Sign-in: HTTP Basic, or the cookie that Login hands out; one user and password given at start.
-// List rows carry ows_FileRef as the item's escaped absolute URL, ows_FSObjType as "0"/"1",
+// List rows carry ows_FileRef as the item's escaped absolute URL, ows_FSObjType as "n;#0"/"n;#1" (file/folder),
 // ows_Created/ows_Modified as "n;#yyyy-MM-dd HH:mm:ss", ows_Editor and (while checked out)
 // ows_CheckoutUser as "n;#user". A folder query (QueryOptions/Folder, or Where/BeginsWith FileRef)
-// answers the direct children of that folder.
+// answers the direct children of that folder, at most rowLimit rows of them.
 // Run: mono SharePointServer.exe [port] [user] [password]   (site: http://127.0.0.1:port)
 using System;
 using System.Collections.Generic;
@@ -260,7 +260,7 @@ namespace SharePointStandIn
                         return "";
                     }
                 case "lists.asmx/GetListItems":
-                    return GetListItems(FindList(arg("listName")), node("query"), node("queryOptions"));
+                    return GetListItems(FindList(arg("listName")), node("query"), node("queryOptions"), arg("rowLimit"));
                 case "lists.asmx/UpdateListItems":
                     return UpdateListItems(FindList(arg("listName")), (XmlElement)node("updates").SelectSingleNode("*[local-name()='Batch']"));
                 case "lists.asmx/CheckOutFile":
@@ -304,7 +304,7 @@ namespace SharePointStandIn
 
         string Row(Node n)
         {
-            var sb = new StringBuilder("<z:row ows_ID=\"" + n.Id + "\" ows_FSObjType=\"" + (n.IsFolder ? "1" : "0")
+            var sb = new StringBuilder("<z:row ows_ID=\"" + n.Id + "\" ows_FSObjType=\"" + n.Id + ";#" + (n.IsFolder ? "1" : "0")
                 + "\" ows_FileRef=\"" + SecurityElement.Escape(Uri.EscapeUriString(SiteUrl + "/" + n.Path))
                 + "\" ows_LinkFilename=\"" + SecurityElement.Escape(n.Name)
                 + "\" ows_Created=\"" + n.Id + ";#" + n.Created.ToString("yyyy-MM-dd HH:mm:ss")
@@ -315,14 +315,16 @@ namespace SharePointStandIn
             return sb.Append("/>").ToString();
         }
 
-        string GetListItems(ListInfo list, XmlElement query, XmlElement options)
+        string GetListItems(ListInfo list, XmlElement query, XmlElement options, string rowLimit)
         {
+            int limit;
             string folder = list.Root;
             XmlNode f = options == null ? null : options.SelectSingleNode(".//*[local-name()='Folder']");
             XmlNode v = query == null ? null : query.SelectSingleNode(".//*[local-name()='BeginsWith']/*[local-name()='Value']");
             if (f != null && f.InnerText.Length > 0) folder = Rel(f.InnerText);
             else if (v != null) folder = Rel(v.InnerText);
             var rows = nodes.Values.Where(n => n.ListId == list.Id && Parent(n.Path).Equals(folder, StringComparison.OrdinalIgnoreCase)).OrderBy(n => n.Id).ToList();
+            if (int.TryParse(rowLimit, out limit) && limit > 0) rows = rows.Take(limit).ToList();
             return "<listitems xmlns:s=\"uuid:BDC6E3F0-6DA3-11d1-A2A3-00AA00C14882\" xmlns:dt=\"uuid:C2F41010-65B3-11d1-A29F-00AA00C14882\" xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\" xmlns=\"" + SoapNs + "\"><rs:data ItemCount=\""
                 + rows.Count + "\">" + string.Concat(rows.Select(Row)) + "</rs:data></listitems>";
         }

@@ -163,6 +163,18 @@ namespace Teldera.Tests
             // The tree is kept in user data for the next start.
             var kept = (IList<SharePointSite>)store.UserData.GetUserData(Crawler.CRAWLED_SITES_KEY);
             Assert.Equal("2024", kept[0].DocumentLibraries[0].Folders[0].ChildFolders[0].Name);
+
+            // A library root of more than 500 items is indexed whole.
+            using (var web = new WebClient())
+            {
+                for (int i = 0; i < 500; i++)
+                {
+                    web.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("alice:secret"));
+                    web.UploadData(server.SiteUrl + "/Shared Documents/Bulk" + i + ".txt", "PUT", new byte[] { 1 });
+                }
+            }
+            CrawlAgain();
+            Assert.Equal(502, Items().Count);
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace Teldera.Plugin.DataSource.SharePoint.API.Raw {
 		public string GetListItems(string asmxUrl, string listId, XmlNode query, XmlNode queryOptions, ICredentials credentials) {
 			string body = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
 				+ "<GetListItems xmlns=\"http://schemas.microsoft.com/sharepoint/soap/\"><listName>" + SecurityElement.Escape(listId) + "</listName>"
-				+ "<query>" + (query == null ? string.Empty : query.OuterXml) + "</query><rowLimit>500</rowLimit>"
+				+ "<query>" + (query == null ? string.Empty : query.OuterXml) + "</query><rowLimit>" + int.MaxValue + "</rowLimit>"
 				+ "<queryOptions>" + (queryOptions == null ? string.Empty : queryOptions.OuterXml) + "</queryOptions></GetListItems></soap:Body></soap:Envelope>";
 			byte[] data = Encoding.UTF8.GetBytes(body);
 			request = (HttpWebRequest)WebRequest.Create(asmxUrl);
