@@ -188,9 +188,10 @@ namespace Teldera.UI.Controllers
 		{
 			try
 			{
-				// Opening with FileShare.None fails while another process has the file open. Any
+				// Opening with FileShare.None fails while another process has the file open. Read
+				// access is enough for that, so a read-only copy is not taken as busy. Any
 				// exception counts as busy, including a missing file.
-				using (File.Open(filePath, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+				using (File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.None)) { }
 				return false;
 			}
 			catch (Exception)
@@ -226,6 +227,11 @@ namespace Teldera.UI.Controllers
 			{
 				syncFile.LocalFilePath = createDownloadePath(syncFile.FileItem.Description);
 				LOGGER.DebugFormat("Created magic file path {0}.", syncFile.LocalFilePath);
+			}
+			else if (File.Exists(syncFile.LocalFilePath))
+			{
+				// A copy opened read-only before is made writable, so the download can replace it.
+				File.SetAttributes(syncFile.LocalFilePath, File.GetAttributes(syncFile.LocalFilePath) & ~FileAttributes.ReadOnly);
 			}
 
 			// The completion handler captures the prior status, so a cancel or error restores NEW
@@ -455,7 +461,7 @@ namespace Teldera.UI.Controllers
 			IList<SyncFile> syncFilesReqiredUploading = new List<SyncFile>();
 			foreach (SyncFile syncFile in syncFiles)
 			{
-				lock (syncFiles)
+				lock (syncFile)
 				{
 					if (syncFile.Status == SyncFileStatus.Uploading)
 					{
