@@ -172,6 +172,11 @@ namespace Teldera.Tests
                 ok.FindForm().Close();
             }, ref value));
             Assert.False(okEnabled);
+
+            okEnabled = true;
+            value = string.Empty;
+            ShowInputBox(true, (text, ok) => { okEnabled = ok.Enabled; ok.FindForm().Close(); }, ref value);
+            Assert.False(okEnabled);
         }
 
         [Fact]
@@ -373,6 +378,26 @@ namespace Teldera.Tests
                 container.LightweightControls.Clear();
                 Assert.Null(label.Parent);
             }
+        }
+
+        [Fact]
+        public void LightweightLabelsDrawAtAnOrdinaryWidthAndKeepATipSetByHand()
+        {
+            string text = string.Join(" ", Enumerable.Repeat("word", 60));
+            var lines = new LightweightDoubleLinesRichLabel { Text = text, Bounds = new Rectangle(0, 0, 300, 40) };
+            var mail = new Teldera.UI.Controls.LightweightControls.LightweightMailRichLabel { Text = text, Bounds = new Rectangle(0, 40, 300, 60) };
+            var byHand = new Teldera.UI.Controls.LightweightControls.LightweightMailRichLabel { Text = text, SetToolTipManually = true, ToolTipText = "by hand", Bounds = new Rectangle(0, 100, 300, 60) };
+            using (var container = new LightweightControlContainer(new ToolTip()) { Size = new Size(300, 160) })
+            using (var bitmap = new Bitmap(300, 160))
+            {
+                container.LightweightControls.Add(lines);
+                container.LightweightControls.Add(mail);
+                container.LightweightControls.Add(byHand);
+                container.DrawToBitmap(bitmap, new Rectangle(0, 0, 300, 160));
+            }
+            Assert.StartsWith(text, lines.ToolTipText);
+            Assert.EndsWith(text, mail.ToolTipText);
+            Assert.Equal("by hand", byHand.ToolTipText);
         }
 
         [Fact]

@@ -44,6 +44,8 @@ namespace Teldera.UI.Controls
             Width += (textLabel.Right - originalRight);
 
             _valueRequired = valueRequired;
+            // Run once more now that the flag is set: an empty initial value raises no TextChanged.
+            valueTextBox_TextChanged(valueTextBox, EventArgs.Empty);
         }
 
 

@@ -437,14 +437,16 @@ namespace Teldera.UI.Controls.LightweightControls
         {
             base.OnPaint(e);
 
-            // Ten W glyphs measured, rounded up and multiplied by 8: 70.3 pixels gives 71 * 8 =
-            // 568. Narrower labels draw nothing and keep their previous ToolTipText.
-            int minimumWidth = (int)Math.Ceiling(e.Graphics.MeasureString("WWWWWWWWWW", Font).Width)*8;
+            // Eight PAGE_ELLIPSIS widths, as in RichLabel: 12.3 pixels gives 13 * 8 = 104. Narrower
+            // labels draw nothing and keep their previous ToolTipText.
+            int minimumWidth = (int)Math.Ceiling(e.Graphics.MeasureString(Teldera.UI.Resources.Strings.PAGE_ELLIPSIS, Font).Width)*8;
 
             if (Width >= minimumWidth)
             {
-                // Cleared on each paint so RenderText can set it again from this pass.
-                ToolTipText = string.Empty;
+                // Cleared on each paint so RenderText can set it again from this pass, unless the
+                // caller sets it.
+                if (!SetToolTipManually)
+                    ToolTipText = string.Empty;
 
                 _renderIfWideEnough = false;
                 // Three lines stacked with one pixel between them, offset by a third of the spare
