@@ -16,6 +16,10 @@ namespace Teldera.Utility {
 
         private static readonly ILog _logger = LogManager.GetLogger(typeof(OutlookAccessorHelper));
         /// <summary>
+        /// How long GetMailItems waits for the reply after the reader has exited.
+        /// </summary>
+        private const int REPLY_TIMEOUT_MS = 10000;
+        /// <summary>
         /// Single shared instance, created on first access to Instance under _locker.
         /// </summary>
         private static OutlookAccessorHelper _instance;
@@ -77,8 +81,9 @@ namespace Teldera.Utility {
         public IList<MailItemInfo> GetMailItems(IEnumerable<string> filenames)
         {
             // Reset before the reader is launched, so the wait below ends only after a reply
-            // arrives through the pipe.
+            // arrives through the pipe, and no earlier call's list is returned for this one.
             _flag = false;
+            _collection = new List<MailItemInfo>();
             try
             {
                 #region Launch APP
@@ -124,14 +129,19 @@ namespace Teldera.Utility {
                 }
 
                 p.Start();
-                // After the reader exits, the call keeps spinning until the pipe handler sets
-                // _flag.
+                // The reader replies before it exits; after it exits, the call spins until the
+                // pipe handler sets _flag, or gives up once the reply is overdue.
                 p.WaitForExit();
 
                 //wait until _collection has been populated
+                Stopwatch waited = Stopwatch.StartNew();
                 do
                 {
-                } while (!_flag);
+                } while (!_flag && waited.ElapsedMilliseconds < REPLY_TIMEOUT_MS);
+                if (!_flag)
+                {
+                    throw new TimeoutException("The message reader exited without a reply.");
+                }
 
                 #endregion
 
@@ -139,8 +149,7 @@ namespace Teldera.Utility {
             }
             catch (Exception ex)
             {
-                // Errors are only logged. The caller then receives whatever list was last
-                // received, which is empty before any reply.
+                // Errors are only logged. The caller then receives an empty list.
                 _logger.Error("Error getting MailItems.", ex);
             }
 
@@ -178,9 +187,10 @@ namespace Teldera.Utility {
         /// <param name="e">The <see cref="Teldera.Utility.OutlookItemsReceivedEventArgs"/> instance containing the event data.</param>
         private void pipe_OutlookItemsReceived(object sender, OutlookItemsReceivedEventArgs e)
         {
-            // Runs on the pipe listener's side and replaces the list that GetMailItems returns.
-            _flag = true;
+            // Runs on the pipe listener's side and replaces the list that GetMailItems returns;
+            // the list is stored before the flag that lets GetMailItems return it.
             _collection = e.ItemInfos;
+            _flag = true;
         }
 
         #endregion
