@@ -244,10 +244,14 @@ namespace Teldera.Plugin.Uploader
 		
 		/// <summary>
 		/// The status icon and the link live inside the progress panel; they are disposed again
-		/// after the panel, and disposing twice causes no error.
+		/// after the panel, and disposing twice causes no error. The row leaves the item's change
+		/// events first, since the item may go on running after the row is gone.
 		/// </summary>
 		public virtual void Dispose()
 		{
+			_uploadItem.PercentDoneChanged -= uploadItem_PercentDoneChanged;
+			_uploadItem.StatusChanged -= uploadItem_StatusChanged;
+			_uploadItem.StatusLinkChanged -= uploadItem_StatusLinkChanged;
 			for (int i = 0; i < _allControls.Length; i++)
 			{
 				for (int j = 0; j < _allControls[i].Length; j++)
