@@ -410,7 +410,7 @@ namespace Teldera.Plugin.DataSource.Boxnet.UI
 			this.buttonSubmit.Cursor = Cursors.Hand;
 			this.buttonSubmit.FlatStyle = FlatStyle.Popup;
 			this.buttonSubmit.Font = new Font("Segoe UI", 9.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
-			this.buttonSubmit.ForeColor = Color.Transparent;
+			this.buttonSubmit.ForeColor = SystemColors.ControlLightLight;
 			this.buttonSubmit.Location = new Point(140, 58);
 			this.buttonSubmit.Name = "buttonSubmit";
 			this.buttonSubmit.Size = new Size(63, 26);
