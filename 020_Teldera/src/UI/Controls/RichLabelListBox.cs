@@ -221,7 +221,7 @@ namespace Teldera.UI.Controls {
             // Shows the selected item's text in a tooltip only when its row was cut; otherwise any
             // shown tooltip is hidden.
             if( ShouldShowToolTip( SelectedIndex ) )
-                this.toolTip.Show( SelectedItem.ToString(), this );
+                this.toolTip.Show( ItemText( SelectedItem ), this );
             else
                 this.toolTip.Hide( this );
         }
@@ -230,9 +230,15 @@ namespace Teldera.UI.Controls {
             base.OnGotFocus( e );
             // The same check runs on focus, so coming back to the list shows the tooltip again.
             if( ShouldShowToolTip( SelectedIndex ) )
-                this.toolTip.Show( SelectedItem.ToString(), this );
+                this.toolTip.Show( ItemText( SelectedItem ), this );
             else
                 this.toolTip.Hide( this );
+        }
+
+        /// <summary>The text of an item: a row of cells gives the texts of its cells.</summary>
+        private static String ItemText( Object item ) {
+            RichLabelCell[] cells = item as RichLabelCell[];
+            return cells == null ? item.ToString() : String.Join( " ", Array.ConvertAll( cells, cell => cell.Text ) );
         }
 
         protected override void OnLostFocus( EventArgs e ) {
