@@ -16,14 +16,15 @@ namespace Teldera.Plugin.DataSource.Roughneck
 	/// </summary>
 	public class DeletingItemDialog : WaitDialog
 	{
-		private readonly string token;
+		private readonly IList<string> tokens;
 		private readonly IList<int> itemIds;
 		private readonly IList<int> deletedItemIds = new List<int>();
 
-		public DeletingItemDialog(string token, IList<int> itemIds)
+		/// <param name="tokens">For each id, the token of the account the attachment belongs to.</param>
+		public DeletingItemDialog(IList<string> tokens, IList<int> itemIds)
 			: base(a.ab(-387534297), a.ab(-387532233))
 		{
-			this.token = token;
+			this.tokens = tokens;
 			this.itemIds = itemIds;
 			base.BackgroundThread += OnBackgroundThread;
 		}
@@ -64,7 +65,7 @@ namespace Teldera.Plugin.DataSource.Roughneck
 					try
 					{
 						var attachmentWebService = attachmentWebServiceFactory.CreateChannel();
-						attachmentWebService.DeleteAttachment(token, attachmentId);
+						attachmentWebService.DeleteAttachment(tokens[itemIds.IndexOf(attachmentId)], attachmentId);
 					}
 					finally
 					{

@@ -362,15 +362,18 @@ namespace Teldera.Plugin.DataSource.Roughneck.Controllers
                 return;
 
              IList<int> validIds = new List<int>();
+             // Each attachment is deleted with the token of the account it belongs to.
+             IList<string> tokens = new List<string>();
              foreach (Item i in items)
              {
                 validIds.Add(Helper.ParseRoughneckItemId(i));
+                tokens.Add(_configurationController.GetAuthenticationTokenByAccount(Helper.ParseAccountName(i)));
              }
 
              // Stays empty if the dialog throws, so nothing is removed locally and every file is
              // reported as not deleted.
              IList<int> deletedItemIds = new List<int>();
-             DeletingItemDialog dialog = new DeletingItemDialog(_configurationController.AuthenticationToken, validIds);
+             DeletingItemDialog dialog = new DeletingItemDialog(tokens, validIds);
              try
              {
                 deletedItemIds = dialog.ShowDialogAndDeleteItem(View.Sidebar);
