@@ -70,13 +70,11 @@ namespace Teldera.Utility {
                 }
             }
 
-            // Wait each thread for maximum amount of time
+            // Wait each thread until it has disposed its worker. A helper ends on its own once its
+            // worker has finished or been aborted at the timeout, so it is not aborted itself, which
+            // could happen before it aborts its worker.
             foreach (Thread thread in threadsToDispose) {
-                // Each join gets the full timeout, so the total wait can grow with the number of
-                // workers.
-                if (!thread.Join(waitMs)) {
-                    thread.Abort();
-                }
+                thread.Join();
             }
         }
     }
